@@ -436,7 +436,7 @@ public class AbilityInfo {
                 if (healed) {
                     // The sound plays only if the heal did something. The potion (a fraction) gets
                     // its own sound.
-                    GameManager.sm.PlaySound(percent ? SoundManager.Sound.PotionUsage : SoundManager.Sound.Heal);
+                    GameManager.sm.PlaySound(percent ? SoundManager.Sound.Potion : SoundManager.Sound.Heal);
                 }
 
                 return healed;
@@ -506,7 +506,7 @@ public class AbilityInfo {
                         UnitController target = player.GetTarget();
 
                         // From player/enemy
-                        if (atk.aoe == UnitStats.AoE.None || atk.aoe == UnitStats.AoE.Direct) {
+                        if (atk.aoe == UnitStats.AoE.Single || atk.aoe == UnitStats.AoE.Direct) {
                             // Single-target and Direct missiles need a current target. Area
                             // missiles fall back to the player as their target.
                             if (target == null) {

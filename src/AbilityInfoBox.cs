@@ -70,7 +70,7 @@ public class AbilityInfoBox : MonoBehaviour {
     /// <summary>
     /// A null actionLabel hides the action button's parent.
     /// </summary>
-    public void ShowAbility(GuildInfo.Id guildId, int abilityLevel, AbilityInfo info, string actionLabel) {
+    public void ShowAbility(GuildInfo.Id guildId, int abilityLevel, AbilityInfo info, string actionLabel = null) {
         open = true;
         gameObject.SetActive(true);
         title.text = info.label;
@@ -169,7 +169,7 @@ public class AbilityInfoBox : MonoBehaviour {
                 if (!info.shared) {
                     sb.Append("\n• <color=").Append(guildId == PlayerGuild.current.info.id ? "#00cc00" : "#ff3333").Append(">");
                     sb.Append("Current guild is ").Append(GuildInfo.GetInfo(guildId).name).Append("</color>");
-                } else if (info.costType != AbilityInfo.CostType.Passive) {
+                } else if (info.costType != AbilityInfo.CostType.None) {
                     sb.Append("\n• <color=").Append(AbilityManager.HaveResource(info) ? "#00cc00" : "#ff3333").Append(">");
                     sb.Append("Current guild has ").Append(info.costType).Append(" resource</color>");
                 }

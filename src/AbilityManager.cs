@@ -102,7 +102,7 @@ public class AbilityManager : MonoBehaviour
                 bool queued = ( m == queuedIdx || m == targetedIdx );
                 // Missing item outranks missing resources, which outranks the selected look.
                 ActionImage.Highlight highlight = managed.reqState == ReqState.NotItem ? ActionImage.Highlight.NoItem
-                        : !ability.CheckCost(false) ? ActionImage.Highlight.NoAmmo
+                        : !ability.CheckCost(false) ? ActionImage.Highlight.NeedRes
                         : queued ? ActionImage.Highlight.Selected
                         : ActionImage.Highlight.None;
 
@@ -261,7 +261,7 @@ public class AbilityManager : MonoBehaviour
 
         // Shield abilities check the off hand, everything else the main hand; the item group must
         // be fully contained in the required group mask.
-        Item item = PlayerManager.bags.EquippedItem(info.reqItems == ItemGrp.Id.Shield ? EquipLocn.Hand_2 : EquipLocn.Hand_1);
+        Item item = PlayerManager.bags.EquippedItem(info.reqItems == ItemGrp.Id.Shield ? EquipLocn.OFF_HAND : EquipLocn.MAIN_HAND);
         if (item != null && (item.grp.id & info.reqItems) == item.grp.id)
             return true;
         
@@ -311,23 +311,23 @@ public class AbilityManager : MonoBehaviour
     public static void UpdateAbilities()
     {
         if (passiveBuffs == null)
-            passiveBuffs = new float[(int)AbilityInfo.Buff.COUNT];
+            passiveBuffs = new float[(int)AbilityInfo.Buff.LAST];
         for (int b = 0; b < passiveBuffs.Length; b++)
             passiveBuffs[b] = 0f;
 
         if (activeBuffs == null)
-            activeBuffs = new float[(int)AbilityInfo.Buff.COUNT];
+            activeBuffs = new float[(int)AbilityInfo.Buff.LAST];
         for (int b = 0; b < activeBuffs.Length; b++)
             activeBuffs[b] = 0f;
 
         if (flags == null)
-            flags = new bool[(int)AbilityInfo.Flag.COUNT];
+            flags = new bool[(int)AbilityInfo.Flag.LAST];
         for (int f = 0; f < flags.Length; f++)
             flags[f] = false;
 
         // Only even levels are scanned for passive buffs; other guilds' abilities count only when
         // marked shared, and still need resource and level.
-        for (GuildInfo.Id gid = GuildInfo.Id.Nomad; gid <= GuildInfo.Id.Vanguard; gid++)
+        for (GuildInfo.Id gid = GuildInfo.Id.Nomad; gid <= GuildInfo.Id.Hero; gid++)
         {
             for (int lvl = 2; lvl <= 12; lvl += 2)
             {
@@ -353,7 +353,7 @@ public class AbilityManager : MonoBehaviour
     /*** Managed actions                                              ***/
     /********************************************************************/
   
-    public static void SetManagedInfo(int actionIdx, GuildInfo.Id guildId, int abilityLevel)
+    public static void SetManagedInfo(int actionIdx, GuildInfo.Id guildId, int abilityLevel = 0)
     {
         for (int m = 0; m < MAX_MANAGED; m++)
         {

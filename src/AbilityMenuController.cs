@@ -35,9 +35,9 @@ public class AbilityMenuController : MonoBehaviour {
         PlayerGuild pg = PlayerGuild.current;
         // The first list matches the guild's own resource. Any non-mana guild is treated as
         // energy.
-        costType = pg.info.resType == ResIcon.Id.Mana ? AbilityInfo.CostType.Mana : AbilityInfo.CostType.Energy;
+        costType = pg.info.resType == GuildInfo.ResType.Mana ? AbilityInfo.CostType.Mana : AbilityInfo.CostType.Energy;
         // guild row params depend on mana vs energy (but same for each list button):
-        listButtons[0].GetComponentInChildren<Text>().text = (pg.info.resType == ResIcon.Id.Mana ? "Mana" : "Energy") + " Abilities";
+        listButtons[0].GetComponentInChildren<Text>().text = (pg.info.resType == GuildInfo.ResType.Mana ? "Mana" : "Energy") + " Abilities";
         // Only the Hero guild gets the second list, of mana abilities.
         listButtons[1].gameObject.SetActive(pg.info.id == GuildInfo.Id.Hero);
 
@@ -79,7 +79,7 @@ public class AbilityMenuController : MonoBehaviour {
         listDesc.text = costTypeStr + " abilities usable by the " + pg.info.name + " guild.";
         bool isHeroMana = pg.info.id == GuildInfo.Id.Hero && costType == AbilityInfo.CostType.Mana;
         // Disable buttons as filters:
-        listButtons[0].interactable = costType == AbilityInfo.CostType.Passive || isHeroMana;
+        listButtons[0].interactable = costType == AbilityInfo.CostType.None || isHeroMana;
         listButtons[1].interactable = !isHeroMana;
         listButtons[2].interactable = costType != AbilityInfo.CostType.None;
 
@@ -105,7 +105,7 @@ public class AbilityMenuController : MonoBehaviour {
         }
 
         // If passive, then include royal dragon abilities:
-        if (costType == AbilityInfo.CostType.Passive) {
+        if (costType == AbilityInfo.CostType.None) {
             // Lists royal abilities up to the next multiple of 16 above the hatched count. For
             // example, 20 hatched lists numbers 1 to 32, and unhatched ones are shown locked.
             int maxDrgNum = (RoyalDragonController.hatched / 16 + 1) * 16;
@@ -127,7 +127,7 @@ public class AbilityMenuController : MonoBehaviour {
         int total = abilityRefs.Count;
         // Passive lists use up to 7 per column, so 15 items take 3 rows. Other lists always use 3
         // rows.
-        numRows = costType == AbilityInfo.CostType.Passive ? (total + 6) / 7 : 3;
+        numRows = costType == AbilityInfo.CostType.None ? (total + 6) / 7 : 3;
         // Rounds columns up, so 10 items in 3 rows need 4 columns.
         numCols = (total + numRows - 1) / numRows;
         int dx = numCols > 8 ? 80 : 90;
@@ -175,7 +175,7 @@ public class AbilityMenuController : MonoBehaviour {
             case 0:
                 // Primary guild Mana or Energy abilities:
                 PlayerGuild pg = PlayerGuild.current;
-                costType = pg.info.resType == ResIcon.Id.Mana ? AbilityInfo.CostType.Mana : AbilityInfo.CostType.Energy;
+                costType = pg.info.resType == GuildInfo.ResType.Mana ? AbilityInfo.CostType.Mana : AbilityInfo.CostType.Energy;
                 break;
             case 1:
                 // Hero Mana abilities:

@@ -9,7 +9,7 @@ public class Analytics
 		// Rank is sent as "<guildId>_<rank>". Owners report how many guilds they have joined
 		// instead of "rank_up".
 		string ranking = guild.info.id.ToString() + '_' + guild.rank.ToString();
-		string joinType = guild.rank == PlayerGuild.Rank.Owner ? "guilds_" + PlayerGuild.JoinCount().ToString() : "rank_up";
+		string joinType = guild.rank == 1 ? "guilds_" + PlayerGuild.JoinCount().ToString() : "rank_up";
 
 		FirebaseAnalytics.LogEvent("guilds", new Parameter("rank", ranking), new Parameter("joined", joinType));
 	}

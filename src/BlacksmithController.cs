@@ -543,8 +543,8 @@ public class BlacksmithController : MonoBehaviour {
 			// Bag tabs are hidden at the rune station, leaving only the rune tab.
 			tab.gameObject.SetActive(!this.runeStation);
 			InvTab.State state = (i == PlayerManager.viewBag)
-				? InvTab.State.Enabled
-				: InvTab.State.Disabled
+				? InvTab.State.Active
+				: InvTab.State.Passive
 			;
 			tab.SetTab(i, state);
 		}
@@ -552,8 +552,8 @@ public class BlacksmithController : MonoBehaviour {
 		InvTab runeTab = invTabs[RUNE_TAB-1];
 		runeTab.gameObject.SetActive(this.runeStation);
 		runeTab.SetTab(RUNE_TAB,     PlayerManager.viewBag == RUNE_TAB
-		                          ?  InvTab.State.Selected
-		                          :  InvTab.State.Unselected
+		                          ?  InvTab.State.ActRune
+		                          :  InvTab.State.PassRune
 		              );
 	} //method
 
@@ -564,9 +564,9 @@ public class BlacksmithController : MonoBehaviour {
 
 		for (int i = 0; i < equipSlots.Length; ++i) {
 			EquipLocn locn = (EquipLocn) (1+i);
-			// Slots from SHOULDER to FEET hold runes and show only at the rune station; the rest
+			// Slots from ATK_RUNE to UTL_RUNE hold runes and show only at the rune station; the rest
 			// show only at the anvil.
-			bool isForRunes= locn >= EquipLocn.SHOULDER && locn <= EquipLocn.FEET;
+			bool isForRunes= locn >= EquipLocn.ATK_RUNE && locn <= EquipLocn.UTL_RUNE;
 			equipSlots[i].slotId = (int)locn;
 			Item item = bags.EquippedItem(locn);
 			equipSlots[i].SetItem(item, locn, false);
@@ -719,7 +719,7 @@ public class BlacksmithController : MonoBehaviour {
 		} //if else
 
 		if (improve) {
-			float itemSaving= AbilityInfo.CalcBuff(item.IsRune() ? AbilityInfo.Buff.IM_RUNE_SAVE : AbilityInfo.Buff.IM_WEAPON_SAVE);
+			float itemSaving= AbilityInfo.CalcBuff(item.IsRune() ? AbilityInfo.Buff.LessUpgradeDust : AbilityInfo.Buff.LessUpgradeCoins);
 			// Saving applies to improvements only, never to reduce value.
 			actionCoins = (long) Mathf.Round(actionCoins * (1.0f-itemSaving));
 		} //if

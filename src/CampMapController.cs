@@ -42,7 +42,7 @@ public class CampMapController : MapController
 		}
 
 		// StageItems are permanent assets in StageItemHolder 1st child.
-		stageItems = Instantiate(GameManager.GetStageItems());
+		stageItems = Instantiate(GameManager.GetStageItems(0));
 		ReplaceFloor();
 		ChangeTextures();
 		ActivateMaps();

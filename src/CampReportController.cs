@@ -105,7 +105,7 @@ public class CampReportController : MonoBehaviour {
 		doingDisp = false;
 		// Compares against the level captured before the reward was added.
 		if (PlayerGuild.current.level != origLevel) {
-			AbilityManager.ReportUnlocked();
+			AbilityManager.ReportUnlocked(false);
 		}
 		// The double button is offered only when the bonus is not already active.
 		if (!doubleReward && AdManager.AllowRewardAd()) {

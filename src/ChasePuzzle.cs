@@ -75,7 +75,7 @@ public class ChasePuzzle : Puzzle
             Vector3 pos = spawns.GetChild(spawnIdx[i * 2]).position;
             // Slime and hole types are paired by offset i, so the UnitType enums must keep the
             // slime colours and switch colours in the same order.
-            enemies[i] = SpawnChased(pos, UnitType.EnemySlime1 + i);
+            enemies[i] = SpawnChased(pos, UnitType.ChasedGreenSlime + i);
 
             // Switches are parented to the map, so they take the local position, lowered slightly
             // so the hole sits just below the floor.
@@ -145,8 +145,8 @@ public class ChasePuzzle : Puzzle
             switches[id].transform.localScale = new Vector3(scale, 0.1f * scale, scale);
             yield return null;
         }
-        Destroy(enemies[id].gameObject);
-        Destroy(switches[id].gameObject);
+        UnityEngine.Object.Destroy(enemies[id].gameObject);
+        UnityEngine.Object.Destroy(switches[id].gameObject);
     }
 
     public override bool IsDone()

@@ -45,7 +45,7 @@ public class CheatDamageController : MonoBehaviour
 	{
 		guildDropdown.ClearOptions();
 		List<string> data = new List<string>();
-		for (GuildInfo.Id guild = GuildInfo.Id.Nomad; guild <= GuildInfo.Id.Monk; guild++)
+		for (GuildInfo.Id guild = GuildInfo.Id.Nomad; guild <= GuildInfo.Id.Hero; guild++)
 		{
 			data.Add(guild.ToString());
 		}

@@ -133,7 +133,7 @@ public class CrystalPuzzle : Puzzle
         {
             Transform t = spawns.GetChild(i);
             Quaternion r = Quaternion.AngleAxis(UnityEngine.Random.Range(-180f, 180f), Vector3.up);
-            PickUpSpawn pu = Instantiate(GameManager.em.pickUpSpawn, t.localPosition + Vector3.down, r);
+            PickUpSpawn pu = Object.Instantiate(GameManager.em.pickUpSpawn, t.localPosition + Vector3.down, r);
             pu.pickUp = UnitType.CrystalPickUp;
             if (mode == Mode.Grow)
             {
@@ -222,7 +222,7 @@ public class CrystalPuzzle : Puzzle
                 yield return null;
                 scale -= Time.deltaTime;
             }
-            Destroy(crystal.gameObject);
+            Object.Destroy(crystal.gameObject);
         }
     }
 

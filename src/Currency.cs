@@ -7,7 +7,7 @@ public class Currency{
         sb.Append("<sprite=\"currency\" name=\"").Append(curr.ToString()).Append("\">");
 		return sb.ToString();
 	}
-	public static string Format(Currency.Id curr,float val,string color){
+	public static string Format(Currency.Id curr,float val,string color=null){
 		StringBuilder sb=new StringBuilder();
 		if(color!=null){ sb.Append("<color=").Append(color).Append(">"); }
 		sb.Append(FormatNum.Format(val,false));

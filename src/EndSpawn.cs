@@ -71,10 +71,10 @@ public class EndSpawn : MonoBehaviour
 
 			int stage = GameManager.stage, wave = GameManager.wave;
 			UnitType boss = EnemyInfo.GetWaveBoss(stage, wave);
-			// The last wave of a stage uses the Golem build and earlier boss waves use
-			// TimeSkeleton; stage is one-based.
+			// The last wave of a stage uses the Boss build and earlier boss waves use
+			// MiniBoss; stage is one-based.
 			UnitStats.Build build = wave == EnemyInfo.stageBosses[stage - 1].Length ?
-				UnitStats.Build.Golem : UnitStats.Build.TimeSkeleton;
+				UnitStats.Build.Boss : UnitStats.Build.MiniBoss;
 
 			EnemyController obj = EnemyManager.SpawnEnemy(
 				boss,

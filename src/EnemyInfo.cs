@@ -3,6 +3,7 @@ using UnityEngine;
 
 public class EnemyInfo
 {
+	public enum StageData { MinLevel, MaxLevel };	// the columns of stageLevels
 	/// <summary>
 	/// Each row holds the inclusive minimum and maximum level for one stage. The static constructor
 	/// spreads each stage's enemy and boss levels across this range.

@@ -56,7 +56,7 @@ public class EnemyManager : MonoBehaviour {
     return 10 * Mathf.Clamp(GameManager.stage, 1, 8) * (int)GameManager.difficulty;
   }
   
-  public static EnemyController SpawnEnemy(UnitType type, Vector3 pos, Quaternion rot, UnitStats.Build bossBuild, int level) {
+  public static EnemyController SpawnEnemy(UnitType type, Vector3 pos, Quaternion rot, UnitStats.Build bossBuild = UnitStats.Build.None, int level = 0) {
     float scale = EnemyScale(type, bossBuild);
     EnemyInfo info = EnemyInfo.GetInfo(type);
     if (info == null) return null;

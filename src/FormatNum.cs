@@ -13,7 +13,7 @@ public class FormatNum
 		long num;
 		return long.TryParse(str,out num)?num:0;
 	}
-	public static string Format(float num,bool withSign){
+	public static string Format(float num,bool withSign=false){
 		int num2 = 0;
 		for(int bigger=99999;num2<NUMBER_SUFFIXES.Length&&Mathf.Abs(num)>bigger;++num2){ 
 			num/=1000f;

@@ -32,7 +32,7 @@ public class GameManager : MonoBehaviour {
 	public PrivacyController privacyPrefab;
 	public XpGainBoxController xpGainPrefab;
 	public Canvas loadingPrefab;
-	public AchBanner achBanner;
+	public QuestBanner achBanner;
 	public QuestBanner questBanner;
 	public RateMeController rateMePrefab;
 	public FPSDisplay fpsDisplay;
@@ -408,7 +408,7 @@ public class GameManager : MonoBehaviour {
 	/// Only an earlier deadline replaces a pending one, so repeated calls can never push an
 	/// autosave further away. Example: with a save due in 2s, SaveSoon(10) keeps the 2s deadline.
 	/// </summary>
-	public static void SaveSoon(float maxDelay) {
+	public static void SaveSoon(float maxDelay = 60f) {
 		float time = Time.time + maxDelay;
 		if (autoSaveTime <= 0f || time < autoSaveTime) {
 			autoSaveTime = time;
@@ -521,7 +521,7 @@ public class GameManager : MonoBehaviour {
 	public static void SelectStageMusic(int stageNum) {
 		// Stage music tracks run in order from StageStart, one for each of the 12 stages.
 		stageNum = Mathf.Clamp(stageNum, 1, 12);
-		sm.SelectMusic((SoundManager.Music)((int)SoundManager.Music.StageStart + stageNum - 1));
+		sm.SelectMusic((SoundManager.Music)((int)SoundManager.Music.Meadow + stageNum - 1));
 	}
 
 	public static bool IsLoadScene() {
@@ -658,7 +658,7 @@ public class GameManager : MonoBehaviour {
 		if (canvas == null) {
 			return;
 		}
-		AchBanner ab = Instantiate(inst.achBanner) as AchBanner;
+		QuestBanner ab = Instantiate(inst.achBanner) as QuestBanner;
 		ab.transform.SetParent(canvas.transform, false);
 		ab.SetTitle(name);
 	}

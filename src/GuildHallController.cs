@@ -720,8 +720,8 @@ public class GuildHallController : MonoBehaviour
             }
         }
 
-        // Member stats are hidden for guilds above Advanced tier until their requirements are met.
-        if (reqMet || guild.info.tier <= GuildInfo.Tier.Advanced)
+        // Member stats are hidden for guilds above Expert tier until their requirements are met.
+        if (reqMet || guild.info.tier <= GuildInfo.Tier.Expert)
         {
             str.Append("\n\n<i><color=#000099>Member stats:</color></i>");
             PlayerAttribs bonus = new PlayerAttribs();

@@ -251,7 +251,7 @@ public class GuildShopController : MonoBehaviour {
 	
 	// Determine the description of a bundle based on available purchase data
 	private string GetBundleDesc (bool premium) {
-		ItemType.Id type = (premium ? ItemType.Id.GuildTomeMax : ItemType.Id.GuildTomeNormal);
+		ItemType.Id type = (premium ? ItemType.Id.XpTome2 : ItemType.Id.XpTome);
 		int mul = (premium ? 10 : 1);
 
 		StringBuilder bundle = new StringBuilder ();
@@ -269,9 +269,9 @@ public class GuildShopController : MonoBehaviour {
 		// Add shards and scrolls/stones as an indent line if the shop level is sufficient for it
 		if (buyShop >= 3) {
 			int scroll = 10 * mul;
-			// Assumes the currency ids after stone are in shard order, so tab 3 uses stone, tab 4
+			// Assumes the currency ids after small are in shard order, so tab 3 uses small, tab 4
 			// the next id, and so on.
-			string scrollIcon = Currency.Format (Currency.Id.stone + (buyShop - 3));
+			string scrollIcon = Currency.Format (Currency.Id.small + (buyShop - 3));
 			string scrollName = TreasureManager.shardNames[buyShop-3].ToLower ();
 			
 			// Shows 5~15 common or 50~150 premium, matching the Range(scrolls/2, scrolls*3/2)
@@ -359,7 +359,7 @@ public class GuildShopController : MonoBehaviour {
 			// Generate a random rune of an appropriate level
 			item = GenerateRune ();
 			// Fail to buy a rune if there's no space
-			if (!PlayerManager.bags.AddItem (ItemBag.Id.RUNE, item)) {
+			if (!PlayerManager.bags.AddItem (PlayerBags.RUNE_BAG, item)) {
 				GameManager.ShowMessage ("Not Enough Space", "You do not have enough space in\nyour rune bag to buy this rune.");
 				return;
 			}
@@ -370,15 +370,15 @@ public class GuildShopController : MonoBehaviour {
 			for (int iter = 0; iter < 2; iter++) {
 				// The results of these AddItem calls are not checked; the free-space check before
 				// confirmation is what covers the bundle.
-				PlayerManager.bags.AddItem (ItemBag.Id.EQUIPMENT, PlayerManager.numBags, GenerateItem ());
+				PlayerManager.bags.AddItem (1, PlayerManager.numBags, GenerateItem ());
 			}
 			// Premium bundles give more tomes
 			int tomes = buyPrem ? UnityEngine.Random.Range (2, 6) : UnityEngine.Random.Range (1, 4);
-			ItemType.Id tome = (ItemType.Id)(buyPrem ? ItemType.Id.GuildTomeMax : ItemType.Id.GuildTomeNormal);
+			ItemType.Id tome = (ItemType.Id)(buyPrem ? ItemType.Id.XpTome2 : ItemType.Id.XpTome);
 			for (int iter = 0; iter < tomes; iter++) {
 				Item tomeItem = new Item (tome, buyShop, 0, 0, 0);
 				tomeItem.stars = 0;
-				PlayerManager.bags.AddItem (ItemBag.Id.EQUIPMENT, PlayerManager.numBags, tomeItem);
+				PlayerManager.bags.AddItem (1, PlayerManager.numBags, tomeItem);
 			}
 			
 			// Premium bundles have ten times the value of normal ones
@@ -412,7 +412,7 @@ public class GuildShopController : MonoBehaviour {
 			// Generate a random item of the desired kind
 			item = GenerateItem ();
 			// Fail to buy the item if there's no space
-			if (!PlayerManager.bags.AddItem (ItemBag.Id.EQUIPMENT, PlayerManager.numBags, item)) {
+			if (!PlayerManager.bags.AddItem (1, PlayerManager.numBags, item)) {
 				GameManager.ShowMessage ("Not Enough Space", "You do not have enough space in\nyour equipment bags to buy this item.");
 				return;
 			}
@@ -578,9 +578,9 @@ public class GuildShopController : MonoBehaviour {
 	private Item GenerateRune () {
 		// Guild shop only sells preferred tier runes at random number of pluses based on the shop index
 		int prefIdx = RuneManager.PrefTier ();
-		// Every six preferred tiers move on to the next rune id: tiers 1-6 use Rune1, tiers 7-12
+		// Every six preferred tiers move on to the next rune id: tiers 1-6 use AtkRune, tiers 7-12
 		// the next.
-		ItemType.Id id = ItemType.Id.Rune1 + (prefIdx - 1) / 6;
+		ItemType.Id id = ItemType.Id.AtkRune + (prefIdx - 1) / 6;
 		
 		// Determine random stars (same method as regular items)
 		int which = GenerateStars ();

@@ -138,12 +138,12 @@ public class HudController : MonoBehaviour {
       equipImage.color = Color.white;
       yield return flashWait;
 
-      if(PlayerManager.bags.BagsFull(Item.Equip, PlayerManager.numBags) ||
-         PlayerManager.bags.BagsFull(Item.Pot, 6)) {
+      if(PlayerManager.bags.BagsFull(1, PlayerManager.numBags) ||
+         PlayerManager.bags.BagsFull(PlayerBags.RUNE_BAG, 6)) {
         equipImage.color = new Color(1,0.4f,0.4f);
         // The tutorial hint is shown only once, then marked done.
         if(!TutorialSystem.IsDone(TutorialSystem.ID.InvFull)) {
-          TutorialTextBox ttb = GameManager.ts.Show(
+          TutorialSystem ttb = GameManager.ts.Show(
             TutorialTextBox.Position.Low,
             "The equipment icon will flash\n"+
             "when equipment bags are full.", true);

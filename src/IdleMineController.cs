@@ -47,7 +47,7 @@ public class IdleMineController : MonoBehaviour
   public static ObscuredInt wood = 0;
   public static int hunger = 0;
   public static int[] levels = new int[(int)Upgradables.LAST];
-  public static int[] research = new int[(int)MineZoneController.RockType.NumTypes];
+  public static int[] research = new int[(int)MineZoneController.RockType.LAST];
   public static int[] collected = new int[research.Length]; // amounts to collect
   public static int[] microCol = new int[research.Length]; // in millionths
 
@@ -331,7 +331,7 @@ public class IdleMineController : MonoBehaviour
   {
     int sum = 0;
     int num = 0;
-    for (int i = 0; i < (int)MineZoneController.RockType.NumTypes; i++)
+    for (int i = 0; i < (int)MineZoneController.RockType.LAST; i++)
     {
       sum += research[i];
       num++;

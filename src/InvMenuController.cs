@@ -300,6 +300,7 @@ public class InvMenuController : MonoBehaviour
         if (GameManager.confirmations[(int)GameManager.ConfirmOption.TrashItem])
         {
             MessageBoxController ask = GameManager.ShowMessage("Trash Item", "Do you wish to trash the\n" + item.GetFullName() + " ?");
+            ask.SetMsgObj(gameObject);
             ask.AddButton("Yes", "TrashItem");
             ask.SetClose("No", null);
             ask.SetAskOption(GameManager.ConfirmOption.TrashItem);

@@ -23,7 +23,7 @@ public class ItemInfoBox : MonoBehaviour {
 
   /// <summary>
   /// Indexed by ImproveShards.shardIdx and kept in the same order as the shard item ids that follow
-  /// GreenShard. That means four entries, indexes 0 to 3.
+  /// SmallShard. That means four entries, indexes 0 to 3.
   /// </summary>
   private static Color[] shardTextColors = {
     new Color(0.4f, 1f, 0.4f), new Color(0.4f, 0.8f, 1f),
@@ -170,7 +170,7 @@ public class ItemInfoBox : MonoBehaviour {
       case Mode.ImproveStar:
         price = item.GetPrice(priceFactor, Item.PriceType.ImproveStar);
         float improveDiscount = AbilityInfo.CalcBuff(item.IsRune() ?
-            AbilityInfo.Buff.LessRuneImproveCost : AbilityInfo.Buff.LessItemImproveCost);
+            AbilityInfo.Buff.LessUpgradeDust : AbilityInfo.Buff.LessUpgradeCoins);
         // The improve discount is applied on top of the price factor. For example, a price of 1000
         // with a 0.2 discount comes to 800.
         price = (long)Mathf.Round(price * (1f - improveDiscount));
@@ -182,9 +182,9 @@ public class ItemInfoBox : MonoBehaviour {
           shardText.transform.parent.gameObject.SetActive(true);
           shardText.color = shardTextColors[shards.shardIdx];
           shardText.text = "+ " + shards.numShards;
-          // The shard item id is worked out as GreenShard plus an offset, so the shard ids must
+          // The shard item id is worked out as SmallShard plus an offset, so the shard ids must
           // stay consecutive.
-          Item shardItem = new Item(ItemType.Id.GreenShard + shards.shardIdx, 0, 0, 0, 0);
+          Item shardItem = new Item(ItemType.Id.SmallShard + shards.shardIdx, 0, 0, 0, 0);
           shardIcon.sprite = GameManager.im.GetIconInfo(shardItem).sprite;
           shardCoins.text = "Improve for  " + FormatNum.Format(price, false);
         } else {

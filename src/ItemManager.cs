@@ -39,18 +39,18 @@ public class ItemManager: MonoBehaviour
 	}
 
 	public ArmorSprites[] armors;
-	public WeaponSkin[] axes;
-	public WeaponSkin[] bows;
-	public WeaponSkin[] daggers;
-	public WeaponSkin[] maces;
-	public WeaponSkin[] polearms;
-	public WeaponSkin[] shields;
-	public WeaponSkin[] staffs;
-	public WeaponSkin[] swords;
-	public WeaponSkin[] axes2H;
-	public WeaponSkin[] maces2H;
-	public WeaponSkin[] swords2H;
-	public WeaponSkin[] wands;
+	public OrbSkin[] axes;
+	public OrbSkin[] bows;
+	public OrbSkin[] daggers;
+	public OrbSkin[] maces;
+	public OrbSkin[] polearms;
+	public OrbSkin[] shields;
+	public OrbSkin[] staffs;
+	public OrbSkin[] swords;
+	public OrbSkin[] axes2H;
+	public OrbSkin[] maces2H;
+	public OrbSkin[] swords2H;
+	public OrbSkin[] wands;
 	public OrbSkin[] orbs;
 	public ItemSprites[] items;
 	public Sprite[] runes;
@@ -259,7 +259,7 @@ public class ItemManager: MonoBehaviour
 		}
 	}
 
-	WeaponSkin[] GetWeaponSkins(ItemType.Id type)
+	OrbSkin[] GetWeaponSkins(ItemType.Id type)
 	{
 		switch (type)
 		{

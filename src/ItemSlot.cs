@@ -19,7 +19,7 @@ public class ItemSlot : MonoBehaviour, IDropHandler {
   /// A null item destroys the image. Otherwise a single image child is created when first needed
   /// and then reused.
   /// </summary>
-  public void SetItem(Item item, EquipLocn locn, bool canDrag) {
+  public void SetItem(Item item, EquipLocn locn = EquipLocn.NONE, bool canDrag = true) {
     if (item == null) {
       if (itemImage != null) {
         Destroy(itemImage.gameObject);

@@ -49,7 +49,7 @@ public class LabyrinthController : MonoBehaviour
     }
     // The stage is clamped to 1 to 12 to fit the rows of stageLevels.
     int stage = Mathf.Clamp(AchManager.DoneStages(), 1, 12);
-    int treaLevel = EnemyInfo.stageLevels[stage - 1, (int)EnemyInfo.StagePart.Treasure];
+    int treaLevel = EnemyInfo.stageLevels[stage - 1, (int)EnemyInfo.StageData.MaxLevel];
     Transform chests = map.Find("Chests");
     for (int i=0; i<chests.childCount; i++)
     {

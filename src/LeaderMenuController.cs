@@ -7,7 +7,7 @@ using Image = UnityEngine.UI.Image;
 
 public class LeaderMenuController : MonoBehaviour {
 
-  private static string[] leaderboardNames = {
+  public static string[] leaderboardNames = {
     "Nomad Level", "Rogue Level", "Mage Level", "Warrior Level",
     "Paladin Level", "Summoner Level", "Archer Level", "Warlock Level",
     "Hunter Level", "Knight Level", "Battlemage Level", "Darkknight Level",

@@ -163,10 +163,10 @@ public abstract class MapController : MonoBehaviour {
         }
 
         // For generic spawns
-        UnitStats.Build tags = (es.enemyState == EnemySpawn.EnemyState.Critter) ? UnitStats.Build.Critter : UnitStats.Build.NoAbilities;
-        if (es.spawnType == EnemySpawn.SpawnType.Continuous) {
+        UnitStats.Build tags = (es.enemyState == EnemySpawn.EnemyState.Critter) ? UnitStats.Build.Critter : UnitStats.Build.None;
+        if (es.spawnType == EnemySpawn.SpawnType.Once) {
           if (es.chosenEnemy != UnitType.None) {
-            EnemyManager.AddedEnemies(tags, es.chosenEnemy);
+            EnemyManager.AddedEnemies(tags, es.chosenEnemy, 1);
           }
           if (es.numCritters > 0) {
             EnemyManager.AddedEnemies(UnitStats.Build.Critter, UnitType.None, es.numCritters);
@@ -194,7 +194,7 @@ public abstract class MapController : MonoBehaviour {
         if (uc != null) {
           // worldStage is used as a 1-based row of stageLevels, so stage 0 would index out of
           // range.
-          int worldMod = EnemyInfo.stageLevels[worldStage - 1, (int)EnemyInfo.StageData.AvgLevel] + EnemyManager.DifficultyBoost();
+          int worldMod = (EnemyInfo.stageLevels[worldStage - 1, (int)EnemyInfo.StageData.MinLevel] + EnemyInfo.stageLevels[worldStage - 1, (int)EnemyInfo.StageData.MaxLevel]) / 2 + EnemyManager.DifficultyBoost();
 
           UnitType unitType = UnitType.EnemyObject;
           try {

@@ -108,7 +108,7 @@ public class MessageBoxController : MonoBehaviour {
         askCheck.sprite = (check ? checkOff : checkOn);
     }
 
-    public void SetClose(string label, string method) {
+    public void SetClose(string label, string method = null) {
         if(msgMethod1 == null) {
             // With no action button added, slot 1 is the only bottom button besides slot 0, so
             // close takes it and its handler goes in msgMethod2; after AddButton, close moves to

@@ -98,7 +98,7 @@ public class MineMenuController : MonoBehaviour {
     // Show Mining Workers
     int miners = MineZoneController.GetNumMiners();
     if (miners <= 0) {
-      var sp = upgradeSprites[(int)IdleMineController.Upgradables.TopPickaxe];
+      var sp = upgradeSprites[(int)IdleMineController.Upgradables.Pickaxe];
       AddReport(sp, "The mine has not been unblocked yet.");
     } else {
       // Simulate every consumption
@@ -119,7 +119,7 @@ public class MineMenuController : MonoBehaviour {
         }
       }
 
-      var sp = upgradeSprites[(int)IdleMineController.Upgradables.FoodStore];
+      var sp = upgradeSprites[(int)IdleMineController.Upgradables.FoodSilo];
       AddReport(sp, builder.ToString());
     }
 
@@ -249,7 +249,7 @@ public class MineMenuController : MonoBehaviour {
     } else {
       // Upgrades
       var upgd = (IdleMineController.Upgradables)id;
-      bool storage = upgd >= IdleMineController.Upgradables.CartSpace;
+      bool storage = upgd >= IdleMineController.Upgradables.MineCart;
       title.text = storage ? "Update Storage" : "Upgrade Tools";
       AddReport(null, "<color=#000066>Upgrading " + upgradeNames[id] + " will cost:</color>");
       int lvl = (int)IdleMineController.levels[id];                 // Current, not next (what we do not accept)
@@ -272,7 +272,7 @@ public class MineMenuController : MonoBehaviour {
   private bool ShowCost(int wood, int coins, int shards, UnitType shardType) {
     bool can = true;
     if (wood > 0) {
-      can &= ShowCostLine(upgradeSprites[(int)IdleMineController.Upgradables.WoodSpace], wood, (int)IdleMineController.wood, "wood");
+      can &= ShowCostLine(upgradeSprites[(int)IdleMineController.Upgradables.WoodStore], wood, (int)IdleMineController.wood, "wood");
     }
     if (coins < 0) {
       // Convert negative coins to Gems at sprite 1
@@ -283,9 +283,9 @@ public class MineMenuController : MonoBehaviour {
     }
     if (shards > 0) {
       int shInt = (int)shardType - (int)UnitType.MineShard1;
-      // Shard rock types follow ResearchShard in the same order as MineShard1..4, so one offset
+      // Shard rock types from Shard1 are in the same order as MineShard1..4, so one offset
       // serves both.
-      MineZoneController.RockType rt = (MineZoneController.RockType)((int)MineZoneController.RockType.ResearchShard + shInt);
+      MineZoneController.RockType rt = (MineZoneController.RockType)((int)MineZoneController.RockType.Shard1 + shInt);
       can &= ShowCostLine(resourceSprites[(int)rt], shards, (int)PlayerManager.shards[shInt], MineZoneController.rockYields[(int)rt]);
     }
     return can;
@@ -382,7 +382,7 @@ public class MineMenuController : MonoBehaviour {
         IdleMineController.levels[upgradeId] += 1;
 
         // Update quests
-        bool storage = upgradeId >= (int)IdleMineController.Upgradables.CartSpace;
+        bool storage = upgradeId >= (int)IdleMineController.Upgradables.MineCart;
         QuestManager.UpdateQuests(storage ? QuestManager.Type.UpgradeStorage : QuestManager.Type.UpgradeTools, 1);
 
         // Save state

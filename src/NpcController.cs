@@ -37,7 +37,7 @@ public class NpcController : MonoBehaviour {
 			tier = shieldTier;
 		}
 		ItemType.Id type = equipTypes[(int)locn - 1];
-		if (type != ItemType.Id.UNDEFINED) {
+		if (type != ItemType.Id.None) {
 			return new Item(type, tier, 0, 0, 0);
 		}
 		return null;

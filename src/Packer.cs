@@ -34,7 +34,7 @@ public class Packer{
 		using(MemoryStream memStream=new MemoryStream(rawBytes)){
 			using(CryptoStream reader=new CryptoStream(memStream,des.CreateDecryptor(),CryptoStreamMode.Read)){
 				byte[]hash=new byte[16];
-				if(reader.Read(hash,0,16)!=16){ return null; }
+				if(reader.ReadAtLeast(hash,16,false)!=16){ return null; }
 				List<byte>allBytes=new List<byte>();
 				int bytedata;
 				while((bytedata=reader.ReadByte())!=-1){ allBytes.Add((byte)bytedata); }

@@ -962,7 +962,7 @@ public class PlayerController : UnitController {
         }
 		
 		umaMaker.SetCarryItem( null );
-		PlayerManager.DestroyFollowers( UnitType.None );
+		PlayerManager.DestroyFollowers( UnitType.Unknown );
    		health = stats.maxHealth;
         if (healthBar != null) {
           	healthBar.SetFill( 1f );

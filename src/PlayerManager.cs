@@ -145,7 +145,7 @@ public class PlayerManager : MonoBehaviour
             }
         }
         // Migrate main bags runes to rune cabinet (in case a potential bug caused this).
-        for (int bag = 1; bag < numBags; bag++)
+        for (int bag = 1; bag <= numBags; bag++)
         {
             for (int jj = 0; jj < 30; jj++)
             {
@@ -453,8 +453,8 @@ public class PlayerManager : MonoBehaviour
         }
         else // costs coins
         {
-            // Buying multiplies by (1 + discount buff), while selling multiplies by (1 - buff).
-            float priceBuff = 1.0f + AbilityInfo.CalcBuff(AbilityInfo.Buff.ItemDiscount);
+            // Buying multiplies by (1 - discount buff), the price the shop shows.
+            float priceBuff = 1.0f - AbilityInfo.CalcBuff(AbilityInfo.Buff.ItemDiscount);
             long price = item.GetPrice(priceBuff, Item.PriceType.Buy);
             if (price > coins)
                 return false;

@@ -154,9 +154,9 @@ public class PurchaseManager : MonoBehaviour, IStoreListener
 
         foreach (PlayerGuild pg in PlayerGuild.allGuilds)
         {
-            if (pg.level > 0 && pg.info.tier >= 1)
+            if (pg.level > 0 && (int)pg.info.tier >= 1)
             {
-                spec = pg.info.tier + 1;  // Special packages are Tiers 2-5 for Guilds 2-5.
+                spec = (int)pg.info.tier + 1;  // Special packages are Tiers 2-5 for Guilds 2-5.
             }
         }
 

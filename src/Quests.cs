@@ -510,7 +510,7 @@ public class QuestManager
 		}
 	}
 	
-	public static void UpdateQuests(Type type, long gain)
+	public static void UpdateQuests(Type type, long gain = 1)
 	{
 		if (gain <= 0) {
 			return;

@@ -95,7 +95,7 @@ public class TowerReportController : MonoBehaviour {
 
 			// Add to collection
 			PlayerBags bags = PlayerManager.bags;
-			if (bags.AddItem(PlayerBags.Type.RuneBag, rune)) {
+			if (bags.AddItem(PlayerBags.RUNE_BAG, rune)) {
 				QuestManager.UpdateQuests(QuestManager.Type.CollectRunes, 1);
 			} else {
 				// The bag is full, so the rune is sold for dust at the discounted sell price and

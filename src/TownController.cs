@@ -309,7 +309,7 @@ public class TownController : MonoBehaviour
             else
             {
                 TutorialTextBox.Position pos = (ctrl.scene == "TownLibrary") ?
-                            TutorialTextBox.Position.Top : TutorialTextBox.Position.Middle;
+                            TutorialTextBox.Position.High : TutorialTextBox.Position.Middle;
                 GameManager.ts.Show(pos, "Click on " + sb + "\nto " + ctrl.reason + ".")
                     .AddArrow(box, false, ctrl.arrowDir);
             }

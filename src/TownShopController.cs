@@ -541,7 +541,7 @@ public class TownShopController : MonoBehaviour
         {
             InvTab tab = this.invTabs[t - 1];
             tab.gameObject.SetActive(true);
-            InvTab.State state = (t == PlayerManager.viewBag) ? InvTab.State.SelRed : InvTab.State.UnselGrey;
+            InvTab.State state = (t == PlayerManager.viewBag) ? InvTab.State.Active : InvTab.State.Passive;
             tab.SetTab(t, state);
         }
         if (!GameManager.SceneLocked("TowerSel"))
@@ -549,7 +549,7 @@ public class TownShopController : MonoBehaviour
             // rune tab
             InvTab tab = this.invTabs[RUNE_TAB - 1];
             tab.gameObject.SetActive(true);
-            InvTab.State state = (PlayerManager.viewBag == RUNE_TAB) ? InvTab.State.SelBlue : InvTab.State.UnselBlue;
+            InvTab.State state = (PlayerManager.viewBag == RUNE_TAB) ? InvTab.State.ActRune : InvTab.State.PassRune;
             tab.SetTab(RUNE_TAB, state);
         }
     }
@@ -619,7 +619,7 @@ public class TownShopController : MonoBehaviour
             // compare with off-hand if 2-hands item
             Item comparison2 = item.twoHanded && locn == EquipLocn.MAIN_HAND
                     ? PlayerManager.bags.EquippedItem(EquipLocn.OFF_HAND) : null;
-            ItemInfoBox.Mode mode = this.BuyWithGems(this.buyIdx) ? ItemInfoBox.Mode.BuyGem : ItemInfoBox.Mode.BuyCoin;
+            ItemInfoBox.Mode mode = this.BuyWithGems(this.buyIdx) ? ItemInfoBox.Mode.BuyGems : ItemInfoBox.Mode.BuyCoin;
             this.infoBox.ShowItem(item, EquipLocn.NONE, comparison, comparison2, "Buy", mode);
         }
 
@@ -681,7 +681,7 @@ public class TownShopController : MonoBehaviour
                 Item item = PlayerManager.bags.BagItem(this.sellBag, this.sellIdx);
                 float discount = 1f - AbilityInfo.CalcBuff(AbilityInfo.Buff.ItemDiscount);
                 long price = item.GetPrice(discount, Item.PriceType.Sell);
-                Currency.Id currency = item.IsRune() ? Currency.Id.shard : Currency.Id.coin;
+                Currency.Id currency = item.IsRune() ? Currency.Id.dust : Currency.Id.coin;
                 string colour = item.IsRune() ? "#003366" : null;
 
                 MessageBoxController mb = GameManager.ShowMessage("Sell Item", "Sell " + item.GetFullName(false)
@@ -746,6 +746,7 @@ public class TownShopController : MonoBehaviour
         Item[] bag = ShopManager.GetBag(this.shopNum + 1, this.buyGroup);
         Item item = bag[this.buyIdx - 1];
         bool withGems = this.BuyWithGems(this.buyIdx);
+        bag[this.buyIdx - 1] = null;
         if (PlayerManager.BuyItem(item, withGems, false))
         {
             this.UpdateBuyList(); // blank slot

@@ -87,9 +87,9 @@ public class TreasureController : MonoBehaviour {
   }
 
   void CreateItem() {
-    // Key chests roll hard loot and free ones easy, but campaign stages always use the current
+    // Key chests roll hard loot and free ones normal, but campaign stages always use the current
     // game difficulty.
-    GameManager.Difficulty chestDifficulty = needsKey ? GameManager.Difficulty.Hard : GameManager.Difficulty.Easy;
+    GameManager.Difficulty chestDifficulty = needsKey ? GameManager.Difficulty.Hard : GameManager.Difficulty.Normal;
     if (GameManager.IsCampaignStage()) chestDifficulty = GameManager.difficulty;
     Item item = TreasureManager.CreateTreasure(isRoyal, level, chestDifficulty);
     // These currency-like items go straight to the collected list without needing bag space.
@@ -108,7 +108,7 @@ public class TreasureController : MonoBehaviour {
       else {
         // When the bags are full the reward becomes a coin bag of the same tier instead of being
         // lost.
-        item = new Item(ItemType.Id.BagOfCoins, item.tier, 0, 0, 0);
+        item = new Item(ItemType.Id.BagOfCoins, item.tier, 0, level, 0);
         item.stars = 0;   // so that no star image is shown
         TreasureManager.collectedItems.Add(item);
       }

@@ -249,7 +249,7 @@ public class TutorialSystem : MonoBehaviour
 	/// Returns this so arrows can be chained on; they are created once the box appears, two frames
 	/// later.
 	/// </summary>
-	public TutorialSystem Show(TutorialTextBox.Position boxPos, string textStr, bool withOK)
+	public TutorialSystem Show(TutorialTextBox.Position boxPos, string textStr, bool withOK = false)
 	{
 		Hide();
 		StartCoroutine(ShowTextBox(boxPos, textStr, withOK));
@@ -257,7 +257,7 @@ public class TutorialSystem : MonoBehaviour
 		return this;
 	}
 
-	public TutorialSystem AddArrow(Transform arrowParent, bool foreground, float arrowAngle)
+	public TutorialSystem AddArrow(Transform arrowParent, bool foreground, float arrowAngle = 0f)
 	{
 		currArrows.Add(new Arrow(arrowParent, foreground, arrowAngle));
 

@@ -77,7 +77,7 @@ public class UnitStats
 			if(build!=UnitStats.Build.Critter){
 				if(attack.breath!=MissileManager.BreathType.None){ attack.triggerSound=SoundManager.Sound.None; }
 				else if(attack.missile!=MissileManager.MissileType.None){ attack.triggerSound=MissileManager.ShotSound(attack.missile); }
-				else{ attack.triggerSound=build==UnitStats.Build.Player?SoundManager.Sound.PlayerAttack:SoundManager.Sound.EnemyAttack; }
+				else{ attack.triggerSound=build==UnitStats.Build.Player?SoundManager.Sound.PlayerMelee:SoundManager.Sound.OtherMelee; }
 			}
 			attacks[n]=attack;
 		}

@@ -1,0 +1,68 @@
+// Stand-in for the Unity engine (UnityEngine): Camera (screen and world points map one to one) and Physics.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine {
+	public class Camera : Behaviour {
+		// The active camera tagged "MainCamera", else any active camera.
+		public static Camera main {
+			get {
+				Object[] all = FindObjectsOfType(typeof(Camera));
+				foreach (Object o in all) if (((Camera)o).CompareTag("MainCamera")) return (Camera)o;
+				return all.Length > 0 ? (Camera)all[0] : null;
+			}
+		}
+		public float orthographicSize { get; set; } = 5f;
+		public float farClipPlane { get; set; } = 1000f;
+		public Vector3 WorldToScreenPoint(Vector3 position) => position;
+		public Ray ScreenPointToRay(Vector3 position) => new Ray(position, transform.forward);
+	}
+
+	public struct Ray {
+		public Vector3 origin, direction;
+		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+	}
+
+	public struct RaycastHit {
+		public Collider collider { get; internal set; }
+		public Vector3 point { get; internal set; }
+		public float distance { get; internal set; }
+		public Transform transform => collider != null ? collider.transform : null;
+	}
+
+	public class Collider : Component {
+		public bool enabled { get; set; } = true;
+	}
+
+	public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+
+	public static class Physics {
+		// Hits the object that the host put under the pointer, if it has a Collider.
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction query) {
+			hitInfo = default;
+			GameObject g = EngineHost.pointerObject;
+			Collider c = g ? g.GetComponent<Collider>() : null;
+			if (c == null || !g.activeInHierarchy || !c.enabled) return false;
+			hitInfo = new RaycastHit { collider = c, point = g.transform.position, distance = Vector3.Distance(ray.origin, g.transform.position) };
+			return true;
+		}
+	}
+
+	public struct LayerMask {
+		static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
+		public int value;
+		// Layers named in the project settings get the next free number on first use.
+		public static int NameToLayer(string layerName) {
+			int i = names.IndexOf(layerName);
+			if (i < 0 && names.Count < 32) { names.Add(layerName); i = names.Count - 1; }
+			return i;
+		}
+		public static int GetMask(params string[] layerNames) {
+			int mask = 0;
+			foreach (string n in layerNames) { int i = NameToLayer(n); if (i >= 0) mask |= 1 << i; }
+			return mask;
+		}
+		public static implicit operator int(LayerMask m) => m.value;
+		public static implicit operator LayerMask(int v) => new LayerMask { value = v };
+	}
+}
