@@ -33,9 +33,10 @@ namespace UnityEngine.SceneManagement {
 		public static Scene GetActiveScene() => new Scene(activeData);
 		public static Scene GetSceneAt(int index) => new Scene(loaded[index]);
 
-		// The load happens at the end of the current (or next) frame, as in Unity.
+		// LoadScene happens at the end of the current (or next) frame, as in Unity; an async load takes
+		// about half a second of frames to reach 0.9.
 		public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-		public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);
+		public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode).progress = 0.9f;
 		public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) {
 			var op = new AsyncOperation();

@@ -89,10 +89,14 @@ namespace UnityEngine {
 		public static void Combine(GameObject staticBatchRoot) { }
 	}
 
+	// The Android device: each Java call answers a blank object, and the app was installed by the Play store.
 	public class AndroidJavaObject {
-		public AndroidJavaObject(string className, params object[] args) => throw new Exception("No Java runtime in this stand-in.");
-		public T Call<T>(string methodName, params object[] args) => default;
-		public T GetStatic<T>(string fieldName) => default;
+		public static string installerPackage = "com.android.vending";
+		public AndroidJavaObject(string className, params object[] args) { }
+		public T Call<T>(string methodName, params object[] args) => Answer<T>();
+		public T GetStatic<T>(string fieldName) => Answer<T>();
+		static T Answer<T>() => typeof(T) == typeof(string) ? (T)(object)installerPackage
+				: typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(null) : default;
 	}
 	public class AndroidJavaClass : AndroidJavaObject {
 		public AndroidJavaClass(string className) : base(className) { }

@@ -64,7 +64,8 @@ namespace UnityEngine {
 			foreach (var d in destroyQueue.ToArray())
 				if (d.due <= Time.time) { destroyQueue.Remove(d); DestroyNow(d.obj); }
 			foreach (var p in pendingLoads.ToArray()) {
-				if (!p.op.activation) { p.op.progress = 0.9f; continue; }
+				p.op.progress = Mathf.Min(0.9f, p.op.progress + 2f * Time.unscaledDeltaTime);
+				if (!p.op.activation || p.op.progress < 0.9f) continue;
 				pendingLoads.Remove(p);
 				LoadNow(p.name, p.mode, p.op);
 			}

@@ -109,7 +109,7 @@ namespace UnityEngine {
 					copy = (Component)Create(c.GetType());
 					copy.gameObject = dst;
 					dst.components.Add(copy);
-					if (copy is Behaviour nb) nb.enabledField = ((Behaviour)c).enabledField;
+					if (copy is Behaviour nb) { nb.enabledField = ((Behaviour)c).enabledField; EngineHost.behaviours.Add(nb); }
 				}
 				map[c] = copy;
 				pairs.Add((c, copy));

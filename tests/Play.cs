@@ -1,0 +1,27 @@
+using System;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Starts the game through the host with empty saves, as a new player would.
+public static class Play {
+	public static void Boot() {
+		string prefs = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("GAME_PREFS_DIR", prefs);
+		Host.Boot();
+	}
+
+	// Boots and opens slot 1 as a new game, which lands in the town.
+	public static void NewGameInTown() {
+		Boot();
+		Do("send LoadGameCanvas/loadBtns[0]/LoadGameBtn LoadGame");
+		Do("wait 1");
+	}
+
+	public static string Do(string line) {
+		string r = Host.Do(line);
+		Assert.False(r.StartsWith("no object") || r.StartsWith("failed") || r.StartsWith("unknown"), r);
+		return r;
+	}
+}
