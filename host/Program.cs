@@ -17,6 +17,7 @@ public static class Host {
 	// Starts a fresh run at the scene Startup (a test may boot again in the same process).
 	public static void Boot() {
 		EngineHost.Reset();
+		PlayFab.PlayFabClientAPI.ForgetAllCredentials();	// a new run has not signed in yet
 		EngineHost.SceneBuilder = Scenes.Build;
 		EngineHost.ResourceLoader = Scenes.Load;
 		SceneManager.LoadSceneAsync("Startup");
@@ -193,8 +194,14 @@ public static class Host {
 }
 
 public static class Program {
-	public static int Main() {
+	// An argument names a scene to open once the game has started, as the editor opens the
+	// developer scene ("Cheat") that no game scene loads.
+	public static int Main(string[] args) {
 		Host.Boot();
+		if (args.Length > 0) {
+			SceneManager.LoadScene(args[0]);
+			Host.Frames(Host.FramesPerAction);
+		}
 		string line;
 		while ((line = Console.ReadLine()) != null) {
 			string r = Host.Do(line);

@@ -28,7 +28,8 @@ public static class Scenes {
 			"LoadGameCanvas: Canvas sortingOrder=1 LoadGameController" },
 		// The town's buildings spread across the screen, between its scroll buttons.
 		["MainTown"] = Join(new[] { "Canvas: Canvas TownController", "Canvas/rightScroll: @" + Screen.width + ",0,0" }, SideBar,
-			Enumerable.Range(0, 10).Select(i => "Town/controlItems[" + i + "]: @" + (100 * i + 100) + ",0,30").ToArray()),
+			Enumerable.Range(0, 10).Select(i => "Town/controlItems[" + i + "]: @" + (100 * i + 100) + ",0,30").ToArray(),
+			Enumerable.Range(0, 10).SelectMany(i => new[] { "Town/controlItems[" + i + "]/Open", "Town/controlItems[" + i + "]/Closed" }).ToArray()),
 		["CampSel"] = Join(new[] { "Terrain: Terrain", "Canvas: Canvas CampSelController",
 			"Canvas/selectDifficulty/battleDifficulty[*4]: BattleDifficulty" }, SideBar),
 		["MapScene_1"] = MapScene(), ["MapScene_2"] = MapScene(), ["MapScene_3"] = MapScene(), ["MapScene_4"] = MapScene(),
@@ -36,30 +37,56 @@ public static class Scenes {
 		["TowerFloor"] = Join(Battle, new[] { "TowerMap: TowerMapController", "PaperBooth" },
 			Enumerable.Range(1, 7).SelectMany(n => Markers("Maps/Map" + n + "/")).ToArray()),
 		["IdleMine"] = Join(Battle, new[] { "IdleMine: IdleMineController", "MenuCanvas: Canvas MineMenuController",
-			"Map/Zones: MineZoneController", "Map/Blockages/Blockage*40: SwitchController", "Map/Rocks/Rock*100: SwitchController",
+			// the report panel: five fixed children (MineMenuController.ClearReport keeps them), then the rows
+			"MenuCanvas/report/title: Text", "MenuCanvas/report/reportTemplate: Text", "MenuCanvas/report/upgradeTemplate: RectTransform",
+			"MenuCanvas/report/actionButton/actionText: Text", "MenuCanvas/report/closeButton: Button",
+			"Map/EndPoint: EndSpawn spawnType=Player @0,1,-10", "Map/Zones: MineZoneController",
+			"Map/Blockages/Blockage*40: SwitchController tag=Enemy", "Map/Rocks/Rock*100: SwitchController tag=Enemy",
 			"Map/Rocks/Rock*100/Base: NavMeshObstacle Renderer",
-			"Map/WoodStore: SwitchController numVals=10", "Map/WoodStore/*10", "Map/FoodSilo: SwitchController numVals=10",
-			"Map/FoodSilo/*10", "Map/MineCarts/Cart*10: SwitchController", "Map/Trees/Tree1_*3: SwitchController",
-			"Map/Foods/Food1_*3: SwitchController", "Map/Fish/Fish1_*3: SwitchController", "Map/Animals/Animal1_*3: SwitchController" }),
-		["Labyrinth"] = Join(Battle, new[] { "Labyrinth: LabyrinthController", "Map/EndPoint: EndSpawn",
+			"Map/WoodStore: SwitchController numVals=10 tag=Enemy", "Map/WoodStore/*10", "Map/FoodSilo: SwitchController numVals=10 tag=Enemy",
+			"Map/FoodSilo/*10", "Map/MineCarts/Cart*10: SwitchController tag=Enemy", "Map/Trees/Tree1_*3: SwitchController tag=Enemy",
+			"Map/Trees/Tree3_*1: SwitchController tag=Enemy",
+			"Map/Foods/Food1_*3: SwitchController tag=Enemy", "Map/Fish/Fish1_*3: SwitchController tag=Enemy",
+			"Map/Animals/Animal1_*3: SwitchController tag=Enemy" }),
+		["Labyrinth"] = Join(Battle, new[] { "Labyrinth: LabyrinthController", "Map/EndPoint: EndSpawn spawnType=Player",
 			"Map/Walls/Blockages/Block*6: SwitchController", "Map/Chests/Chest*4: TreasureController", "Map/Enemies" }),
-		["RoyalDragons"] = Join(Battle, new[] { "RoyalDragons: RoyalDragonController", "Map" }),
-		["Blacksmith"] = Join(new[] { "Canvas: Canvas BlacksmithController", "Room/workStations[*3]/Station: Collider" }, Room),
+		["RoyalDragons"] = Join(Battle, new[] { "RoyalDragons: RoyalDragonController", "Map", "RoyalDragons/dragonSpawn: @0,0,20",
+			"RoyalDragons/Gates: @-8,0,8", "RoyalDragons/Gates/gates[*2]: SwitchController",
+			"RoyalDragons/Incubators: @8,0,0", "RoyalDragons/Incubators/incubators[*2]: SwitchController" }),
+		["Blacksmith"] = Join(new[] { "Canvas: Canvas BlacksmithController", "Room/workStations[*3]/Station: Collider",
+			"Canvas/smithMenu/equipSlotParent1", "Canvas/smithMenu/equipSlotParent2", "Canvas/smithMenu/invSlotParent",
+			"Canvas/smithMenu/invTabParent", "Canvas/smithMenu/runeMenu", "Canvas/shardMenu/shardBtns[*6]", "Canvas/shardMenu/exchanger",
+			"Canvas/shardMenu/exchanger/exchFrom", "Canvas/shardMenu/exchanger/exchTo" }, Room),
 		["GuildHall"] = Join(new[] { "Canvas: Canvas GuildHallController", "Canvas/buyMenu: GuildShopController",
 			"Canvas/buyMenu/buyShops/Tab*6", "Room/guilds[*14]/Guild: Collider", "Room/guildShop/Open", "Room/guildShop/Closed",
-			"Room/SHOP/Shop: Collider", "Room/PATHS/Path: Collider" }, Room),
+			"Room/SHOP/Shop: Collider", "Room/PATHS/Path: Collider" }, GuildPaths(), Room),
 		["TownShop"] = Join(new[] { "Canvas: Canvas TownShopController", "Room/counters[*5]/Counter: Collider",
-			"Room/counters[*5]/Open", "Room/counters[*5]/Closed" }, Room),
+			"Room/counters[*5]/Open", "Room/counters[*5]/Closed", "Canvas/buyMenu/buyInstr", "Canvas/buyMenu/freeText",
+			"Canvas/buyMenu/buyTOC/Entry*7", "Canvas/buyMenu/buyRibbons[*7]", "Canvas/buyMenu/buyLists[*2]",
+			"Canvas/sellMenu/invSlotParent", "Canvas/sellMenu/invTabParent" }, Room),
 		["TrophyRoom"] = Join(new[] { "Canvas: Canvas TrophyRoomController",
 			"Room/trophies[*" + Enum.GetValues(typeof(AchManager.TrophyType)).Length + "]: SwitchController" }, Room),
 		["TownLibrary"] = Join(new[] { "Canvas: Canvas LibraryController", "Room/bookStands[*4]/Stand: Collider" }, Room),
-		["Cheat"] = Join(new[] { "Terrain: Terrain", "Booth", "Cheat Canvas: Canvas CheatMenuController",
+		["Cheat"] = Join(new[] { "Terrain: Terrain", "Booth", "Booth/photoMenu: PhotoShot mode=Player", "Pigs/pigPrefab: EnemyController",
+			"Cheat Canvas: Canvas CheatMenuController",
 			"Cheat Canvas/colorMenu: CheatColorController", "Cheat Canvas/damageMenu: CheatDamageController",
 			"Cheat Canvas/fightMenu: CheatFightController", "cameraRig: CameraRig",
 			"cameraRig/MainRig/Main Camera: Camera AudioListener", "cameraRig/MiniRig/miniCamera: Camera" }),
 	};
 
 	static string[] Join(params string[][] parts) => parts.SelectMany(p => p).ToArray();
+
+	// The guild hall's camera paths between its zones (x >= 10: right side, y >= 3: upper floor), in
+	// GuildHallController.zoneInfo's numbering: 1, 2 across the ground floor, 3, 4 up and down, 5, 6
+	// across the upper floor (the last node only sets the facing); the clickable path walks path 1.
+	// Guilds 8 to 14 stand on the upper floor.
+	static string[] GuildPaths() {
+		string[] nodes = { "10,0,0 20,0,0 20,0,5", "10,0,0 0,0,0 0,0,5", "0,2,0 0,4,0 0,4,5", "0,2,0 0,0,0 0,0,5",
+			"10,4,0 20,4,0 20,4,5", "10,4,0 0,4,0 0,4,5" };
+		return Enumerable.Range(0, 7).SelectMany(p => nodes[p % 6].Split(' ').Select((v, n) =>
+			(p < 6 ? "Room/paths[" + p + "]" : "Room/PATHS/Path") + "/Node" + n + ": @" + v))
+			.Concat(Enumerable.Range(7, 7).Select(i => "Room/guilds[" + i + "]: @0,4," + 10 * i)).ToArray();
+	}
 
 	// Maps/Map<n> for the map numbers GameManager.LoadCampaign picks (0..8 and 9+stage), each with
 	// the groups of Names.MapItems: two end points (start and boss) and a few spawn markers.
@@ -104,7 +131,7 @@ public static class Scenes {
 		["GuildHallController.paths"] = () => 6,
 		["GuildShopController.buyRibbons"] = () => 5,
 		["TrophyRoomController.trophies"] = () => Enum.GetValues(typeof(AchManager.TrophyType)).Length,
-		["LibraryController.beastButtons"] = () => 8,
+		["LibraryController.beastButtons"] = () => EnemyInfo.stageEnemies.Max(e => e.Length) + 1,	// a stage's beasts and its boss
 		["InvMenuController.suppliesText"] = () => 10,
 		["AbilityMenuController.listButtons"] = () => 3,
 		["PurchaseMenu.tabButtons"] = () => 3,
@@ -118,6 +145,7 @@ public static class Scenes {
 		["SideBarController.questTexts"] = () => 3, ["SideBarController.questButtons"] = () => 3,	// quest slots
 		["BlacksmithController.shardBtns"] = () => 6, ["BlacksmithController.workStations"] = () => 3,
 		["CampReportController.stars"] = () => 3, ["HudController.progressStars"] = () => 3,
+		["RoyalDragonController.gates"] = () => 2, ["RoyalDragonController.incubators"] = () => 2,
 	};
 	static int Tiers(ItemGrp.Id id) => ItemGrp.GetGrp(id).tierNames.Length;
 
@@ -142,14 +170,25 @@ public static class Scenes {
 	// Resources path or folder -> "name: Comp, name"; no name: the placeholder itself).
 	static readonly Dictionary<string, string> Shapes = new Dictionary<string, string> {
 		["StartupController.dragonPrefab"] = "Dragon: Renderer",
+		["SideBarController.equipPrefab"] = ": Canvas", ["SideBarController.abilityPrefab"] = ": Canvas",	// menus open as their own canvases
 		["CampSelController.labelPrefab"] = "Text: Text",
 		["CampSelController.cloudPrefab"] = "Text: Text", ["AbilityMenuController.listButtons"] = "Text: Text",
 		["HudController.autoHuntImage"] = "Text: Text", ["SideBarController.questButtons"] = "Text: Text",
 		["BlacksmithController.shardBtns"] = "Text: TextMeshProUGUI", ["PurchaseEntry.iconTemplate"] = "Text: Text",
-		["MineMenuController.reportTemplate"] = "Image: Image", ["PurchaseMenu.detailsTemplate"] = "Image: Image",
+		["LibraryController.sectionButtons"] = "Back: Image, Label: Text", ["LibraryController.beastButtons"] = "Back: Image, Label: Text, Icon: Image",
+		["MineMenuController.reportTemplate"] = "Image: Image", ["MineMenuController.upgradeTemplate"] = "Upgrade: MineUpgradeButton", ["PurchaseMenu.detailsTemplate"] = "Image: Image",
+		["PurchaseMenu.tabButtons"] = ": Image",
 		["GameManager.reportPrefabs[0]"] = ": CampReportController", ["GameManager.reportPrefabs[1]"] = ": ChestReportController",
 		["GameManager.reportPrefabs[2]"] = ": TowerReportController", ["GameManager.reportPrefabs[3]"] = ": CampReportController",
+		["ChestReportController.entry"] = "Icon: ItemImage, Text: Text",
 		["UnitObj"] = ": SwitchController, 0, 1", ["UnitObj/GraveSwitch"] = "Skelly, Hole", ["UnitObj/SlidePiece"] = "Picture: MeshFilter",
+	};
+
+	// Controls the code finds together under one parent (type.field -> panel name).
+	static readonly Dictionary<string, string> Panels = new Dictionary<string, string> {
+		["InvMenuController.suppliesText"] = "supplies", ["InvMenuController.xpMask"] = "playerInfo/playerInfo",
+		["InvMenuController.xpVal"] = "playerInfo/playerInfo", ["InvMenuController.playerText1"] = "playerInfo/playerInfo",
+		["InvMenuController.playerText2"] = "playerInfo/playerInfo",
 	};
 
 	// Components the code gets from a component's own object (by component type or a base type).
@@ -157,7 +196,12 @@ public static class Scenes {
 		["AbilityInfoBox"] = "CanvasGroup", ["ItemInfoBox"] = "CanvasGroup", ["ItemImage"] = "CanvasGroup",
 		["BattleLine"] = "Image", ["BattlePoint"] = "Image", ["MissileController"] = "AudioSource",
 		["UnitController"] = "NavMeshAgent AudioSource Animator", ["SwitchController"] = "Collider",
-		["RollingBallController"] = "NavMeshAgent", ["NpcController"] = "UMAMaker", ["MiniMapCamera"] = "Camera",
+		["RollingBallController"] = "NavMeshAgent", ["NpcController"] = "UMAMaker", ["PlayerController"] = "UMAMaker Collider", ["MiniMapCamera"] = "Camera",
+		["EnemyController"] = "Collider", ["ExitPortal"] = "Collider", ["TreasureController"] = "Collider",
+	};
+	// Tags the code checks on a component's object (clicks on enemies, triggers by the player).
+	static readonly Dictionary<string, string> Tags = new Dictionary<string, string> {
+		["PlayerController"] = "Player", ["EnemyController"] = "Enemy", ["SwitchController"] = "Enemy",
 	};
 
 	// Engine data a scene's component holds.
@@ -170,6 +214,9 @@ public static class Scenes {
 	// type.field[i]; ^: its parent).
 	static readonly Dictionary<string, string> Texts = new Dictionary<string, string> {
 		["LoadGameBtn.title"] = "New Game", ["MessageBoxController.btnText[1]"] = "OK",
+		// A book of the library (the books' own texts are not in src/): sections "+<depth> <title>".
+		["LibraryController.books"] = "+0 Library\nBooks of the town.\n+1 Guilds\nThe guilds.\n+2 Nomads\n%GUILD Nomad\n" +
+			"+1 Your Stats\n%STATS\nATTRIBS)Attributes: %X%\nHealth)Health: %X%\n+1 Beasts\nThe beasts.\n+2 Stage 1\n%BEASTS Plain 1\n+2 Stage 2\n%BEASTS Plain 2",
 	};
 	static readonly HashSet<string> Inactive = new HashSet<string> {
 		"MessageBoxController.btnText[0]^", "MessageBoxController.btnText[2]^", "MessageBoxController.askCheck^",
@@ -177,11 +224,13 @@ public static class Scenes {
 		// panels the code opens
 		"BlacksmithController.shardMenu", "BlacksmithController.smithMenu", "GuildHallController.buyMenu",
 		"GuildHallController.guildMenu", "GuildHallController.summaryMenu", "HudController.targetView",
-		"LeaderMenuController.editNameBox", "LeaderMenuController.reportPlayerBox", "LibraryController.bookMenu",
-		"SideBarController.questMenu", "TowerSelController.floorMenu", "TownShopController.buyMenu",
-		"TownShopController.sellMenu", "TownShopController.shopOption", "TrophyRoomController.trophyMenu",
+		"LeaderMenuController.editNameBox", "LeaderMenuController.reportPlayerBox",
+		"LeaderMenuController.playerNameText", "PurchaseMenu.detailsReport", "PurchaseMenu.connectFail", "LibraryController.bookMenu",
+		"SideBarController.questMenu", "InvMenuController.suppliesText^", "TowerSelController.floorMenu", "TownShopController.buyMenu",
+		"TownShopController.sellMenu", "TownShopController.shopOption", "BlacksmithController.runeMenu", "BlacksmithController.exchanger", "TrophyRoomController.trophyMenu",
 		"CheatMenuController.colorMenu", "CheatMenuController.damageMenu", "CheatMenuController.fightMenu",
 		"CheatMenuController.weaponMenu", "CheatMenuController.photoMenu", "CampSelController.selectDifficulty",
+		"MineMenuController.report", "MineMenuController.upgradeTemplate", "CheatFightController.pigPrefab",
 	};
 
 	const int MaxDepth = 4;
@@ -229,7 +278,7 @@ public static class Scenes {
 							FieldInfo f = last.GetType().GetField(kv[0]);
 							PropertyInfo p = last.GetType().GetProperty(kv[0]);
 							Type vt = f?.FieldType ?? p.PropertyType;
-							object v = System.Convert.ChangeType(kv[1], vt, System.Globalization.CultureInfo.InvariantCulture);
+							object v = vt.IsEnum ? Enum.Parse(vt, kv[1]) : System.Convert.ChangeType(kv[1], vt, System.Globalization.CultureInfo.InvariantCulture);
 							if (f != null) f.SetValue(last, v); else p.SetValue(last, v);
 						} else if (TypeOf(t, false) is Type type) last = Add(go, type);
 						else Debug.LogWarning("Host: no component " + t + " for " + line);
@@ -293,6 +342,7 @@ public static class Scenes {
 		Component c = Comp(go, type);
 		if (c == null && Setups.TryGetValue(type.Name, out Action<Component> setup)) setup(c = go.AddComponent(type));
 		c = c ?? go.AddComponent(type);
+		if (Tags.TryGetValue(type.Name, out string tag)) go.tag = tag;
 		for (Type b = type; b != null; b = b.BaseType)
 			if (Companions.TryGetValue(b.Name, out string with))
 				foreach (string w in with.Split(' ')) if (TypeOf(w, false) is Type wt) Add(go, wt);
@@ -326,7 +376,8 @@ public static class Scenes {
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 				string key = t.Name + "." + f.Name;
 				if (!Serialized(f) || Runtime.Contains(key)) continue;
-				bool prefab = Prefabs.Contains(key) || f.Name.ToLower().Contains("prefab");
+				// a template the scene table made (a scene object the code clones) is no prefab
+				bool prefab = (Prefabs.Contains(key) || f.Name.ToLower().Contains("prefab")) && !tableMade.Any(g => g.name == f.Name);
 				Type ft = f.FieldType;
 				object v = f.GetValue(obj);
 				if (ft == typeof(string) && v == null) f.SetValue(obj, "");
@@ -370,6 +421,7 @@ public static class Scenes {
 			try { asset = (UnityEngine.Object)Activator.CreateInstance(Concrete(t), true); }
 			catch (MissingMethodException) { asset = (UnityEngine.Object)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t); }
 			asset.name = name;
+			if (asset is TextAsset ta && Texts.TryGetValue(key, out string book)) ta.text = book;
 			if (depth < MaxDepth) Fill(asset, null, depth + 1);
 			return asset;
 		}
@@ -380,8 +432,10 @@ public static class Scenes {
 		} else {
 			// A control sits under its own parent named after the field, as the code often toggles
 			// a control's parent; an object the table made for the field is used as it is.
-			go = Made(owner, name) ?? tableMade.FirstOrDefault(g => g.name == name) ?? Child(owner, name);
-			if (t == typeof(GameObject) ? !tableMade.Contains(go) : !typeof(Transform).IsAssignableFrom(t) && Comp(go, Concrete(t)) == null)
+			// Controls listed in Panels sit together in one shared panel instead.
+			bool inPanel = Panels.TryGetValue(key, out string panel);
+			go = inPanel ? Child(Child(owner, panel), name) : Made(owner, name) ?? tableMade.FirstOrDefault(g => g.name == name) ?? Child(owner, name);
+			if (!inPanel && (t == typeof(GameObject) ? !tableMade.Contains(go) : !typeof(Transform).IsAssignableFrom(t) && Comp(go, Concrete(t)) == null))
 				go = Child(go, t == typeof(GameObject) ? name : t.Name);
 		}
 		if (typeof(RectTransform).IsAssignableFrom(t)) go.AddComponent<RectTransform>();

@@ -627,7 +627,7 @@ public class PlayerController : UnitController {
                         if (Puzzle.curr != null) {
                             Puzzle.curr.PuzzleUpdate( hitUnit, carryUnit );
                         }
-                    } else {
+                    } else if (IdleMineController.inst == null || IdleMineController.inst.CheckCarry(hitUnit)) {
 						SetTarget(hitUnit);
                     }
 					if (mode == Mode.MOTION) {

@@ -111,7 +111,10 @@ public class RoyalDragonController : MonoBehaviour {
 			GameManager.ShowMessage("Royal Dragons", "The next royal dragon comes\nonce the egg has hatched.");
 			return;
 		}
-		gate.Value = 1;
+		// The player drops its target before calling, so the gate passed in is null.
+		foreach (SwitchController sc in gates) {
+			sc.Value = 1;
+		}
 		reportState = ReportState.Fighting;
 		QuestManager.UpdateQuests(QuestManager.Type.RoyalDragons, 1);
 		GameManager.sm.SelectMusic(SoundManager.Music.RoyalFight);

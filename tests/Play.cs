@@ -9,8 +9,17 @@ public static class Play {
 	public static void Boot() {
 		string prefs = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("GAME_PREFS_DIR", prefs);
+		// a fresh run, as in a new process: no scene load left in progress by a stopped test, and
+		// the advert SDK holds no handlers of the last run's AdManager
+		Fresh(typeof(GameManager), "loadingScene", false);
+		Fresh(typeof(AdManager), "adMobRewardHandlersSet", false);
+		Fresh(typeof(GoogleMobileAds.Api.RewardBasedVideoAd), "instance", Activator.CreateInstance(typeof(GoogleMobileAds.Api.RewardBasedVideoAd), true));
+		UnityEngine.Random.InitState(1);	// repeatable runs
 		Host.Boot();
 	}
+
+	static void Fresh(Type type, string field, object value) =>
+		type.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, value);
 
 	// Boots and opens slot 1 as a new game, which lands in the town.
 	public static void NewGameInTown() {

@@ -36,10 +36,11 @@ namespace UnityEngine {
 
 	public class AudioSource : Behaviour {
 		public AudioClip clip { get; set; }
-		public void Play() { }
-		public void PlayDelayed(float delay) { }
-		public void PlayOneShot(AudioClip clip) { }
-		public void Stop() { }
+		public bool isPlaying { get; private set; }	// no clip ever ends: set by the plays, cleared by Stop
+		public void Play() { isPlaying = true; }
+		public void PlayDelayed(float delay) { isPlaying = true; }
+		public void PlayOneShot(AudioClip clip) { isPlaying = true; }
+		public void Stop() { isPlaying = false; }
 	}
 	public class AudioClip : Object {
 		public float length { get; set; }

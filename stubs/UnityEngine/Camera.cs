@@ -46,6 +46,33 @@ namespace UnityEngine {
 			hitInfo = new RaycastHit { collider = c, point = g.transform.position, distance = Vector3.Distance(ray.origin, g.transform.position) };
 			return true;
 		}
+
+		// Triggers (no shapes are simulated): a behaviour with OnTriggerEnter(Collider) on an object with a
+		// Collider gets it once each time another object's Collider comes within TriggerRange of it.
+		public const float TriggerRange = 1f;
+		static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+		internal static void Triggers() {
+			var receivers = EngineHost.behaviours.FindAll(b => b is MonoBehaviour && b.enableCalled && !b.destroyed &&
+				b.GetType().GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null);
+			if (receivers.Count == 0) { touching.Clear(); return; }
+			var cols = new List<Collider>();
+			foreach (GameObject g in EngineHost.objects) {
+				Collider c = g.activeInHierarchy ? g.GetComponent<Collider>() : null;
+				if (c != null && c.enabled) cols.Add(c);
+			}
+			var now = new HashSet<(Collider, Collider)>();
+			foreach (Behaviour b in receivers) {
+				Collider own = b.GetComponent<Collider>();
+				if (own == null || !own.enabled) continue;
+				foreach (Collider other in cols)
+					if (other.gameObject != own.gameObject && Vector3.Distance(own.transform.position, other.transform.position) <= TriggerRange) {
+						now.Add((own, other));
+						if (!touching.Contains((own, other)) && !b.destroyed) Messages.Invoke(b, "OnTriggerEnter", other, true, out _);
+					}
+			}
+			touching.Clear();
+			touching.UnionWith(now);
+		}
 	}
 
 	public struct LayerMask {

@@ -50,6 +50,7 @@ namespace UnityEngine {
 				Time.inFixed = true;
 				CallAll("FixedUpdate");
 				Time.inFixed = false;
+				Physics.Triggers();
 			}
 			CallAll("Update");
 			foreach (Coroutine c in coroutines.ToArray()) if (!c.done && c.Ready()) c.Advance();

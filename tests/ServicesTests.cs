@@ -1,0 +1,264 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using PlayFab;
+using PlayFab.ClientModels;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// Saves, cloud sync, purchases, leaderboards and adverts.
+public class ServicesTests {
+	// What the server stand-in holds for the signed-in player.
+	static Dictionary<string, string> ServerData() {
+		var data = new Dictionary<string, string>();
+		PlayFabClientAPI.GetUserData(new GetUserDataRequest(), r => { foreach (var kv in r.Data) data[kv.Key] = kv.Value.Value; }, null);
+		Play.Do("wait 0.2");
+		return data;
+	}
+
+	static object Field(Type t, string name, object set = null) {
+		FieldInfo f = t.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+		if (set != null) f.SetValue(null, set);
+		return f.GetValue(null);
+	}
+
+	[Fact]
+	public void SaveNowPacksTenSectionsAndLoadReadsThemBack() {
+		Play.NewGameInTown();
+		PlayerManager.coins = 1234; PlayerManager.gems = 56; PlayerGuild.guildPoints = 789; AchManager.bestCampWave = 4;
+		GameManager.SaveNow();
+		string[] saved = GameManager.packer.Unpack(PlayerPrefs.GetString(GameManager.storeDataKey)).Split('\n');
+		Assert.Equal(10, saved.Length);
+
+		// A new run from the same prefs folder loads slot 1 with the same state.
+		Host.Boot();
+		Play.Do("send LoadGameCanvas/loadBtns[0]/LoadGameBtn LoadGame");
+		Play.Do("wait 1");
+		Assert.Equal(1234L, (long)PlayerManager.coins);
+		Assert.Equal(789L, (long)PlayerGuild.guildPoints);
+		Assert.Equal(4, (int)AchManager.bestCampWave);
+		Assert.Contains("Canvas/gemsText/Text: 56", Host.Show());
+		GameManager.SaveNow();
+		string[] again = GameManager.packer.Unpack(PlayerPrefs.GetString(GameManager.storeDataKey)).Split('\n');
+		Assert.Equal(saved[1..], again[1..]);
+
+		// A save that fails to unpack leaves the reset state.
+		PlayerPrefs.SetString(GameManager.storeDataKey, "not a packed save, but long enough");
+		GameManager.Load();
+		Assert.Equal(0L, (long)PlayerManager.coins);
+	}
+
+	[Fact]
+	public void AutoSaverWritesAtTheEarliestDeadline() {
+		Play.NewGameInTown();
+		PlayerManager.coins = 42;
+		GameManager.SaveSoon(2f);
+		GameManager.SaveSoon(30f);
+		Assert.False(PlayerPrefs.HasKey(GameManager.storeDataKey));
+		Play.Do("wait 3.5");
+		Assert.True(PlayerPrefs.HasKey(GameManager.storeDataKey));
+		Assert.Equal(0f, GameManager.autoSaveTime);
+		Assert.Contains("42", GameManager.packer.Unpack(PlayerPrefs.GetString(GameManager.storeDataKey)).Split('\n')[2]);
+	}
+
+	[Fact]
+	public void OptionsAreKeptAcrossRuns() {
+		float sound = SoundManager.soundVolume, music = SoundManager.musicVolume;
+		int zoom = CameraRig.MiniCamSize;
+		Play.Boot();
+		GameManager.confirmations[(int)GameManager.ConfirmOption.SellItem] = false;
+		SoundManager.soundVolume = 0.25f; SoundManager.musicVolume = 0.5f; CameraRig.MiniCamSize = 30;
+		GameManager.SaveOptions();
+		GameManager.confirmations[(int)GameManager.ConfirmOption.SellItem] = true;
+		SoundManager.soundVolume = 1f; SoundManager.musicVolume = 1f; CameraRig.MiniCamSize = 10;
+		Host.Boot();
+		Assert.False(GameManager.confirmations[(int)GameManager.ConfirmOption.SellItem]);
+		Assert.True(GameManager.confirmations[(int)GameManager.ConfirmOption.BuyItem]);
+		Assert.Equal(0.25f, SoundManager.soundVolume);
+		Assert.Equal(0.5f, SoundManager.musicVolume);
+		Assert.Equal(30, CameraRig.MiniCamSize);
+		SoundManager.soundVolume = sound; SoundManager.musicVolume = music; CameraRig.MiniCamSize = zoom;
+	}
+
+	[Fact]
+	public void LoadScreenConnectsSavesAndDeletesInTheCloud() {
+		Play.Boot();
+		Assert.True(PlayFabClientAPI.IsClientLoggedIn());
+		string id = CloudManager.GetPlayFabId();
+		Assert.NotNull(id);
+		Assert.False(Host.Find("LoadGameCanvas/syncIcon").activeSelf);
+		Assert.True(Host.Find("LoadGameCanvas/trashIcon").activeSelf);
+
+		// Facebook never logs in: the device account is kept and synced again.
+		Play.Do("send LoadGameCanvas ToggleFacebook");
+		Play.Do("wait 1");
+		Assert.False(CloudManager.UsingFacebook());
+		Assert.Equal(id, CloudManager.GetPlayFabId());
+		Assert.False(Host.Find("LoadGameCanvas/syncIcon").activeSelf);
+		Assert.Contains("LoadGameCanvas/facebookText/Text: Save your progress", Host.Show());
+
+		Play.Do("send LoadGameCanvas/loadBtns[0]/LoadGameBtn LoadGame");
+		Play.Do("wait 1");
+		PlayerManager.coins = 321;
+		GameManager.SaveNow();
+		Dictionary<string, string> cloud = ServerData();
+		Assert.Equal(PlayerPrefs.GetString("L"), cloud["L"]);
+		Assert.Equal(GameManager.packer.Unpack(PlayerPrefs.GetString("S")).Replace("\n", "||"), cloud["S"]);
+
+		Play.Do("send Canvas ExitTown");
+		Play.Do("wait 2");
+		Play.Do("send LoadGameCanvas/loadBtns[0]/LoadGameBtn TrashGame");
+		cloud = ServerData();
+		Assert.False(cloud.ContainsKey("S") || cloud.ContainsKey("L"));
+	}
+
+	[Fact]
+	public void NewerCloudSaveReloadsTheTown() {
+		Play.NewGameInTown();
+		PlayerManager.coins = 777;
+		GameManager.SaveNow();
+		Dictionary<string, string> other = ServerData();
+		string[] label = other["L"].Split(',');
+		label[3] = (long.Parse(label[3]) + 100).ToString();
+		PlayerManager.coins = 5;
+		GameManager.SaveNow();
+		// Another device saved later under this account.
+		PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> {
+			{ "S", other["S"] }, { "L", string.Join(",", label) } } }, null, null);
+		Play.Do("wait 0.2");
+
+		PlayFabClientAPI.ForgetAllCredentials();
+		Assert.True(CloudManager.CloudConnect(false));
+		Play.Do("wait 0.5");
+		Assert.Equal(777L, (long)PlayerManager.coins);
+		Assert.Contains("Canvas/msgBoxPrefab(Clone)/titleText/Text: Progress Changed", Host.Show());
+		Play.Do("send Canvas/msgBoxPrefab(Clone) ButtonPressed 2");
+		Play.Do("wait 1");
+		Assert.Equal("MainTown", SceneManager.GetActiveScene().name);
+		Assert.Contains("Canvas/coinsText/Text: 777", Host.Show());
+	}
+
+	[Fact]
+	public void PurchaseMenuShowsCatalogueAndSpecialAndGrantsOnlyWhenPaid() {
+		Play.NewGameInTown();
+		TutorialSystem.SetDone(TutorialSystem.ID.OtherSideBar);
+		Play.Do("send Canvas/SideBar ShowMenu 3");
+		string menu = Host.Show();
+		Assert.Contains("desc/TextMeshProUGUI: <size=120%>Special Offer | for Beginners</size>", menu);
+		Assert.Contains("expire/Text: Expires in 3 days", menu);
+		Play.Do("send purchasePrefab(Clone) ButtonPressed 1");
+		menu = Host.Show();
+		Assert.Contains("entryPrefab(Clone)#4/price/Text: $0.01", menu);
+		Assert.DoesNotContain("Special Offer", menu);
+
+		// The store answers unpaid: nothing is granted.
+		Play.Do("send purchasePrefab(Clone)/listParent/entryPrefab(Clone)#0 BuyItem");
+		Assert.Equal(0L, (long)PlayerManager.gems);
+		Assert.DoesNotContain("Purchase Completed", Host.Show());
+
+		// A paid special offer grants its parts and ends the offer.
+		Play.Do("send purchasePrefab(Clone) ButtonPressed 3");
+		StandInStore.ApprovePurchase("10");
+		Play.Do("wait 0.2");
+		Assert.Equal(2500L, (long)PlayerManager.gems);
+		Assert.Equal(25000L, (long)PlayerGuild.guildPoints);
+		Assert.Equal(1000L, (long)PlayerManager.coins);
+		Assert.Contains("Purchase Completed", Host.Show());
+		Assert.Contains("purchasePrefab(Clone)/gemsText/Text: 2500", Host.Show());
+		Play.Do("send purchasePrefab(Clone) ButtonPressed 3");
+		Assert.DoesNotContain("Special Offer", Host.Show());
+	}
+
+	static LeaderMenuController Menu() => Host.Find("leaderPrefab(Clone)").GetComponent<LeaderMenuController>();
+
+	static void Rename(string name) {
+		Play.Do("send leaderPrefab(Clone) EditPlayerName");
+		Menu().editNameText.text = name;
+		Play.Do("send leaderPrefab(Clone) ApplyPlayerName");
+		Play.Do("wait 0.2");
+	}
+
+	[Fact]
+	public void LeaderboardsShowTopAndNearRenameAndReport() {
+		string rival = "Rival" + Guid.NewGuid().ToString("N").Substring(0, 8);
+		Play.NewGameInTown();
+		PlayerGuild.allGuilds[0].level = 999;
+		Play.Do("send Canvas/SideBar ShowMenu 4");
+		Play.Do("send leaderPrefab(Clone) ShowLeaderboard 0");
+		Rename(rival);
+
+		// Another player's device.
+		Play.NewGameInTown();
+		PlayerGuild.allGuilds[0].level = 998;
+		Play.Do("send Canvas/SideBar ShowMenu 4");
+		Play.Do("send leaderPrefab(Clone) ShowLeaderboard 0");
+		string board = Host.Show();
+		Assert.Contains("topList/entryPrefab(Clone)#0/nameText/Text: " + rival, board);
+		Assert.Contains("topList/entryPrefab(Clone)#0/scoreText/Text: 999", board);
+		Assert.Contains("topList/entryPrefab(Clone)#1/scoreText/Text: 998", board);
+		Assert.Contains("nearList/entryPrefab(Clone)#1/scoreText/Text: 998", board);
+
+		// Bad characters and a taken name are refused; a free name is kept and shown.
+		Rename("Bad/Name");
+		Assert.Contains("Bad Player Name", Host.Show());
+		Play.Do("send Canvas/msgBoxPrefab(Clone) ButtonPressed 2");
+		Rename(rival.ToLower());
+		Assert.True(Menu().editNameBox.activeSelf);
+		string mine = "Me" + rival.Substring(5);
+		Rename(mine);
+		Assert.False(Menu().editNameBox.activeSelf);
+		Play.Do("wait 0.2");
+		Assert.Contains("topList/entryPrefab(Clone)#1/nameText/Text: " + mine, Host.Show());
+		Play.Do("send leaderPrefab(Clone) CloseMenu");
+		Play.Do("send leaderPrefab(Clone) CloseMenu");
+		Play.Do("send Canvas/SideBar ShowMenu 4");
+		Play.Do("send leaderPrefab(Clone) ShowLeaderboard 0");
+		Assert.Contains("leaderPrefab(Clone)/playerNameText/Text: " + mine, Host.Show());
+
+		Play.Do("send leaderPrefab(Clone)/topList/entryPrefab(Clone)#0 ReportPlayer");
+		Assert.Contains("reportPlayerText/TMP_Text: Report player " + rival, Host.Show());
+		Play.Do("send leaderPrefab(Clone) SelectReportReason 1");
+		Play.Do("send leaderPrefab(Clone) SendPlayerReport");
+		Play.Do("wait 0.2");
+		var reports = (List<string[]>)Field(typeof(PlayFabClientAPI), "reports");
+		string[] last = reports[reports.Count - 1];
+		Assert.Equal(new[] { CloudManager.GetPlayFabId(), "inappropriate player name" }, new[] { last[0], last[2] });
+		Assert.NotEqual(last[0], last[1]);
+	}
+
+	[Fact]
+	public void RewardAdvertRefreshesTheShopThroughRewardAdResult() {
+		Play.NewGameInTown();
+		TutorialSystem.SetAllDone(true);
+		PlayerManager.gems = 10;
+		GameManager.LoadScene("TownShop");
+		Play.Do("wait 1");
+		Play.Do("click Room/counters[0]/Counter");
+		Play.Do("send Canvas RefreshShop");
+		Assert.Contains("btnText[1]/Text: Advert", Host.Show());
+		Play.Do("send Canvas/msgBoxPrefab(Clone) ButtonPressed 2");
+		Play.Do("wait 1");
+		Assert.Contains("Shop Refreshed", Host.Show());
+		Assert.Equal(10L, (long)PlayerManager.gems);
+	}
+
+	[Fact]
+	public void InterstitialIsShownOnTheNextSceneLoad() {
+		// Interstitials run off the Google store only.
+		Field(typeof(SocialAPI), "platform", SocialAPI.Platform.Amazon);
+		try {
+			Field(typeof(AdManager), "adMobIntersTime", -1f);
+			Play.NewGameInTown();
+			AdManager.PrepIntersAd();
+			Assert.True(((GoogleMobileAds.Api.InterstitialAd)Field(typeof(AdManager), "adMobInters")).IsLoaded());
+			Play.Do("send Canvas ExitTown");
+			Play.Do("wait 1");
+			Assert.Null(Field(typeof(AdManager), "adMobInters"));
+		} finally {
+			Field(typeof(SocialAPI), "platform", SocialAPI.Platform.Google);
+			typeof(AdManager).GetField("adMobIntersId", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		}
+	}
+}

@@ -1,0 +1,79 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The tower, the labyrinth with its chests, and the royal dragons, entered from the town.
+public class StageTests {
+	static T[] All<T>() => Host.Roots().SelectMany(r => r.GetComponentsInChildren<T>()).ToArray();
+
+	// A new game whose campaign is done up to the last stage, in the town.
+	static void Veteran() {
+		Play.NewGameInTown();
+		AchManager.bestCampStage = 12;
+		AchManager.bestCampWave = 1;
+	}
+
+	static string Scene => SceneManager.GetActiveScene().name;
+
+	// The player's animation clip reports the end of a motion (pick up, hit with the carried item).
+	static void Motion() {
+		PlayerManager.current.SendMessage("AnimMotion");
+		Play.Do("wait 0.2");
+	}
+
+	[Fact]
+	public void TowerLockedBeforeStageThreeAndFullRuneBagPaysDust() {
+		Play.NewGameInTown();
+		Play.Do("send Canvas TownButtonPressed 9");
+		Assert.Equal("MainTown", Scene);
+		Assert.Contains("after completing Barren Land", Host.Show());
+
+		Veteran();
+		for (int i = 0; i < PlayerBags.BAG_SIZE; i++) PlayerManager.bags.items[PlayerBags.RUNE_BAG, i] = new Item(ItemType.Id.AtkRune, 1, 1, 1, 0);
+		Play.Do("send Canvas TownButtonPressed 9");
+		Play.Do("wait 1");
+		Play.Do("click Canvas/stageButtons/stagePrefab(Clone)");
+		Play.Do("click Canvas/floorList/floorPrefab(Clone)");
+		Play.Do("wait 1");
+		long dust = PlayerManager.dust;
+		GameManager.mapNum = 8;
+		PlayerManager.current.TeleportFinish(PlayerManager.current.transform.position);
+		Play.Do("wait 1");
+		Assert.True(PlayerManager.dust > dust);
+		Assert.Equal(1, (int)AchManager.bestTowerFloor);
+		Play.Do("send Canvas/reportPrefabs[2](Clone) ButtonPressed");
+		Play.Do("wait 1");
+		Assert.Contains("rune dusts", Host.Show());
+	}
+
+	[Fact]
+	public void BigChestNeedsAKeyOrAnAdvert() {
+		Veteran();
+		Play.Do("send Canvas TownButtonPressed 7");
+		Play.Do("send Canvas/msgBoxPrefab(Clone) ButtonPressed 1");
+		Play.Do("wait 2");
+		foreach (TreasureController c in All<TreasureController>()) Object.Destroy(c.gameObject);
+		Play.Do("wait 0.1");
+		TreasureController big = TreasureManager.SpawnTreasure(new Vector3(20, 0, 20), Quaternion.identity, 50);
+		big.needsKey = true;
+		PlayerManager.keys = 0;
+		Play.Do("click _Treasure/" + big.name);
+		Play.Do("wait 30");
+		Assert.Contains("Need more keys to open big chests.", Host.Show());
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(0, TreasureManager.collectedChests);
+		Play.Do("send Canvas/msgBoxPrefab(Clone) ButtonPressed 3");
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(0, TreasureManager.collectedChests);
+
+		// With a key the chest opens and the key is spent.
+		PlayerManager.keys = 1;
+		PlayerManager.current.transform.position = new Vector3(30, 0, 30);
+		Play.Do("click _Treasure/" + big.name);
+		Play.Do("wait 10");
+		Assert.Equal(1, TreasureManager.collectedChests);
+		Assert.Equal(0, (int)PlayerManager.keys);
+	}
+
+}
