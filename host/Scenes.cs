@@ -34,8 +34,9 @@ public static class Scenes {
 			"Canvas/selectDifficulty/battleDifficulty[*4]: BattleDifficulty" }, SideBar),
 		["MapScene_1"] = MapScene(), ["MapScene_2"] = MapScene(), ["MapScene_3"] = MapScene(), ["MapScene_4"] = MapScene(),
 		["TowerSel"] = Join(new[] { "Canvas: Canvas TowerSelController" }, SideBar),
+		// The seven platforms apart, so that the player warps to the next one's start.
 		["TowerFloor"] = Join(Battle, new[] { "TowerMap: TowerMapController", "PaperBooth" },
-			Enumerable.Range(1, 7).SelectMany(n => Markers("Maps/Map" + n + "/")).ToArray()),
+			Enumerable.Range(1, 7).SelectMany(n => Markers("Maps/Map" + n + "/").Prepend("Maps/Map" + n + ": @" + 100 * n + ",0,0")).ToArray()),
 		["IdleMine"] = Join(Battle, new[] { "IdleMine: IdleMineController", "MenuCanvas: Canvas MineMenuController",
 			// the report panel: five fixed children (MineMenuController.ClearReport keeps them), then the rows
 			"MenuCanvas/report/title: Text", "MenuCanvas/report/reportTemplate: Text", "MenuCanvas/report/upgradeTemplate: RectTransform",
@@ -89,11 +90,13 @@ public static class Scenes {
 	}
 
 	// Maps/Map<n> for the map numbers GameManager.LoadCampaign picks (0..8 and 9+stage), each with
-	// the groups of Names.MapItems: two end points (start and boss) and a few spawn markers.
+	// the groups of Names.MapItems: two end points (start and boss), a few spawn markers and the
+	// scenery markers. The ground lies above the 2.5 m water line of the plains (lava, targeted spells).
 	static string[] MapScene() {
-		var list = new List<string>(Battle) { "CampMap: CampMapController" };
+		var list = new List<string>(Battle) { "CampMap: CampMapController", "Maps: @0,3.5,0" };
 		for (int n = 0; n <= 9 + GameManager.STAGE_NAMES.Length; n++)
-			list.AddRange(Markers("Maps/Map" + n + "/"));
+			list.AddRange(Markers("Maps/Map" + n + "/").Concat(new[] { "Maps/Map" + n + "/Trees/Tree_*3",
+				"Maps/Map" + n + "/Rocks/Rock_*2", "Maps/Map" + n + "/Decos/Deco_*2" }));
 		return list.ToArray();
 	}
 

@@ -353,7 +353,7 @@ public class AbilityManager : MonoBehaviour
     /*** Managed actions                                              ***/
     /********************************************************************/
   
-    public static void SetManagedInfo(int actionIdx, GuildInfo.Id guildId, int abilityLevel = 0)
+    public static void SetManagedInfo(int actionIdx, GuildInfo.Id guildId, int abilityLevel = 1)
     {
         for (int m = 0; m < MAX_MANAGED; m++)
         {

@@ -231,8 +231,7 @@ public class MineZoneController : MonoBehaviour
     /// </summary>
     private static long[] progress = new long[blockageInfo.Length];
     /// <summary>
-    /// Only ever set to true, so zones stay unlocked until the domain reloads, even after
-    /// ResetState.
+    /// Set by CalcZones as blockages open; cleared by ResetState.
     /// </summary>
     private static bool[] unlockedZones = new bool[zoneInfo.Length];
     private static int[] activeRocks = new int[(int)RockType.LAST];
@@ -243,10 +242,10 @@ public class MineZoneController : MonoBehaviour
 
     public static void ResetState()
     {
-        // Only progress is cleared; unlockedZones and the counts keep their values until CalcZones
-        // runs again.
+        // The counts keep their values until CalcZones runs again.
         var count = progress.Length;
         for (int i = 0; i < count; i++) { progress[i] = 0; }
+        System.Array.Clear(unlockedZones, 0, unlockedZones.Length);
     }
 
     /// <summary>

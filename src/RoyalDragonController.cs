@@ -73,6 +73,7 @@ public class RoyalDragonController : MonoBehaviour {
 		UIUtils.AdjustThreshold();
 		EnemyManager.waveCompleted = false;
 		EnemyManager.ResetCounts();
+		TreasureManager.ResetCounts();
 		playerSpawn.spawnType = EndSpawn.SpawnType.Player;
 		playerSpawn.AdjustCamera();
 

@@ -9,8 +9,10 @@ public static class Play {
 	public static void Boot() {
 		string prefs = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("GAME_PREFS_DIR", prefs);
-		// a fresh run, as in a new process: no scene load left in progress by a stopped test, and
-		// the advert SDK holds no handlers of the last run's AdManager
+		// a fresh run, as in a new process: no scene load left in progress by a stopped test, no
+		// chests counted by the last run's stage, and the advert SDK holds no handlers of the last
+		// run's AdManager
+		TreasureManager.ResetCounts();
 		Fresh(typeof(GameManager), "loadingScene", false);
 		Fresh(typeof(AdManager), "adMobRewardHandlersSet", false);
 		Fresh(typeof(GoogleMobileAds.Api.RewardBasedVideoAd), "instance", Activator.CreateInstance(typeof(GoogleMobileAds.Api.RewardBasedVideoAd), true));

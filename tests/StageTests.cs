@@ -5,21 +5,62 @@ using Xunit;
 
 // The tower, the labyrinth with its chests, and the royal dragons, entered from the town.
 public class StageTests {
-	static T[] All<T>() => Host.Roots().SelectMany(r => r.GetComponentsInChildren<T>()).ToArray();
+	internal static T[] All<T>() => Host.Roots().SelectMany(r => r.GetComponentsInChildren<T>()).ToArray();
 
 	// A new game whose campaign is done up to the last stage, in the town.
-	static void Veteran() {
+	internal static void Veteran() {
 		Play.NewGameInTown();
 		AchManager.bestCampStage = 12;
 		AchManager.bestCampWave = 1;
 	}
 
-	static string Scene => SceneManager.GetActiveScene().name;
+	internal static string Scene => SceneManager.GetActiveScene().name;
 
 	// The player's animation clip reports the end of a motion (pick up, hit with the carried item).
-	static void Motion() {
+	internal static void Motion() {
 		PlayerManager.current.SendMessage("AnimMotion");
 		Play.Do("wait 0.2");
+	}
+
+	[Fact]
+	public void TowerFloorsByProgressPlatformsWithPuzzlesAndRuneReward() {
+		Veteran();
+		AchManager.bestTowerFloor = 12;
+		Play.Do("send Canvas TownButtonPressed 9");
+		Play.Do("wait 1");
+		Play.Do("click Canvas/stageButtons/stagePrefab(Clone)#1");
+		string sel = Host.Show();
+		Assert.Contains("floorPrefab(Clone)#2/text/Text: Floor 13", sel);
+		Assert.DoesNotContain("Floor 14", sel);
+
+		// Floor 13, entered again until its first platform is a fight; the foes fall to the
+		// player's blows, and the portal leads on to the second platform and its puzzle.
+		Play.Do("click Canvas/floorList/floorPrefab(Clone)#2");
+		Play.Do("wait 1");
+		for (int i = 0; i < 20 && !(Puzzle.curr is EnemyPuzzle); i++) {
+			GameManager.LoadScene("TowerFloor", false);
+			Play.Do("wait 1");
+		}
+		foreach (EnemyController e in All<EnemyController>())
+			e.TakeHit(PlayerManager.current, new UnitStats.Attack { minDamage = long.MaxValue / 4, maxDamage = long.MaxValue / 4 });
+		Play.Do("wait 1");
+		Play.Do("click Maps/Map1/ExitPortal");
+		Play.Do("wait 5");
+		Assert.False(GameObject.Find("Maps/Map1"));
+		Assert.Equal(GameObject.Find("Maps/Map2/EndPoints/End_0").transform.position, PlayerManager.current.transform.position);
+		Assert.IsNotType<EnemyPuzzle>(Puzzle.curr);
+
+		// All seven platforms done: the last portal ends the floor with a rune, then on to floor 14.
+		GameManager.mapNum = 8;
+		PlayerManager.current.TeleportFinish(PlayerManager.current.transform.position);
+		Play.Do("wait 1");
+		Assert.Equal(13, (int)AchManager.bestTowerFloor);
+		Assert.Contains("Rune", PlayerManager.bags.BagItem(PlayerBags.RUNE_BAG, 0).GetFullName(false));
+		Play.Do("send Canvas/reportPrefabs[2](Clone) ButtonPressed");
+		Play.Do("send Canvas/reportPrefabs[2](Clone) ButtonPressed");
+		Play.Do("send Canvas/msgBoxPrefab(Clone) ButtonPressed 1");
+		Play.Do("wait 2");
+		Assert.Equal(14, GameManager.towerFloor);
 	}
 
 	[Fact]
