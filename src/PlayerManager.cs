@@ -154,6 +154,7 @@ public class PlayerManager : MonoBehaviour
                     bb.MoveItem(bag, jj, 6, -1);
             }
         }
+        bb.UpdateAllStats();
     }
 
     // All the state we need to persist.

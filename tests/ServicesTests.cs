@@ -28,6 +28,9 @@ public class ServicesTests {
 	public void SaveNowPacksTenSectionsAndLoadReadsThemBack() {
 		Play.NewGameInTown();
 		PlayerManager.coins = 1234; PlayerManager.gems = 56; PlayerGuild.guildPoints = 789; AchManager.bestCampWave = 4;
+		PlayerManager.bags.items[0, (int)EquipLocn.TORSO] = new Item(ItemType.Id.Plate2Torso, 10, 3);
+		PlayerManager.bags.UpdateTotals();
+		int health = PlayerManager.bags.totalEquip.plusHealth;
 		GameManager.SaveNow();
 		string[] saved = GameManager.packer.Unpack(PlayerPrefs.GetString(GameManager.storeDataKey)).Split('\n');
 		Assert.Equal(10, saved.Length);
@@ -39,6 +42,7 @@ public class ServicesTests {
 		Assert.Equal(1234L, (long)PlayerManager.coins);
 		Assert.Equal(789L, (long)PlayerGuild.guildPoints);
 		Assert.Equal(4, (int)AchManager.bestCampWave);
+		Assert.Equal(health, PlayerManager.bags.totalEquip.plusHealth);	// the loaded gear counts
 		Assert.Contains("Canvas/gemsText/Text: 56", Host.Show());
 		GameManager.SaveNow();
 		string[] again = GameManager.packer.Unpack(PlayerPrefs.GetString(GameManager.storeDataKey)).Split('\n');
