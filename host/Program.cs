@@ -1,4 +1,4 @@
-// The host: starts the game at the scene Startup, runs frames, and plays the player's actions
+// The host: starts the game at the scene LoadGame, runs frames, and plays the player's actions
 // read from standard input (click, send, wait, show).
 using System;
 using System.Collections.Generic;
@@ -14,13 +14,13 @@ public static class Host {
 	public const float FrameTime = 1f / 30f;
 	public const int FramesPerAction = 5;
 
-	// Starts a fresh run at the scene Startup (a test may boot again in the same process).
+	// Starts a fresh run at the scene LoadGame (a test may boot again in the same process).
 	public static void Boot() {
 		EngineHost.Reset();
 		PlayFab.PlayFabClientAPI.ForgetAllCredentials();	// a new run has not signed in yet
 		EngineHost.SceneBuilder = Scenes.Build;
 		EngineHost.ResourceLoader = Scenes.Load;
-		SceneManager.LoadSceneAsync("Startup");
+		SceneManager.LoadSceneAsync("LoadGame");	// the first scene: the load screen (GameManager.IsLoadScene)
 		Frames(60);
 	}
 

@@ -22,7 +22,6 @@ public static class Scenes {
 	static readonly string[] Battle = Join(Rig, new[] { "Terrain: Terrain", "Canvas: Canvas HudController" });
 
 	public static readonly Dictionary<string, string[]> Table = new Dictionary<string, string[]> {
-		["Startup"] = Startup,
 		["LoadGame"] = Startup,
 		["LoadGameAddOn"] = new[] { "GameManager: GameManager AdManager PurchaseManager",
 			"LoadGameCanvas: Canvas sortingOrder=1 LoadGameController" },
@@ -54,9 +53,11 @@ public static class Scenes {
 		["RoyalDragons"] = Join(Battle, new[] { "RoyalDragons: RoyalDragonController", "Map", "RoyalDragons/dragonSpawn: @0,0,20",
 			"RoyalDragons/Gates: @-8,0,8", "RoyalDragons/Gates/gates[*2]: SwitchController",
 			"RoyalDragons/Incubators: @8,0,0", "RoyalDragons/Incubators/incubators[*2]: SwitchController" }),
+		// The exchanger's buttons sit outside the hidden shard menu: ShowShardMenu finds their
+		// texts (active objects only) before it opens the menu.
 		["Blacksmith"] = Join(new[] { "Canvas: Canvas BlacksmithController", "Room/workStations[*3]/Station: Collider",
 			"Canvas/smithMenu/equipSlotParent1", "Canvas/smithMenu/equipSlotParent2", "Canvas/smithMenu/invSlotParent",
-			"Canvas/smithMenu/invTabParent", "Canvas/smithMenu/runeMenu", "Canvas/shardMenu/shardBtns[*6]", "Canvas/shardMenu/exchanger",
+			"Canvas/smithMenu/invTabParent", "Canvas/smithMenu/runeMenu", "Canvas/shardBtns[*6]", "Canvas/shardMenu/exchanger",
 			"Canvas/shardMenu/exchanger/exchFrom", "Canvas/shardMenu/exchanger/exchTo" }, Room),
 		["GuildHall"] = Join(new[] { "Canvas: Canvas GuildHallController", "Canvas/buyMenu: GuildShopController",
 			"Canvas/buyMenu/buyShops/Tab*6", "Room/guilds[*14]/Guild: Collider", "Room/guildShop/Open", "Room/guildShop/Closed",

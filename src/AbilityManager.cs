@@ -325,6 +325,17 @@ public class AbilityManager : MonoBehaviour
         for (int f = 0; f < flags.Length; f++)
             flags[f] = false;
 
+        // Actions still running in this scene keep their buff or flag, which EndAction takes off.
+        foreach (Managed run in managed)
+        {
+            if (run.info == null || run.durRemaining <= 0f || run.activeImage == null)
+                continue;
+            if (run.info.action == AbilityInfo.Action.Buff)
+                ((AbilityInfo.BuffSet)run.info.actionVal).Add(activeBuffs);
+            else if (run.info.action == AbilityInfo.Action.Flag)
+                flags[(int)(AbilityInfo.Flag)run.info.actionVal] = true;
+        }
+
         // Only even levels are scanned for passive buffs; other guilds' abilities count only when
         // marked shared, and still need resource and level.
         for (GuildInfo.Id gid = GuildInfo.Id.Nomad; gid <= GuildInfo.Id.Hero; gid++)
@@ -403,6 +414,9 @@ public class AbilityManager : MonoBehaviour
         }
     
         Managed actMan = managed[actionIdx];
+        // An unchanged slot, like the potion on each PlayerGuild.UpdateStats, keeps its timers.
+        if (actMan.guildId == guildId && actMan.abilityLevel == abilityLevel)
+            return;
         actMan.guildId = guildId;
         actMan.abilityLevel = abilityLevel;
         actMan.info = AbilityInfo.GetInfo(guildId, abilityLevel);

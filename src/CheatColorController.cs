@@ -22,7 +22,7 @@ public class CheatColorController : MonoBehaviour
 	private bool colorsChanged;
 	/// <summary>
 	/// Each equip location owns two entries, starting at ((int)equipLocn - 1) * 2. The size of 10
-	/// must cover the HEAD..LEGS loop in UpdateArmor.
+	/// must cover the HEAD..FEET loop in UpdateArmor.
 	/// </summary>
 	private ItemSlot[] armorSlots = new ItemSlot[10];
 	private Item[] armorItems = new Item[10];
@@ -108,7 +108,7 @@ public class CheatColorController : MonoBehaviour
 		ItemType.Id part = ItemType.GetPart(armorGrp, EquipLocn.TORSO);
 		ArmorSkin skin = ArmorSkin.GetArmorSkin(part);
 		// The sliders start from the torso colours. UpdateArmor then writes them to every part
-		// from HEAD to LEGS.
+		// from HEAD to FEET.
 		if (skin != null)
 		{
 			for (int n = 0; n < 2; n++)
@@ -155,7 +155,7 @@ public class CheatColorController : MonoBehaviour
 			Color color2 = new Color(colorSliders[3].value, colorSliders[4].value, colorSliders[5].value);
 
 			ItemGrp.Id armorGrp = armors[armorDropdown.value];
-			for (EquipLocn equipLocn = EquipLocn.HEAD; equipLocn <= EquipLocn.LEGS; equipLocn++)
+			for (EquipLocn equipLocn = EquipLocn.HEAD; equipLocn <= EquipLocn.FEET; equipLocn++)
 			{
 				ItemType.Id part = ItemType.GetPart(armorGrp, equipLocn);
 				ArmorSkin skin = ArmorSkin.GetArmorSkin(part);

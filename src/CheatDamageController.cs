@@ -154,7 +154,7 @@ public class CheatDamageController : MonoBehaviour
 		if (armorSelect != ItemGrp.Id.None)
 		{
 			int tier = rank;
-			for (EquipLocn equipLocn = EquipLocn.HEAD; equipLocn <= EquipLocn.LEGS; equipLocn++)
+			for (EquipLocn equipLocn = EquipLocn.HEAD; equipLocn <= EquipLocn.FEET; equipLocn++)
 			{
 				ItemType.Id part = ItemType.GetPart(armorSelect, equipLocn);
 				bags.AddItem(0, new Item(part, tier, rank));

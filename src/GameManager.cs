@@ -5,6 +5,7 @@ using System;
 using System.Text;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 public class GameManager : MonoBehaviour {
@@ -156,10 +157,10 @@ public class GameManager : MonoBehaviour {
 			// parse keeps its current value.
 			string[] vols = volStr.Split(',');
 			float vol;
-			if (vols.Length > 0 && float.TryParse(vols[0], out vol)) {
+			if (vols.Length > 0 && float.TryParse(vols[0], NumberStyles.Float, CultureInfo.InvariantCulture, out vol)) {
 				SoundManager.soundVolume = Mathf.Clamp01(vol);
 			}
-			if (vols.Length > 1 && float.TryParse(vols[1], out vol)) {
+			if (vols.Length > 1 && float.TryParse(vols[1], NumberStyles.Float, CultureInfo.InvariantCulture, out vol)) {
 				SoundManager.musicVolume = Mathf.Clamp01(vol);
 			}
 		}
@@ -179,7 +180,7 @@ public class GameManager : MonoBehaviour {
 		PlayerPrefs.SetString("Confirm", sb.ToString());
 		sb.Length = 0;
 
-		sb.Append(SoundManager.soundVolume).Append(',').Append(SoundManager.musicVolume);
+		sb.Append(SoundManager.soundVolume.ToString(CultureInfo.InvariantCulture)).Append(',').Append(SoundManager.musicVolume.ToString(CultureInfo.InvariantCulture));
 		PlayerPrefs.SetString("Volume", sb.ToString());
 
 		PlayerPrefs.SetString("Zoom", CameraRig.MiniCamSize.ToString());
@@ -519,7 +520,7 @@ public class GameManager : MonoBehaviour {
 	}
 
 	public static void SelectStageMusic(int stageNum) {
-		// Stage music tracks run in order from StageStart, one for each of the 12 stages.
+		// Stage music tracks run in order from Meadow, one for each of the 12 stages.
 		stageNum = Mathf.Clamp(stageNum, 1, 12);
 		sm.SelectMusic((SoundManager.Music)((int)SoundManager.Music.Meadow + stageNum - 1));
 	}

@@ -98,6 +98,7 @@ public class GuildShopController : MonoBehaviour {
 	// Called when the player clicks on one of the shop buttons at the top
 	public void ShopClicked (int num) {
 		buyShop = num;
+		buyGroup = 0;
 	
 		// Use active art on the selected shop tab and in-active art elsewhere
 		buyRibbons[0].sprite = (num > 0 ? ribbonActive : ribbonPassive)[0];

@@ -519,6 +519,7 @@ public class InvMenuController : MonoBehaviour
         PlayerManager.numBags++;
 
         UpdateInvTabs();
+        UpdateSupplies();
         // Saves at once rather than soon, since currency has just been spent.
         GameManager.SaveNow();
     }

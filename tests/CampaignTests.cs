@@ -176,6 +176,9 @@ public class CampaignTests {
 		// Protection: 60% less damage while it lasts.
 		Play.Do("send " + Abilities + " ClickedAction 1");
 		Assert.Equal(0.6f, AbilityManager.GetActiveBuff(AbilityInfo.Buff.ReduceDamage));
+		Play.Do("send Canvas CheckExit");	// a pause ("No": resume) keeps it
+		Play.Do("send " + Box + " ButtonPressed 3");
+		Assert.Equal(0.6f, AbilityManager.GetActiveBuff(AbilityInfo.Buff.ReduceDamage));
 
 		// Summon: a slime joins the player.
 		Play.Do("send " + Abilities + " ClickedAction 2");
@@ -195,5 +198,12 @@ public class CampaignTests {
 		Assert.Equal(0f, AbilityManager.managed[0].coolRemaining);
 		Assert.Equal(0f, AbilityManager.GetActiveBuff(AbilityInfo.Buff.ReduceDamage));
 		Assert.True(enemy == null || enemy.health < enemy.stats.maxHealth);
+
+		// The potion in slot 4 heals 40% and cools down for 40 s, which a level-up doesn't end.
+		player.health = player.stats.maxHealth / 4;
+		Play.Do("send " + Abilities + " ClickedAction 4");
+		Assert.True(player.health > player.stats.maxHealth * 0.65f);
+		PlayerGuild.AddXp(PlayerGuild.current.nextXp);
+		Assert.True(AbilityManager.managed[4].coolRemaining > 39f);
 	}
 }

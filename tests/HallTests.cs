@@ -141,6 +141,14 @@ public class GuildShopTests {
 		Assert.Equal(920L - 250, (long)PlayerGuild.guildPoints);
 		Assert.Equal(coins + 60, (long)PlayerManager.coins);
 		Assert.True(PlayerManager.bags.BagsSpace(1, PlayerManager.numBags) <= space - 1 - 3);
+
+		// reopened on a level tab, the overview ribbon goes back to the start in one click
+		Hall.CloseMessages();
+		Play.Do("send Canvas/buyMenu ExitShop");
+		Play.Do("click Room/SHOP/Shop");
+		Play.Do("send Canvas/buyMenu ShopClicked 1");
+		Play.Do("send Canvas/buyMenu RibbonClicked 0");
+		Assert.Contains("Canvas/buyMenu/titleText/Text: Nomads Shop", Host.Show());
 	}
 
 	[Fact]

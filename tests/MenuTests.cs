@@ -60,12 +60,14 @@ public class InventoryMenuTests {
 		Play.Do("send Canvas/msgBoxPrefab(Clone) ButtonPressed 1");
 		Assert.Null(bags.BagItem(1, 1));
 
-		// buy bag 2 for 100 coins from the add-new tab
+		// buy bag 2 for 100 coins from the add-new tab, with the supplies in view
 		PlayerManager.coins = 150;
+		Play.Do("click " + Inv + "/invTabParent/invTabPrefab(Clone)#6");
 		Play.Do("click " + Inv + "/invTabParent/invTabPrefab(Clone)#1");
 		Play.Do("send Canvas/msgBoxPrefab(Clone) ButtonPressed 1");
 		Assert.Equal(2, PlayerManager.numBags);
 		Assert.Equal(50L, (long)PlayerManager.coins);
+		Assert.Contains("/supplies/suppliesText[0]: 50 gold coins", Host.Show());
 
 		// player stats
 		Play.Do("send " + Inv + " ShowPlayerStats");

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -166,11 +167,14 @@ public class SoundTests {
 		Assert.Equal(-30f, db, 3);
 		GameManager.sm.mixer.GetFloat("MusicVolume", out db);
 		Assert.Equal(-200f, db);	// muted below 7%
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");	// a device whose decimal mark is a comma
 		GameManager.SaveOptions();
 
 		SoundManager.soundVolume = SoundManager.musicVolume = 0.75f;
 		GameManager.sm.mixer.SetFloat("SoundVolume", 0f);
 		Host.Boot();	// same prefs folder
+		CultureInfo.CurrentCulture = culture;
 		Assert.Equal(0.25f, SoundManager.soundVolume);
 		GameManager.sm.mixer.GetFloat("SoundVolume", out db);
 		Assert.Equal(-30f, db, 3);
@@ -216,10 +220,12 @@ public class CheatTests {
 		Play.Do("send \"Cheat Canvas\" ShowSubMenu 2");
 		CheatDamageController dmg = Host.Find("Cheat Canvas/damageMenu").GetComponent<CheatDamageController>();
 		dmg.mainHandDropdown.value = 6;	// Sword2H
+		dmg.armorDropdown.value = 6;	// Plate2
 		Play.Do("send \"Cheat Canvas/damageMenu\" SetRank 3");
 		Assert.Equal(60, (int)PlayerGuild.current.level);
 		Assert.False(dmg.rankButtons[2].interactable);
 		Assert.Equal(ItemType.Id.Sword2H, PlayerManager.bags.EquippedItem(EquipLocn.MAIN_HAND).typeId);
+		Assert.Equal(ItemType.Id.Plate2Feet, PlayerManager.bags.EquippedItem(EquipLocn.FEET).typeId);	// the whole set
 		Assert.Contains("Combat stats:", Host.Show());
 
 		Play.Do("send \"Cheat Canvas/damageMenu\" StartFight 2");
@@ -251,6 +257,7 @@ public class CheatTests {
 		Assert.Equal("0.50", col.colorText[0].text);
 		Assert.Equal(0.5f, ArmorSkin.GetArmorSkin(ItemType.Id.Cloth1Head).colors[0].r);
 		Assert.NotNull(((Item[])Misc.Field(PlayerManager.current.umaMaker, "items"))[(int)EquipLocn.HEAD]);
+		Assert.True(Host.Find("Cheat Canvas/colorMenu/slotParent/slotPrefab(Clone)#9").activeSelf);	// the feet shown too
 		ArmorSkin.GetArmorSkin(ItemType.Id.Cloth1Head).colors[0] = torso;
 		ArmorSkin.GetArmorSkin(ItemType.Id.Cloth1Torso).colors[0] = torso;
 	}

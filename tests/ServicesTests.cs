@@ -142,6 +142,13 @@ public class ServicesTests {
 		Play.Do("wait 1");
 		Assert.Equal("MainTown", SceneManager.GetActiveScene().name);
 		Assert.Contains("Canvas/coinsText/Text: 777", Host.Show());
+
+		// On the load screen a newer copy is only taken into the slots.
+		label[3] = (long.Parse(label[3]) + 100).ToString();
+		PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "L", string.Join(",", label) } } }, null, null);
+		Play.Do("wait 0.2");
+		Host.Boot();
+		Assert.DoesNotContain("Progress Changed", Host.Show());
 	}
 
 	[Fact]

@@ -316,6 +316,7 @@ public class TownTests {
 		Play.Do("send Canvas CloseMenu");
 
 		Play.Do("click Room/workStations[2]/Station");
+		Assert.True(Host.Find("Canvas/shardMenu").activeSelf);
 		int small = PlayerManager.shards[0];
 		Play.Do("send Canvas ShowExchange 0");
 		Play.Do("send Canvas ExchangePlus");
