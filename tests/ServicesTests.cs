@@ -69,21 +69,18 @@ public class ServicesTests {
 
 	[Fact]
 	public void OptionsAreKeptAcrossRuns() {
-		float sound = SoundManager.soundVolume, music = SoundManager.musicVolume;
 		int zoom = CameraRig.MiniCamSize;
 		Play.Boot();
 		GameManager.confirmations[(int)GameManager.ConfirmOption.SellItem] = false;
-		SoundManager.soundVolume = 0.25f; SoundManager.musicVolume = 0.5f; CameraRig.MiniCamSize = 30;
+		CameraRig.MiniCamSize = 30;	// the volumes: SoundTests
 		GameManager.SaveOptions();
 		GameManager.confirmations[(int)GameManager.ConfirmOption.SellItem] = true;
-		SoundManager.soundVolume = 1f; SoundManager.musicVolume = 1f; CameraRig.MiniCamSize = 10;
+		CameraRig.MiniCamSize = 10;
 		Host.Boot();
 		Assert.False(GameManager.confirmations[(int)GameManager.ConfirmOption.SellItem]);
 		Assert.True(GameManager.confirmations[(int)GameManager.ConfirmOption.BuyItem]);
-		Assert.Equal(0.25f, SoundManager.soundVolume);
-		Assert.Equal(0.5f, SoundManager.musicVolume);
 		Assert.Equal(30, CameraRig.MiniCamSize);
-		SoundManager.soundVolume = sound; SoundManager.musicVolume = music; CameraRig.MiniCamSize = zoom;
+		CameraRig.MiniCamSize = zoom;
 	}
 
 	[Fact]
