@@ -5,8 +5,9 @@ using static StageTests;
 
 // The royal dragons' lair, entered from the town: the gate starts a fight with the next dragon.
 public class DragonTests {
-	static EnemyController EnterAndFight() {
+	static EnemyController EnterAndFight(int chestsLeft = 0) {
 		Veteran();
+		TreasureManager.collectedChests = chestsLeft;
 		Play.Do("send Canvas TownButtonPressed 8");
 		Play.Do("wait 2");
 		return Fight();
@@ -23,8 +24,7 @@ public class DragonTests {
 	[Fact]
 	public void DragonFightReportEggIncubatorHatchAndBuff() {
 		// A chest count left by another stage doesn't turn the royal report into a chest report.
-		TreasureManager.collectedChests = 1;
-		EnemyController dragon = EnterAndFight();
+		EnemyController dragon = EnterAndFight(1);
 		Assert.Equal(UnitType.GreenDragon, dragon.stats.type);
 		Assert.Equal(UnitStats.Build.Royal, dragon.stats.build);
 

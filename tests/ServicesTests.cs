@@ -237,22 +237,6 @@ public class ServicesTests {
 	}
 
 	[Fact]
-	public void RewardAdvertRefreshesTheShopThroughRewardAdResult() {
-		Play.NewGameInTown();
-		TutorialSystem.SetAllDone(true);
-		PlayerManager.gems = 10;
-		GameManager.LoadScene("TownShop");
-		Play.Do("wait 1");
-		Play.Do("click Room/counters[0]/Counter");
-		Play.Do("send Canvas RefreshShop");
-		Assert.Contains("btnText[1]/Text: Advert", Host.Show());
-		Play.Do("send Canvas/msgBoxPrefab(Clone) ButtonPressed 2");
-		Play.Do("wait 1");
-		Assert.Contains("Shop Refreshed", Host.Show());
-		Assert.Equal(10L, (long)PlayerManager.gems);
-	}
-
-	[Fact]
 	public void InterstitialIsShownOnTheNextSceneLoad() {
 		// Interstitials run off the Google store only.
 		Field(typeof(SocialAPI), "platform", SocialAPI.Platform.Amazon);

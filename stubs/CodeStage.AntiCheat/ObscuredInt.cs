@@ -27,15 +27,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 			return value ^ key;
 		}
 
-		public void ApplyNewCryptoKey()
-		{
-			if (currentCryptoKey != cryptoKey)
-			{
-				hiddenValue = Encrypt(InternalDecrypt(), cryptoKey);
-				currentCryptoKey = cryptoKey;
-			}
-		}
-
 		private int InternalDecrypt()
 		{
 			return hiddenValue ^ currentCryptoKey;

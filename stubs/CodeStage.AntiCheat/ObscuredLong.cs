@@ -51,16 +51,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 			return value.InternalDecrypt();
 		}
 
-		public static ObscuredLong operator ++(ObscuredLong input)
-		{
-			return new ObscuredLong(input.InternalDecrypt() + 1);
-		}
-
-		public static ObscuredLong operator --(ObscuredLong input)
-		{
-			return new ObscuredLong(input.InternalDecrypt() - 1);
-		}
-
 		public override string ToString()
 		{
 			return InternalDecrypt().ToString();

@@ -10,22 +10,10 @@ namespace UnityEngine.Events {
 		// Runtime listeners: not copied by Instantiate, as in Unity.
 		[NonSerialized]
 		protected readonly List<Delegate> listeners = new List<Delegate>();
-
-		public void RemoveAllListeners() {
-			listeners.Clear();
-		}
 	}
 
 	[Serializable]
 	public class UnityEvent : UnityEventBase {
-		public void AddListener(UnityAction call) {
-			listeners.Add(call);
-		}
-
-		public void RemoveListener(UnityAction call) {
-			listeners.Remove(call);
-		}
-
 		public void Invoke() {
 			foreach (Delegate d in listeners.ToArray()) {
 				((UnityAction)d)();
@@ -35,14 +23,6 @@ namespace UnityEngine.Events {
 
 	[Serializable]
 	public class UnityEvent<T0> : UnityEventBase {
-		public void AddListener(UnityAction<T0> call) {
-			listeners.Add(call);
-		}
-
-		public void RemoveListener(UnityAction<T0> call) {
-			listeners.Remove(call);
-		}
-
 		public void Invoke(T0 arg0) {
 			foreach (Delegate d in listeners.ToArray()) {
 				((UnityAction<T0>)d)(arg0);

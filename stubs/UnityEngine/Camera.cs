@@ -27,7 +27,6 @@ namespace UnityEngine {
 		public Collider collider { get; internal set; }
 		public Vector3 point { get; internal set; }
 		public float distance { get; internal set; }
-		public Transform transform => collider != null ? collider.transform : null;
 	}
 
 	public class Collider : Component {
@@ -77,7 +76,6 @@ namespace UnityEngine {
 
 	public struct LayerMask {
 		static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
-		public int value;
 		// Layers named in the project settings get the next free number on first use.
 		public static int NameToLayer(string layerName) {
 			int i = names.IndexOf(layerName);
@@ -89,7 +87,5 @@ namespace UnityEngine {
 			foreach (string n in layerNames) { int i = NameToLayer(n); if (i >= 0) mask |= 1 << i; }
 			return mask;
 		}
-		public static implicit operator int(LayerMask m) => m.value;
-		public static implicit operator LayerMask(int v) => new LayerMask { value = v };
 	}
 }

@@ -26,13 +26,10 @@ namespace UnityEngine {
 		public void StopCoroutine(IEnumerator routine) => EngineHost.StopCoroutines(c => c.owner == this && c.routine == routine);
 		public void StopCoroutine(Coroutine routine) => EngineHost.StopCoroutines(c => c == routine);
 		public void StopCoroutine(string methodName) => EngineHost.StopCoroutines(c => c.owner == this && c.methodName == methodName);
-		public void StopAllCoroutines() => EngineHost.StopCoroutines(c => c.owner == this);
 
 		public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, -1f);
 		public void InvokeRepeating(string methodName, float time, float repeatRate) =>
 			EngineHost.invokes.Add(new EngineHost.Invocation { owner = this, method = methodName, due = Time.time + time, repeat = repeatRate });
-		public void CancelInvoke() => EngineHost.invokes.RemoveAll(i => i.owner == this);
-		public void CancelInvoke(string methodName) => EngineHost.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
 	}
 
 	public class YieldInstruction { }

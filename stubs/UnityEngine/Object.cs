@@ -33,10 +33,6 @@ namespace UnityEngine {
 		public static void Destroy(Object obj, float t) {
 			if (Alive(obj)) EngineHost.QueueDestroy(obj, t);
 		}
-		public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) {
-			if (Alive(obj)) EngineHost.DestroyNow(obj);
-		}
 		public static void DontDestroyOnLoad(Object target) {
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
 			if (go) go.transform.root.gameObject.sceneData = SceneManagement.SceneManager.dontDestroyScene;

@@ -34,7 +34,6 @@ namespace UnityEngine {
 		public static string GetString(string key) => GetString(key, "");
 		public static string GetString(string key, string defaultValue) => Prefs.strings.TryGetValue(key, out string v) ? v : defaultValue;
 		public static void SetString(string key, string value) => Prefs.strings[key] = value;
-		public static int GetInt(string key) => GetInt(key, 0);
 		public static int GetInt(string key, int defaultValue) => Prefs.ints.TryGetValue(key, out int v) ? v : defaultValue;
 		public static void SetInt(string key, int value) => Prefs.ints[key] = value;
 		public static bool HasKey(string key) => Prefs.strings.ContainsKey(key) || Prefs.ints.ContainsKey(key);

@@ -65,8 +65,6 @@ namespace UnityEngine {
 		}
 		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
 		public Vector3 forward => rotation * Vector3.forward;
-		public Vector3 right => rotation * Vector3.right;
-		public Vector3 up => rotation * Vector3.up;
 
 		internal Vector3 TransformPoint(Vector3 p) {
 			Vector3 v = localRotation * Vector3.Scale(localScale, p) + localPosition;
