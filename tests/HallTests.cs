@@ -63,6 +63,12 @@ public class GuildHallTests {
 		Assert.Contains("summaryPrefab(Clone)#1/status/Text: Level 1", summary);
 		Assert.Contains("summaryPrefab(Clone)#2/status/Text: Available to join", summary);
 		Assert.Contains("summaryPrefab(Clone)#13/status/Text: Requirements not met", summary);
+		Play.Do("click Canvas/summaryList/summaryPrefab(Clone)#5");	// Summoners, on the right side
+		Play.Do("wait 8");
+		Assert.True(Camera.main.transform.position.x >= 10f);
+		Assert.True(Camera.main.transform.rotation.eulerAngles.y is < 1f or > 359f);	// its stop, at yaw 0
+		Play.Do("click Room/guilds[5]/Guild");
+		Assert.Contains("Canvas/guildTitle/Text: Summoners Guild", Host.Show());
 	}
 
 	[Fact]
@@ -88,18 +94,6 @@ public class GuildHallTests {
 		Assert.Equal(2, (int)PlayerGuild.current.rank);
 		Assert.Equal(500L, (long)PlayerGuild.guildPoints);
 		Assert.Contains("• Rank: Traveler", Host.Show());
-	}
-
-	[Fact]
-	public void SummaryWalksToAGuildOnTheFarSide() {
-		Hall.Enter(1, true);
-		Play.Do("send Canvas ShowSummary");
-		Play.Do("click Canvas/summaryList/summaryPrefab(Clone)#5");	// Summoners, on the right side
-		Play.Do("wait 8");
-		Assert.True(Camera.main.transform.position.x >= 10f);
-		Assert.True(Camera.main.transform.rotation.eulerAngles.y is < 1f or > 359f);	// its stop, at yaw 0
-		Play.Do("click Room/guilds[5]/Guild");
-		Assert.Contains("Canvas/guildTitle/Text: Summoners Guild", Host.Show());
 	}
 }
 

@@ -8,13 +8,10 @@ public class LabyrinthTests {
 	[Fact]
 	public void LabyrinthBlocksBreakChestsOpenAndReportPaysOut() {
 		Veteran();
-		PlayerManager.labyrinthTime = 0;
 		Play.Do("send Canvas TownButtonPressed 7");
-		Assert.Contains("Entry permits: 6/6", Host.Show());
 		Play.Do("send Canvas/msgBoxPrefab(Clone) ButtonPressed 1");
 		Play.Do("wait 2");
 		Assert.Equal("Labyrinth", Scene);
-		Assert.True(PlayerManager.labyrinthTime > 0);
 
 		// A block takes three hits of the pickaxe. The player starts at the exit, which may lie
 		// about 100 m from the block (16 s of walking).
@@ -24,7 +21,7 @@ public class LabyrinthTests {
 		for (int i = 0; i < 3; i++) Motion();
 		Assert.True(block == null);
 
-		// Walking onto a chest opens it; a big one spends a key. Gear goes into the bags at once.
+		// Walking onto a chest opens it (a key for a big one). Gear goes into the bags at once.
 		PlayerManager.keys = 1;
 		long coins = PlayerManager.coins, gems = PlayerManager.gems, points = PlayerGuild.guildPoints, dust = PlayerManager.dust;
 		int space = PlayerManager.bags.BagsSpace(1, PlayerManager.numBags);

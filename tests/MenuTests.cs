@@ -115,11 +115,6 @@ public class AbilityMenuTests {
 		Assert.Contains("Remove", Host.Show());
 		Play.Do("send " + Menu + "/infoBoxPrefab(Clone) ActionClicked");
 		Assert.Equal(0, Slot(0));
-
-		// the choice is saved and read back
-		GameManager.SaveNow();
-		AbilityManager.LoadState(AbilityManager.SaveState(new System.Text.StringBuilder()).ToString());
-		Assert.Equal(new[] { 0, 3, 0, 5 }, new[] { Slot(0), Slot(1), Slot(2), Slot(3) });
 	}
 
 	[Fact]

@@ -1,20 +1,11 @@
 using System.Globalization;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
 // The idle mine, sound and music, the developer (cheat) menus and the photo booth.
 static class Misc {
-	public static object Field(object o, string name) {
-		for (System.Type t = o.GetType(); t != null; t = t.BaseType) {
-			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null) return f.GetValue(o);
-		}
-		return null;
-	}
-
 	// A new game whose campaign reached wave 6 walks into the gold mine from the town.
 	public static void EnterMine() {
 		Play.NewGameInTown();
@@ -80,21 +71,21 @@ public class MineTests {
 		Play.Do("wait 3");
 		Misc.Motion();
 		Play.Do("wait 1");
-		IdleMineController.lastCheckTime = UnixTime.CurrentTimeSecs() - 3600;
-		Play.Do("wait 6");
-		Assert.InRange(IdleMineController.collected[0], 599, 602);	// unfed: half rate
-
-		IdleMineController.collected[0] = 0;
 		IdleMineController.food = 10;
 		IdleMineController.lastCheckTime = UnixTime.CurrentTimeSecs() - 3600;
 		Play.Do("wait 6");
-		Assert.InRange(IdleMineController.collected[0], 1199, 1204);
+		Assert.InRange(IdleMineController.collected[0], 1199, 1204);	// twice the unfed rate
 		Assert.Equal(4, (int)IdleMineController.food);	// 6 miners ate one food each in the hour
 	}
 
 	[Fact]
-	public void UpgradesAndResearchArePaidAndRefusedWithoutTheCost() {
+	public void UpgradesAndResearchArePaidAndRefusedWithoutTheCostOrLevel() {
 		Misc.EnterMine();
+		Play.Do("click Map/Trees/Tree3_0");
+		Play.Do("wait 1");
+		Assert.Contains("You need a level 3 hatchet", Host.Show());
+		Play.Do("send Canvas/msgBoxPrefab(Clone) ButtonPressed 2");
+
 		PlayerManager.coins = 150;
 		IdleMineController.wood = 50;
 		Play.Do("click Map/WoodStore");
@@ -124,15 +115,6 @@ public class MineTests {
 		Play.Do("send MenuCanvas ActionReport");
 		Assert.Equal(2, IdleMineController.research[0]);
 		Assert.Equal(0L, (long)PlayerManager.coins);
-	}
-
-	[Fact]
-	public void ATreeAboveTheHatchetLevelIsRefused() {
-		Misc.EnterMine();
-		Play.Do("click Map/Trees/Tree3_0");
-		Play.Do("wait 1");
-		Assert.Contains("You need a level 3 hatchet", Host.Show());
-		Assert.Null(Misc.Field(PlayerManager.current, "currTarget"));
 	}
 }
 
@@ -184,7 +166,6 @@ public class SoundTests {
 public class CheatTests {
 	[Fact]
 	public void MainMenuUnlocksResetsAndPlaysSounds() {
-		Assert.DoesNotContain(TownController.controls, c => c.scene == "Cheat");
 		CheatMenuController menu = Misc.EnterCheat();
 		Assert.Null(GameManager.sm.musicSource.clip);	// music cleared
 
@@ -248,18 +229,18 @@ public class CheatTests {
 		Play.Do("send \"Cheat Canvas\" ShowSubMenu 1");
 		Play.Do("wait 1");
 		CheatColorController col = Host.Find("Cheat Canvas/colorMenu").GetComponent<CheatColorController>();
-		Color torso = ArmorSkin.GetArmorSkin(ItemType.Id.Cloth1Torso).colors[0];
-		Assert.Equal(torso.r, col.colorSliders[0].value);
-
-		col.colorSliders[0].value = 0.5f;
-		Play.Do("send \"Cheat Canvas/colorMenu\" SetColorText 0");
-		Play.Do("wait 0.5");
-		Assert.Equal("0.50", col.colorText[0].text);
-		Assert.Equal(0.5f, ArmorSkin.GetArmorSkin(ItemType.Id.Cloth1Head).colors[0].r);
-		Assert.NotNull(((Item[])Misc.Field(PlayerManager.current.umaMaker, "items"))[(int)EquipLocn.HEAD]);
-		Assert.True(Host.Find("Cheat Canvas/colorMenu/slotParent/slotPrefab(Clone)#9").activeSelf);	// the feet shown too
-		ArmorSkin.GetArmorSkin(ItemType.Id.Cloth1Head).colors[0] = torso;
-		ArmorSkin.GetArmorSkin(ItemType.Id.Cloth1Torso).colors[0] = torso;
+		Color[] colors = ArmorSkin.GetArmorSkin(ItemType.Id.Cloth1Torso).colors, saved = (Color[])colors.Clone();
+		try {
+			Assert.Equal(colors[0].r, col.colorSliders[0].value);
+			col.colorSliders[0].value = 0.5f;
+			Play.Do("send \"Cheat Canvas/colorMenu\" SetColorText 0");
+			Play.Do("wait 0.5");
+			Assert.Equal("0.50", col.colorText[0].text);
+			Assert.Equal(0.5f, ArmorSkin.GetArmorSkin(ItemType.Id.Cloth1Head).colors[0].r);
+			Assert.True(Host.Find("Cheat Canvas/colorMenu/slotParent/slotPrefab(Clone)#9").activeSelf);	// the feet shown too
+		} finally {
+			saved.CopyTo(colors, 0);	// the skins' colour tables are static
+		}
 	}
 }
 

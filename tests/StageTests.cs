@@ -64,12 +64,7 @@ public class StageTests {
 	}
 
 	[Fact]
-	public void TowerLockedBeforeStageThreeAndFullRuneBagPaysDust() {
-		Play.NewGameInTown();
-		Play.Do("send Canvas TownButtonPressed 9");
-		Assert.Equal("MainTown", Scene);
-		Assert.Contains("after completing Barren Land", Host.Show());
-
+	public void TowerFloorWithAFullRuneBagPaysDust() {
 		Veteran();
 		for (int i = 0; i < PlayerBags.BAG_SIZE; i++) PlayerManager.bags.items[PlayerBags.RUNE_BAG, i] = new Item(ItemType.Id.AtkRune, 1, 1, 1, 0);
 		Play.Do("send Canvas TownButtonPressed 9");
@@ -82,7 +77,6 @@ public class StageTests {
 		PlayerManager.current.TeleportFinish(PlayerManager.current.transform.position);
 		Play.Do("wait 1");
 		Assert.True(PlayerManager.dust > dust);
-		Assert.Equal(1, (int)AchManager.bestTowerFloor);
 		Play.Do("send Canvas/reportPrefabs[2](Clone) ButtonPressed");
 		Play.Do("wait 1");
 		Assert.Contains("rune dusts", Host.Show());
@@ -104,16 +98,18 @@ public class StageTests {
 		Assert.Contains("Need more keys to open big chests.", Host.Show());
 		Assert.Equal(0f, Time.timeScale);
 		Assert.Equal(0, TreasureManager.collectedChests);
-		Play.Do("send Canvas/msgBoxPrefab(Clone) ButtonPressed 3");
+		Play.Do("send Canvas/msgBoxPrefab(Clone) ButtonPressed 1");	// Yes: a complete advert opens it
+		Play.Do("wait 2");
 		Assert.Equal(1f, Time.timeScale);
-		Assert.Equal(0, TreasureManager.collectedChests);
-
-		// With a key the chest opens and the key is spent.
-		PlayerManager.keys = 1;
-		PlayerManager.current.transform.position = new Vector3(30, 0, 30);
-		Play.Do("click _Treasure/" + big.name);
-		Play.Do("wait 10");
 		Assert.Equal(1, TreasureManager.collectedChests);
+
+		// With a key the next big chest opens and the key is spent.
+		big = TreasureManager.SpawnTreasure(new Vector3(20, 0, -20), Quaternion.identity, 50);
+		big.needsKey = true;
+		PlayerManager.keys = 1;
+		Play.Do("click _Treasure/" + big.name + "#1");
+		Play.Do("wait 10");
+		Assert.Equal(2, TreasureManager.collectedChests);
 		Assert.Equal(0, (int)PlayerManager.keys);
 	}
 

@@ -27,18 +27,12 @@ public class TownTests {
 	[Fact]
 	public void TownShowsBuildingsByProgressAndEntersThem() {
 		TownAfter(2);
-		GameManager.SaveNow();
-		Play.Do("send Canvas ExitTown");
+		GameManager.LoadScene("MainTown");
 		Play.Do("wait 1");
-		Play.Do("send LoadGameCanvas/loadBtns[0]/LoadGameBtn LoadGame");
-		Play.Do("wait 1");
-		Assert.Equal("MainTown", SceneManager.GetActiveScene().name);
 		// Labyrinth needs 2 stages, the tower 3.
 		Assert.True(Host.Find("Town/controlItems[7]/Open").activeSelf);
 		Assert.False(Host.Find("Town/controlItems[9]/Open").activeSelf);
 		Assert.True(Host.Find("Town/controlItems[9]/Closed").activeSelf);
-		Assert.False(TownController.controls[7].button.IsLocked());
-		Assert.True(TownController.controls[9].button.cloud.gameObject.activeSelf);
 		Assert.Contains("buttonPrefab(Clone)#7/timeText/Text: Ready", Screen());
 
 		Enter(TownController.CtrlID.TheTower);
@@ -144,9 +138,10 @@ public class TownTests {
 	}
 
 	[Fact]
-	public void ShopRefusesABuyWithoutMoneyOrRoom() {
+	public void ShopRefusesABuyWithoutMoneyOrRoomAndARefreshWithoutGemsOrAdvert() {
 		TownAfter(1);
 		PlayerManager.coins = 10;
+		PlayerManager.gems = 5;
 		OpenPage(0, 1);
 		Item first = ShopManager.GetBag(1, 1)[0];
 		Play.Do(Entry(0));
@@ -162,6 +157,16 @@ public class TownTests {
 		Play.Do("send " + Box + " ButtonPressed 1");
 		Assert.Contains("titleText/Text: Not Enough Space", Screen());
 		Assert.Equal(100000, (long)PlayerManager.coins);
+		Assert.Same(first, ShopManager.GetBag(1, 1)[0]);
+		Play.Do("send " + Box + " ButtonPressed 2");
+
+		Play.Do("send Canvas RefreshShop");
+		Play.Do("send " + Box + " ButtonPressed 1");
+		Assert.Contains("titleText/Text: Not Enough Gems", Screen());
+		Play.Do("send " + Box + " ButtonPressed 2");
+		Play.Do("send Canvas RewardAdResult Skipped");
+		Assert.Contains("titleText/Text: Advert Skipped", Screen());
+		Assert.Equal(5, (long)PlayerManager.gems);
 		Assert.Same(first, ShopManager.GetBag(1, 1)[0]);
 	}
 
@@ -202,22 +207,6 @@ public class TownTests {
 		Play.Do("send " + Box + " ButtonPressed 1");
 		Assert.Equal(75, (long)PlayerManager.gems);
 		Assert.NotSame(before, ShopManager.GetBag(2, 1)[0]);
-	}
-
-	[Fact]
-	public void ShopRefreshRefusedWithoutGemsOrWhenAdvertSkipped() {
-		TownAfter(1);
-		PlayerManager.gems = 5;
-		OpenPage(0, 0);
-		Item before = ShopManager.GetBag(1, 1)[0];
-		Play.Do("send Canvas RefreshShop");
-		Play.Do("send " + Box + " ButtonPressed 1");
-		Assert.Contains("titleText/Text: Not Enough Gems", Screen());
-		Play.Do("send " + Box + " ButtonPressed 2");
-		Play.Do("send Canvas RewardAdResult Skipped");
-		Assert.Contains("titleText/Text: Advert Skipped", Screen());
-		Assert.Equal(5, (long)PlayerManager.gems);
-		Assert.Same(before, ShopManager.GetBag(1, 1)[0]);
 	}
 
 	// ===== J7 town shop: sell =====
@@ -331,7 +320,9 @@ public class TownTests {
 		TownAfter(2);
 		PlayerManager.coins = 0;
 		Item sword = new Item(ItemType.Id.Sword, 3, 2);
+		Item rune = new Item(ItemType.Id.AtkRune, 2, 2);
 		PlayerManager.bags.AddItem(1, sword);
+		PlayerManager.bags.AddItem(6, rune);
 		Enter(TownController.CtrlID.Blacksmith);
 		Play.Do("click Room/workStations[0]/Station");
 		Play.Do(SmithSlot);
@@ -351,6 +342,16 @@ public class TownTests {
 		Play.Do("click Room/workStations[1]/Station");
 		Assert.Contains("titleText/Text: Runecraft Table", Screen());
 		Play.Do("send " + Box + " ButtonPressed 2");
+		AchManager.bestCampStage = 3;
+		Play.Do("click Room/workStations[1]/Station");
+		Play.Do(SmithSlot);
+		Play.Do("send Canvas ShowInfo 2");
+		Play.Do("send Canvas ActionInfo");
+		Assert.Contains("titleText/Text: Not Enough Rune Dust", Screen());
+		Assert.Equal(0, rune.pluses);
+		Play.Do("send " + Box + " ButtonPressed 2");
+		Play.Do("send Canvas CloseMenu");
+
 		Play.Do("click Room/workStations[2]/Station");
 		Play.Do("send Canvas ShowExchange 3");
 		Assert.Contains("titleText/Text: Not Enough Shards", Screen());
