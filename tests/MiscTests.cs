@@ -61,6 +61,10 @@ public class MineTests {
 		Assert.Equal(5000L, (long)PlayerManager.coins);
 		Assert.Equal(0, IdleMineController.collected[0]);
 		Assert.False(Host.Find("MenuCanvas/report").activeSelf);
+
+		// a new game opens none of the zones opened in the last one
+		Misc.EnterMine();
+		Assert.Equal(0, MineZoneController.GetNumMiners());
 	}
 
 	[Fact]
