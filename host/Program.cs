@@ -1,5 +1,5 @@
 // The host: starts the game at the scene LoadGame, runs frames, and plays the player's actions
-// read from standard input (click, send, wait, show).
+// read from standard input (click, drag, send, wait, show).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -20,6 +20,7 @@ public static class Host {
 		PlayFab.PlayFabClientAPI.ForgetAllCredentials();	// a new run has not signed in yet
 		EngineHost.SceneBuilder = Scenes.Build;
 		EngineHost.ResourceLoader = Scenes.Load;
+		EngineHost.AnimatorController = Scenes.Controller;
 		SceneManager.LoadSceneAsync("LoadGame");	// the first scene: the load screen (GameManager.IsLoadScene)
 		Frames(60);
 	}
@@ -50,13 +51,19 @@ public static class Host {
 				Frames((int)Math.Ceiling(float.Parse(rest, CultureInfo.InvariantCulture) / FrameTime));
 				return "";
 			case "click":
+			case "drag":
 			case "send": {
 				string path = Path(ref rest);
 				GameObject go = Find(path);
 				if (go == null) return "no object " + path;
 				string[] a = rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
 				if (cmd == "click") result = Click(go);
-				else if (a.Length == 0) return "send needs a method";
+				else if (cmd == "drag") {
+					string to = Path(ref rest);
+					GameObject target = Find(to);
+					if (target == null) return "no object " + to;
+					result = Drag(go, target);
+				} else if (a.Length == 0) return "send needs a method";
 				else result = Send(go, a[0], a.Length > 1 ? a[1] : null);
 				break;
 			}
@@ -131,17 +138,31 @@ public static class Host {
 		return string.Join("/", parts);
 	}
 
-	// A pointer click: the object's (or a parent's) IPointerClickHandlers, else a physics hit.
+	// The nearest object from g up its parents that has a handler of type T, or null.
+	static GameObject Handler<T>(GameObject g) {
+		for (Transform t = g.transform; t != null; t = t.parent)
+			if (Own<T>(t.gameObject).Any(h => !(h is Behaviour b) || b.enabled)) return t.gameObject;
+		return null;
+	}
+
+	static void Execute<T>(GameObject g, GameObject over, Action<T> call) {
+		if (g == null) return;
+		if (EventSystem.current != null) EventSystem.current.pointerOverObject = over;
+		foreach (T h in Own<T>(g))
+			if (!(h is Behaviour b) || b.enabled && b.gameObject.activeInHierarchy) call(h);
+		if (EventSystem.current != null) EventSystem.current.pointerOverObject = null;
+	}
+
+	// A tap, as Unity's input module plays it: pointer down on the nearest handler of it, then a
+	// click on the nearest click handler when that is the pressed object (or nothing took the
+	// press); with no UI handler, a physics hit.
 	static string Click(GameObject go) {
 		if (!go.activeInHierarchy) return "inactive " + PathOf(go);
-		var data = new PointerEventData(EventSystem.current);
-		for (Transform t = go.transform; t != null; t = t.parent) {
-			var handlers = Own<IPointerClickHandler>(t.gameObject);
-			if (handlers.Length == 0) continue;
-			if (EventSystem.current != null) EventSystem.current.pointerOverObject = go;
-			foreach (IPointerClickHandler h in handlers)
-				if (!(h is Behaviour b) || b.enabled && b.gameObject.activeInHierarchy) h.OnPointerClick(data);
-			if (EventSystem.current != null) EventSystem.current.pointerOverObject = null;
+		var data = new PointerEventData(EventSystem.current) { position = go.transform.position };
+		GameObject press = Handler<IPointerDownHandler>(go), clicked = Handler<IPointerClickHandler>(go);
+		if (press != null || clicked != null) {
+			Execute<IPointerDownHandler>(press, go, h => h.OnPointerDown(data));
+			if (press == null || press == clicked) Execute<IPointerClickHandler>(clicked, go, h => h.OnPointerClick(data));
 			return "";
 		}
 		// No handler: a press and release with the pointer on it, for the code's Physics.Raycast.
@@ -152,6 +173,21 @@ public static class Host {
 		EngineHost.mouseButtons[0] = false;
 		Frames(1);
 		EngineHost.pointerObject = null;
+		return "";
+	}
+
+	// A drag from one object to another: begin drag, drag over the target, the drop on the target's
+	// nearest drop handler, and end drag.
+	static string Drag(GameObject from, GameObject to) {
+		if (!from.activeInHierarchy) return "inactive " + PathOf(from);
+		var data = new PointerEventData(EventSystem.current) { position = from.transform.position };
+		GameObject dragged = Handler<IBeginDragHandler>(from);
+		if (dragged == null) return "nothing to drag at " + PathOf(from);
+		Execute<IBeginDragHandler>(dragged, from, h => h.OnBeginDrag(data));
+		data.position = to.transform.position;
+		Execute<IDragHandler>(dragged, to, h => h.OnDrag(data));
+		Execute<IDropHandler>(Handler<IDropHandler>(to), to, h => h.OnDrop(data));
+		Execute<IEndDragHandler>(dragged, to, h => h.OnEndDrag(data));
 		return "";
 	}
 
@@ -207,6 +243,8 @@ public static class Program {
 			string r = Host.Do(line);
 			if (r.Length > 0) Console.Write(r.EndsWith("\n") ? r : r + "\n");
 		}
+		// The input ended: the player left the app, which the phone pauses.
+		EngineHost.ApplicationPause(true);
 		return 0;
 	}
 }

@@ -105,6 +105,33 @@ public static class Scenes {
 		map + "EndPoints/End_*2: EndSpawn", map + "Enemies/Enemy_*6: EnemySpawn", map + "Critters/Critter_*3: EnemySpawn",
 		map + "Treasures/Treasure_*2", map + "InnerSpawns/Spawn_*16" }).ToArray();
 
+	// The controller of the UMA avatars' animators (the player, NPCs and followers): the game's state
+	// behaviour on each attack and motion state, and the clips' events. Swings alternate hands when
+	// dual wielding; a special attack (an ability's attack 3 and up) follows its trigger; a motion
+	// plays on while the game sets its number again at the start of each loop (AnimStartMotion).
+	public static AnimatorControllerState[] Controller(Animator a) {
+		if (a.GetComponentInParent<UMAMaker>() == null) return new AnimatorControllerState[0];
+		Func<Animator, string> swing = x => x.GetBool("attacking") ? "Attack1" : null;
+		var states = new List<AnimatorControllerState> {
+			new AnimatorControllerState { name = "Attack1", when = x => x.state == null && x.GetBool("attacking"),
+				behaviours = new[] { new PlayerAnimSM { attackNum = 1 } }, speedParameter = "atkspeed", clipEvent = "AnimHit",
+				next = x => x.GetBool("attacking") ? x.GetBool("dualwield") ? "Attack2" : "Attack1" : null },
+			new AnimatorControllerState { name = "Attack2", behaviours = new[] { new PlayerAnimSM { attackNum = 2 } },
+				speedParameter = "atkspeed", clipEvent = "AnimHit", next = swing },
+		};
+		for (int n = 3; n < 3 + AbilityManager.MAX_MANAGED; n++) {
+			int num = n;
+			states.Add(new AnimatorControllerState { name = "Special" + n, trigger = "specattack", when = x => x.GetInteger("attacknum") == num,
+				behaviours = new[] { new PlayerAnimSM { attackNum = n } }, speedParameter = "atkspeed", clipEvent = "AnimHit", next = swing });
+		}
+		foreach (PlayerController.MotionType m in Enum.GetValues(typeof(PlayerController.MotionType)))
+			if (m != PlayerController.MotionType.None)
+				states.Add(new AnimatorControllerState { name = "Motion" + (int)m, trigger = "motion", when = x => x.GetInteger("motionnum") == (int)m,
+					behaviours = new[] { new PlayerAnimSM { motionNum = (int)m } }, clipEvent = "AnimMotion",
+					next = x => "Motion" + x.GetInteger("motionnum"), keep = x => x.WasSet("motionnum") });
+		return states.ToArray();
+	}
+
 	// Array lengths the code needs (type.field); others get DefaultLength.
 	const int DefaultLength = 4;
 	static readonly Dictionary<string, Func<int>> Lengths = new Dictionary<string, Func<int>> {
@@ -181,6 +208,7 @@ public static class Scenes {
 		["BlacksmithController.shardBtns"] = "Text: TextMeshProUGUI", ["PurchaseEntry.iconTemplate"] = "Text: Text",
 		["LibraryController.sectionButtons"] = "Back: Image, Label: Text", ["LibraryController.beastButtons"] = "Back: Image, Label: Text, Icon: Image",
 		["MineMenuController.reportTemplate"] = "Image: Image", ["MineMenuController.upgradeTemplate"] = "Upgrade: MineUpgradeButton", ["PurchaseMenu.detailsTemplate"] = "Image: Image",
+		["PurchaseMenu.detailsReport"] = "buyButton: Button",	// with the title, price and template: the four fixed rows of the details
 		["PurchaseMenu.tabButtons"] = ": Image",
 		["GameManager.reportPrefabs[0]"] = ": CampReportController", ["GameManager.reportPrefabs[1]"] = ": ChestReportController",
 		["GameManager.reportPrefabs[2]"] = ": TowerReportController", ["GameManager.reportPrefabs[3]"] = ": CampReportController",
@@ -193,7 +221,21 @@ public static class Scenes {
 		["InvMenuController.suppliesText"] = "supplies", ["InvMenuController.xpMask"] = "playerInfo/playerInfo",
 		["InvMenuController.xpVal"] = "playerInfo/playerInfo", ["InvMenuController.playerText1"] = "playerInfo/playerInfo",
 		["InvMenuController.playerText2"] = "playerInfo/playerInfo",
+		// inside the boxes that the code opens and closes (a GameObject field's object is <field>/<field>)
+		["HudController.targetIcon"] = "targetView/targetView", ["HudController.targetBar"] = "targetView/targetView",
+		["HudController.targetText"] = "targetView/targetView",
+		["LeaderMenuController.reportPlayerText"] = "reportPlayerBox/reportPlayerBox",
+		["PurchaseMenu.detailsTitle"] = "detailsReport/detailsReport", ["PurchaseMenu.detailsPrice"] = "detailsReport/detailsReport",
+		["PurchaseMenu.detailsTemplate"] = "detailsReport/detailsReport",
+		["GuildHallController.summaryList"] = "summaryMenu/summaryMenu",
+		["GuildHallController.actionText"] = "guildMenu/guildMenu/actionButton",	// the code toggles its parent
 	};
+
+	static Scenes() {
+		foreach (string f in new[] { "guildStats", "guildTOC", "ribbons", "guildPoints", "guildIcon", "guildTitle", "statsText", "xpBar",
+				"xpMask", "xpVal", "genInfo", "genText", "abilityHeading", "abilityLists" })
+			Panels["GuildHallController." + f] = "guildMenu/guildMenu";
+	}
 
 	// Components the code gets from a component's own object (by component type or a base type).
 	static readonly Dictionary<string, string> Companions = new Dictionary<string, string> {
@@ -331,6 +373,8 @@ public static class Scenes {
 	}
 
 	static GameObject Child(GameObject parent, string name) {
+		int slash = name.IndexOf('/');
+		if (slash > 0) return Child(Child(parent, name.Remove(slash)), name.Substring(slash + 1));
 		Transform t = parent.transform.Find(name);
 		if (t != null) return t.gameObject;
 		var go = new GameObject(name);

@@ -42,11 +42,9 @@ public class DragonTests {
 
 		// The egg is carried to an incubator, which tells the time left.
 		Play.Do("click eggPrefab(Clone)");
-		Play.Do("wait 8");
-		Motion();
+		Play.Do("wait 9");
 		Play.Do("click RoyalDragons/Incubators/incubators[0]");
-		Play.Do("wait 8");
-		Motion();
+		Play.Do("wait 9");
 		Assert.True(PlayerManager.current.carryUnit == null);
 		Play.Do("click RoyalDragons/Incubators/incubators[0]");
 		Play.Do("wait 3");

@@ -28,15 +28,16 @@ public class GuildHallTests {
 		Assert.Equal("GuildHall", SceneManager.GetActiveScene().name);
 		Play.Do("click Room/guilds[0]/Guild");	// the Nomads' master; the tutorial grants a first join's points
 		string nomads = Host.Show();
-		Assert.Contains("Canvas/guildTitle/Text: Nomads Guild", nomads);
+		Assert.Contains("guildMenu/guildTitle: Nomads Guild", nomads);
 		Assert.Contains("• Level in guild: 1", nomads);
 		Assert.Contains("bonus of 100 guild points", nomads);
 		Assert.Equal(100L, (long)PlayerGuild.guildPoints);
 
 		Play.Do("send Canvas CloseMenu");
+		Assert.DoesNotContain("guildMenu", Host.Show());	// a closed menu shows none of its texts
 		Play.Do("click Room/guilds[1]/Guild");
 		Assert.Contains("Join costs 100 guild points", Host.Show());
-		Assert.True(Hall.Shown("Canvas/actionText"));
+		Assert.True(Hall.Shown("Canvas/guildMenu/guildMenu/actionButton"));
 		Play.Do("send Canvas PerformAction");
 		Assert.Equal(GuildInfo.Id.Rogue, PlayerGuild.current.info.id);
 		Assert.Equal(0L, (long)PlayerGuild.guildPoints);
@@ -47,12 +48,12 @@ public class GuildHallTests {
 		Assert.Contains("This guild has", Host.Show());
 		Play.Do("send Canvas RibbonClicked 2");
 		string abilities = Host.Show();
-		Assert.Contains("Canvas/abilityHeading/Text: Active Abilities", abilities);
+		Assert.Contains("guildMenu/abilityHeading: Active Abilities", abilities);
 		Assert.Contains("abilityPrefab(Clone)#0/reqText/Text: Level 1", abilities);
 
 		Play.Do("send Canvas CloseMenu");
 		Play.Do("click Room/guilds[0]/Guild");
-		Assert.Contains("Canvas/actionText/Text: Switch", Host.Show());
+		Assert.Contains("actionButton/actionText: Switch", Host.Show());
 		Play.Do("send Canvas PerformAction");
 		Assert.Equal(GuildInfo.Id.Nomad, PlayerGuild.current.info.id);
 		Hall.CloseMessages();
@@ -63,12 +64,12 @@ public class GuildHallTests {
 		Assert.Contains("summaryPrefab(Clone)#1/status/Text: Level 1", summary);
 		Assert.Contains("summaryPrefab(Clone)#2/status/Text: Available to join", summary);
 		Assert.Contains("summaryPrefab(Clone)#13/status/Text: Requirements not met", summary);
-		Play.Do("click Canvas/summaryList/summaryPrefab(Clone)#5");	// Summoners, on the right side
+		Play.Do("click Canvas/summaryMenu/summaryMenu/summaryList/summaryPrefab(Clone)#5");	// Summoners, on the right side
 		Play.Do("wait 8");
 		Assert.True(Camera.main.transform.position.x >= 10f);
 		Assert.True(Camera.main.transform.rotation.eulerAngles.y is < 1f or > 359f);	// its stop, at yaw 0
 		Play.Do("click Room/guilds[5]/Guild");
-		Assert.Contains("Canvas/guildTitle/Text: Summoners Guild", Host.Show());
+		Assert.Contains("guildMenu/guildTitle: Summoners Guild", Host.Show());
 	}
 
 	[Fact]
@@ -76,7 +77,7 @@ public class GuildHallTests {
 		Hall.Enter(1, true);
 		Play.Do("click Room/guilds[2]/Guild");	// Mages, with no points
 		Assert.Contains("Join costs 100 guild points", Host.Show());
-		Assert.False(Hall.Shown("Canvas/actionText"));
+		Assert.False(Hall.Shown("Canvas/guildMenu/guildMenu/actionButton"));
 		Play.Do("send Canvas PerformAction");
 		Assert.Equal(1, PlayerGuild.JoinCount());
 
@@ -85,11 +86,11 @@ public class GuildHallTests {
 		PlayerGuild.guildPoints = 999;
 		Play.Do("click Room/guilds[0]/Guild");
 		Assert.Contains("Next rank costs 1000", Host.Show());
-		Assert.False(Hall.Shown("Canvas/actionText"));
+		Assert.False(Hall.Shown("Canvas/guildMenu/guildMenu/actionButton"));
 
 		PlayerGuild.guildPoints = 1500;
 		Play.Do("send Canvas RibbonClicked 0");
-		Assert.Contains("Canvas/actionText/Text: Promote", Host.Show());
+		Assert.Contains("actionButton/actionText: Promote", Host.Show());
 		Play.Do("send Canvas PerformAction");
 		Assert.Equal(2, (int)PlayerGuild.current.rank);
 		Assert.Equal(500L, (long)PlayerGuild.guildPoints);

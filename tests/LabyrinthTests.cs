@@ -13,12 +13,11 @@ public class LabyrinthTests {
 		Play.Do("wait 2");
 		Assert.Equal("Labyrinth", Scene);
 
-		// A block takes three hits of the pickaxe. The player starts at the exit, which may lie
-		// about 100 m from the block (16 s of walking).
+		// A block takes three hits of the pickaxe, one each loop of the player's motion. The player
+		// starts at the exit, which may lie about 100 m from the block (16 s of walking).
 		SwitchController block = All<SwitchController>().First(s => s.stats?.type == UnitType.LabyrinthBlock);
 		Play.Do("click Map/Walls/Blockages/" + block.name);
-		Play.Do("wait 20");
-		for (int i = 0; i < 3; i++) Motion();
+		Play.Do("wait 24");
 		Assert.True(block == null);
 
 		// Walking onto a chest opens it (a key for a big one). Gear goes into the bags at once.

@@ -15,12 +15,6 @@ static class Misc {
 		Assert.Equal("IdleMine", SceneManager.GetActiveScene().name);
 	}
 
-	// The player's animation event of a gather or hit motion (the animator is inert).
-	public static void Motion() {
-		Play.Do("send playerPrefab(Clone) AnimMotion");
-		Play.Do("send playerPrefab(Clone) AnimStartMotion");
-	}
-
 	// The developer scene, opened as the editor opens it, after a new game.
 	public static CheatMenuController EnterCheat() {
 		Play.NewGameInTown();
@@ -36,18 +30,15 @@ public class MineTests {
 		Misc.EnterMine();
 		IdleMineController.levels[(int)IdleMineController.Upgradables.Pickaxe] = 3;	// 25 damage: the first blockage's health
 		Play.Do("click Map/Blockages/Blockage0");
-		Play.Do("wait 3");
-		Misc.Motion();
-		Play.Do("wait 3");
+		Play.Do("wait 6");	// the pickaxe's motion, played by the player's animator
 		Assert.False(Host.Find("Map/Blockages/Blockage0").activeSelf);
 		Assert.Equal(6, MineZoneController.GetNumMiners());
 		Assert.Equal(6, Host.Find("_Followers").transform.childCount);
 
 		Play.Do("click Map/Trees/Tree1_0");
 		Play.Do("wait 3");
-		Misc.Motion();
-		Assert.Equal(1, (int)IdleMineController.wood);
-		Assert.Contains("MenuCanvas/woodText/Text: 1", Host.Show());
+		Assert.True(IdleMineController.wood >= 1);
+		Assert.Contains("MenuCanvas/woodText/Text: " + (int)IdleMineController.wood, Host.Show());
 
 		IdleMineController.lastCheckTime = UnixTime.CurrentTimeSecs() - 86400;	// a day away
 		Play.Do("wait 6");
@@ -72,9 +63,7 @@ public class MineTests {
 		Misc.EnterMine();
 		IdleMineController.levels[(int)IdleMineController.Upgradables.Pickaxe] = 3;
 		Play.Do("click Map/Blockages/Blockage0");
-		Play.Do("wait 3");
-		Misc.Motion();
-		Play.Do("wait 1");
+		Play.Do("wait 4");
 		IdleMineController.food = 10;
 		IdleMineController.lastCheckTime = UnixTime.CurrentTimeSecs() - 3600;
 		Play.Do("wait 6");
@@ -133,7 +122,6 @@ public class SoundTests {
 		sm.soundSource.Stop();
 		Play.Do("click Map/Trees/Tree1_0");
 		Play.Do("wait 3");
-		Misc.Motion();
 		Assert.True(sm.soundSource.isPlaying);
 
 		Play.Do("send Canvas CheckExit");

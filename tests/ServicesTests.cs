@@ -163,6 +163,10 @@ public class ServicesTests {
 		menu = Host.Show();
 		Assert.Contains("entryPrefab(Clone)#4/price/Text: $0.01", menu);
 		Assert.DoesNotContain("Special Offer", menu);
+		Play.Do("send purchasePrefab(Clone)/listParent/entryPrefab(Clone)#0 ShowHelp");
+		Assert.Contains("detailsReport/detailsTemplate(Clone): ", Host.Show());
+		Play.Do("send purchasePrefab(Clone) CloseDetails");
+		Assert.DoesNotContain("detailsReport", Host.Show());
 
 		// The store answers unpaid: nothing is granted.
 		Play.Do("send purchasePrefab(Clone)/listParent/entryPrefab(Clone)#0 BuyItem");
@@ -228,10 +232,11 @@ public class ServicesTests {
 		Assert.Contains("leaderPrefab(Clone)/playerNameText/Text: " + mine, Host.Show());
 
 		Play.Do("send leaderPrefab(Clone)/topList/entryPrefab(Clone)#0 ReportPlayer");
-		Assert.Contains("reportPlayerText/TMP_Text: Report player " + rival, Host.Show());
+		Assert.Contains("reportPlayerBox/reportPlayerText: Report player " + rival, Host.Show());
 		Play.Do("send leaderPrefab(Clone) SelectReportReason 1");
 		Play.Do("send leaderPrefab(Clone) SendPlayerReport");
 		Play.Do("wait 0.2");
+		Assert.DoesNotContain("Report player", Host.Show());
 		var reports = (List<string[]>)Field(typeof(PlayFabClientAPI), "reports");
 		string[] last = reports[reports.Count - 1];
 		Assert.Equal(new[] { CloudManager.GetPlayFabId(), "inappropriate player name" }, new[] { last[0], last[2] });

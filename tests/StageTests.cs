@@ -16,12 +16,6 @@ public class StageTests {
 
 	internal static string Scene => SceneManager.GetActiveScene().name;
 
-	// The player's animation clip reports the end of a motion (pick up, hit with the carried item).
-	internal static void Motion() {
-		PlayerManager.current.SendMessage("AnimMotion");
-		Play.Do("wait 0.2");
-	}
-
 	[Fact]
 	public void TowerFloorsByProgressPlatformsWithPuzzlesAndRuneReward() {
 		Veteran();

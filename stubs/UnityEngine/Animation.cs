@@ -1,11 +1,19 @@
-// Stand-in for the Unity engine (UnityEngine): inert animation, audio, mesh, particle, terrain and Android placeholders.
+// Stand-in for the Unity engine (UnityEngine): the animator, playing the states the host gives its controller; inert animation, audio, mesh, particle, terrain and Android placeholders.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 
 namespace UnityEngine {
 	public class Animator : Behaviour {
 		public float speed { get; set; } = 1f;
 		public bool applyRootMotion { get; set; }
+
+		// The controller's part: parameters, the state playing and how far its clip has run.
+		readonly Dictionary<int, float> values = new Dictionary<int, float>();
+		readonly HashSet<int> triggers = new HashSet<int>(), written = new HashSet<int>();
+		AnimatorControllerState[] states;
+		AnimatorControllerState current;
+		float clipTime;
 
 		public static int StringToHash(string name) {
 			unchecked {
@@ -14,12 +22,67 @@ namespace UnityEngine {
 				return h;
 			}
 		}
-		public void SetFloat(string name, float value) { }
-		public void SetFloat(int id, float value) { }
-		public void SetBool(int id, bool value) { }
-		public void SetInteger(int id, int value) { }
-		public void SetTrigger(string name) { }
-		public void SetTrigger(int id) { }
+		public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
+		public void SetFloat(int id, float value) => Set(id, value);
+		public void SetBool(int id, bool value) => Set(id, value ? 1f : 0f);
+		public void SetInteger(int id, int value) => Set(id, value);
+		public void SetTrigger(string name) => SetTrigger(StringToHash(name));
+		public void SetTrigger(int id) => triggers.Add(id);
+		public float GetFloat(string name) => values.TryGetValue(StringToHash(name), out float v) ? v : 0f;
+		public bool GetBool(string name) => GetFloat(name) != 0f;
+		public int GetInteger(string name) => (int)GetFloat(name);
+		void Set(int id, float value) { values[id] = value; written.Add(id); }
+
+		// Stand-in only: the state playing (null: none), and whether the game set a parameter while
+		// the state was entered.
+		public string state => current?.name;
+		public bool WasSet(string name) => written.Contains(StringToHash(name));
+
+		// A state is entered when its trigger is set and its condition holds; its behaviours run, its
+		// clip's event reaches this object, and at the clip's end the state's next one follows.
+		void Update() {
+			states ??= EngineHost.AnimatorController?.Invoke(this) ?? new AnimatorControllerState[0];
+			foreach (AnimatorControllerState s in states)
+				if ((s.trigger != null ? triggers.Contains(StringToHash(s.trigger)) : s.when != null && s != current) && (s.when == null || s.when(this))) {
+					Enter(s, false);
+					break;
+				}
+			if (current == null) return;
+			AnimatorControllerState playing = current;
+			float at = clipTime, rate = speed * (playing.speedParameter != null ? GetFloat(playing.speedParameter) : 1f);
+			clipTime += Time.deltaTime * rate;
+			if (playing.clipEvent != null && at < playing.eventTime && clipTime >= playing.eventTime)
+				gameObject.SendMessage(playing.clipEvent, SendMessageOptions.DontRequireReceiver);
+			if (current == playing && clipTime >= playing.length) {
+				string next = playing.next?.Invoke(this);
+				current = null;
+				AnimatorControllerState s = Array.Find(states, x => x.name == next);
+				if (s != null) Enter(s, true);
+			}
+		}
+
+		void Enter(AnimatorControllerState s, bool following) {
+			if (s.trigger != null) triggers.Remove(StringToHash(s.trigger));
+			current = s;
+			clipTime = 0f;
+			written.Clear();
+			foreach (StateMachineBehaviour b in s.behaviours) b.OnStateEnter(this, new AnimatorStateInfo(), 0);
+			if (following && s.keep != null && !s.keep(this)) current = null;
+		}
+	}
+
+	// Stand-in only (not part of Unity): a state of an animator controller, as the host describes it.
+	public sealed class AnimatorControllerState {
+		public string name;
+		public string trigger;						// a trigger that the state uses up when entered
+		public Func<Animator, bool> when;			// entered from any state when this holds (no trigger nor condition: only as a next state)
+		public StateMachineBehaviour[] behaviours = new StateMachineBehaviour[0];
+		public float length = 1f;					// the clip's seconds at speed 1
+		public string speedParameter;				// a float parameter that scales the clip's speed
+		public string clipEvent;					// the clip's animation event, sent eventTime seconds into the clip
+		public float eventTime = 0.5f;
+		public Func<Animator, string> next;			// at the clip's end: the next state, or none
+		public Func<Animator, bool> keep;			// a next state plays on only while this holds once it is entered
 	}
 	public struct AnimatorStateInfo {
 		public float length => 1f;

@@ -11,6 +11,8 @@ namespace UnityEngine {
 		public static Func<string, GameObject[]> SceneBuilder;
 		// Answers Resources.Load(path, type) when set and not returning null; otherwise a blank placeholder.
 		public static Func<string, Type, Object> ResourceLoader;
+		// The states of an animator's controller (the controller asset's part), asked once for each Animator.
+		public static Func<Animator, AnimatorControllerState[]> AnimatorController;
 		// Pointer: what Input and Physics.Raycast see. The host sets them before a Step.
 		public static Vector3 mousePosition;
 		public static readonly bool[] mouseButtons = new bool[3];
@@ -82,6 +84,12 @@ namespace UnityEngine {
 			SceneManager.Reset();
 			Time.Reset();
 			PlayerPrefs.Forget();
+		}
+
+		// The app is paused or resumed (a phone sends this when the player leaves the app or comes back).
+		public static void ApplicationPause(bool paused) {
+			foreach (Behaviour b in behaviours.ToArray())
+				if (b is MonoBehaviour && b.enableCalled && !b.destroyed) Messages.Invoke(b, "OnApplicationPause", paused, true, out _);
 		}
 
 		// A new prefab: an active object kept under an inactive holder that survives scene loads, so it gets
