@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using PlayFab;
 using PlayFab.ClientModels;
@@ -151,6 +152,39 @@ public class ServicesTests {
 		Assert.Contains("loadBtns[0]/LoadGameBtn/title/Text: Farmer | Level 7", slots);
 	}
 
+	// A new run on the same folders, in a new process whose server stand-in holds nothing in memory.
+	static void NewRun() {
+		((System.Collections.IList)Field(typeof(PlayFabClientAPI), "players")).Clear();
+		((System.Collections.IDictionary)Field(typeof(PlayFabClientAPI), "customIds")).Clear();
+		Host.Boot();
+	}
+
+	[Fact]
+	public void NewerCloudSaveIsTakenInTheNextRun() {
+		Play.NewGameInTown();
+		string prefs = Path.Combine(Environment.GetEnvironmentVariable("GAME_PREFS_DIR"), "playerprefs.json");
+		File.Copy(prefs, prefs + ".old");	// slot 1 not saved yet
+		PlayerManager.coins = 777;
+		PlayerGuild.current.level = 7;
+		GameManager.SaveNow();
+		Play.Do("wait 0.2");
+		File.Copy(prefs + ".old", prefs, true);
+
+		NewRun();
+		Assert.Contains("loadBtns[0]/LoadGameBtn/title/Text: Farmer | Level 7", Host.Show());
+		Play.Do("send LoadGameCanvas/loadBtns[0]/LoadGameBtn LoadGame");
+		Play.Do("wait 1");
+		Assert.Contains("Canvas/coinsText/Text: 777", Host.Show());
+
+		// A trashed slot stays deleted.
+		Play.Do("send Canvas ExitTown");
+		Play.Do("wait 2");
+		Play.Do("send LoadGameCanvas/loadBtns[0]/LoadGameBtn TrashGame");
+		Play.Do("wait 0.2");
+		NewRun();
+		Assert.Contains("loadBtns[0]/LoadGameBtn/title/Text: New Game", Host.Show());
+	}
+
 	[Fact]
 	public void PurchaseMenuShowsCatalogueAndSpecialAndGrantsOnlyWhenPaid() {
 		Play.NewGameInTown();
@@ -200,7 +234,7 @@ public class ServicesTests {
 		Rename(rival);
 
 		// Another player's device.
-		Play.NewGameInTown();
+		Play.NewGameInTown(true);
 		PlayerGuild.allGuilds[0].level = 998;
 		Play.Do("send Canvas/SideBar ShowMenu 4");
 		Play.Do("send leaderPrefab(Clone) ShowLeaderboard 0");

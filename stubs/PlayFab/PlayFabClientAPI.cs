@@ -1,7 +1,10 @@
-// Stand-in for the PlayFab server (PlayFab): the client calls, answered on the next frame from a title kept in memory.
+// Stand-in for the PlayFab server (PlayFab): the client calls, answered on the next frame from a title kept in one file in $GAME_SERVER_DIR.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 using PlayFab.ClientModels;
 using UnityEngine;
 
@@ -39,10 +42,20 @@ namespace PlayFab
 			public RequestFailed(string message) : base(message) { }
 		}
 
-		static readonly List<Player> players = new List<Player>();
-		static readonly Dictionary<string, Player> customIds = new Dictionary<string, Player>();
-		static readonly Dictionary<string, Player> facebookTokens = new Dictionary<string, Player>();
-		static readonly List<string[]> reports = new List<string[]>();
+		// What the file holds; the logins point at the players of the list.
+		class Title
+		{
+			public List<Player> players = new List<Player>();
+			public Dictionary<string, Player> customIds = new Dictionary<string, Player>();
+			public Dictionary<string, Player> facebookTokens = new Dictionary<string, Player>();
+			public List<string[]> reports = new List<string[]>();
+		}
+
+		static readonly JsonSerializerOptions json = new JsonSerializerOptions { IncludeFields = true, ReferenceHandler = ReferenceHandler.Preserve };
+		static List<Player> players;
+		static Dictionary<string, Player> customIds;
+		static Dictionary<string, Player> facebookTokens;
+		static List<string[]> reports;
 		static readonly List<Action> pending = new List<Action>();
 		static Dispatcher dispatcher;
 		static Player session;
@@ -55,6 +68,7 @@ namespace PlayFab
 		public static void ForgetAllCredentials()
 		{
 			session = null;
+			players = null;	// the title too: the next call reads the file again, as a new run does
 		}
 
 		public static void LoginWithCustomID(LoginWithCustomIDRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback)
@@ -83,6 +97,7 @@ namespace PlayFab
 				if (request.KeysToRemove != null)
 					foreach (string key in request.KeysToRemove)
 						session.data.Remove(key);
+				Save();
 				return new UpdateUserDataResult();
 			}, resultCallback, errorCallback);
 		}
@@ -92,6 +107,7 @@ namespace PlayFab
 			Post(true, () => {
 				foreach (StatisticUpdate stat in request.Statistics)
 					session.stats[stat.StatisticName] = stat.Value;
+				Save();
 				return new UpdatePlayerStatisticsResult();
 			}, resultCallback, errorCallback);
 		}
@@ -132,6 +148,7 @@ namespace PlayFab
 				if (players.Exists(p => p != session && string.Equals(p.displayName, name, StringComparison.OrdinalIgnoreCase)))
 					throw new RequestFailed("Display name is not available.");
 				session.displayName = name;
+				Save();
 				return new UpdateUserTitleDisplayNameResult { DisplayName = name };
 			}, resultCallback, errorCallback);
 		}
@@ -142,6 +159,7 @@ namespace PlayFab
 				if (!players.Exists(p => p.id == request.ReporteeId))
 					throw new RequestFailed("Reported player not found.");
 				reports.Add(new string[] { session.id, request.ReporteeId, request.Comment });
+				Save();
 				return new ReportPlayerClientResult();
 			}, resultCallback, errorCallback);
 		}
@@ -157,9 +175,35 @@ namespace PlayFab
 				player = new Player { id = (players.Count + 1).ToString("X16") };
 				players.Add(player);
 				ids[key] = player;
+				Save();
 			}
 			session = player;
 			return new LoginResult { PlayFabId = player.id };
+		}
+
+		static string FilePath
+		{
+			get
+			{
+				string dir = Environment.GetEnvironmentVariable("GAME_SERVER_DIR");
+				if (string.IsNullOrEmpty(dir)) dir = Path.Combine(Path.GetTempPath(), "game-server");
+				return Path.Combine(dir, "server.json");
+			}
+		}
+
+		static void Load()
+		{
+			Title title = File.Exists(FilePath) ? JsonSerializer.Deserialize<Title>(File.ReadAllText(FilePath), json) : new Title();
+			players = title.players;
+			customIds = title.customIds;
+			facebookTokens = title.facebookTokens;
+			reports = title.reports;
+		}
+
+		static void Save()
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+			File.WriteAllText(FilePath, JsonSerializer.Serialize(new Title { players = players, customIds = customIds, facebookTokens = facebookTokens, reports = reports }, json));
 		}
 
 		// Positions count from 0; equal values keep the order the players joined in.
@@ -178,6 +222,7 @@ namespace PlayFab
 			pending.Add(() => {
 				T result;
 				try {
+					if (players == null) Load();
 					if (needLogin && session == null)
 						throw new RequestFailed("Must be logged in to call this method.");
 					result = serve();
