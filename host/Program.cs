@@ -73,6 +73,17 @@ public static class Host {
 		return result;
 	}
 
+	// Plays the actions read from the input, printing what they print. When the input ends the
+	// player has left the app, which the phone pauses.
+	public static void Run(System.IO.TextReader input) {
+		string line;
+		while ((line = input.ReadLine()) != null) {
+			string r = Do(line);
+			if (r.Length > 0) Console.Write(r.EndsWith("\n") ? r : r + "\n");
+		}
+		EngineHost.ApplicationPause(true);
+	}
+
 	// The first word, or a "quoted path" with spaces.
 	static string Path(ref string rest) {
 		string p;
@@ -128,7 +139,7 @@ public static class Host {
 		for (int i = 0; i < g.transform.childCount; i++) yield return g.transform.GetChild(i).gameObject;
 	}
 
-	static string PathOf(GameObject g) {
+	public static string PathOf(GameObject g) {
 		var parts = new List<string>();
 		for (Transform t = g.transform; t != null; t = t.parent) {
 			IEnumerable<GameObject> sibs = t.parent != null ? Children(t.parent.gameObject) : Roots();
@@ -238,13 +249,7 @@ public static class Program {
 			SceneManager.LoadScene(args[0]);
 			Host.Frames(Host.FramesPerAction);
 		}
-		string line;
-		while ((line = Console.ReadLine()) != null) {
-			string r = Host.Do(line);
-			if (r.Length > 0) Console.Write(r.EndsWith("\n") ? r : r + "\n");
-		}
-		// The input ended: the player left the app, which the phone pauses.
-		EngineHost.ApplicationPause(true);
+		Host.Run(Console.In);
 		return 0;
 	}
 }

@@ -91,13 +91,26 @@ public static class Scenes {
 	}
 
 	// Maps/Map<n> for the map numbers GameManager.LoadCampaign picks (0..8 and 9+stage), each with
-	// the groups of Names.MapItems: two end points (start and boss), a few spawn markers and the
+	// the groups of Names.MapItems: two end points (start and boss), the spawn markers and the
 	// scenery markers. The ground lies above the 2.5 m water line of the plains (lava, targeted spells).
 	static string[] MapScene() {
 		var list = new List<string>(Battle) { "CampMap: CampMapController", "Maps: @0,3.5,0" };
 		for (int n = 0; n <= 9 + GameManager.STAGE_NAMES.Length; n++)
-			list.AddRange(Markers("Maps/Map" + n + "/").Concat(new[] { "Maps/Map" + n + "/Trees/Tree_*3",
+			list.AddRange(Markers("Maps/Map" + n + "/").Concat(Route("Maps/Map" + n + "/")).Concat(new[] { "Maps/Map" + n + "/Trees/Tree_*3",
 				"Maps/Map" + n + "/Rocks/Rock_*2", "Maps/Map" + n + "/Decos/Deco_*2" }));
+		return list.ToArray();
+	}
+
+	// A campaign map's route: the start and the boss's end point at its two ends, 250 m apart, and
+	// the groups of beasts 25 m apart between them (two of enemies, then critters), met one after
+	// another; the treasures beside it. It runs slanted (x = z / 2), so that each of the camera's
+	// eight directions puts one end in front (CampMapController.SelectPlayerSpawn).
+	static string[] Route(string map) {
+		Func<float, float, string> at = (z, side) => " @" + (z / 2 + side).ToString(System.Globalization.CultureInfo.InvariantCulture) + ",0," + z;
+		var list = new List<string> { map + "EndPoints/End_0:" + at(0, 0), map + "EndPoints/End_1:" + at(250, 0),
+			map + "Treasures/Treasure_0:" + at(60, 8), map + "Treasures/Treasure_1:" + at(160, -8) };
+		for (int i = 0, e = 0, c = 0; i < 9; i++)
+			list.Add(i % 3 == 2 ? map + "Critters/Critter_" + c++ + ":" + at(25 * (i + 1), 0) : map + "Enemies/Enemy_" + e++ + ":" + at(25 * (i + 1), 0));
 		return list.ToArray();
 	}
 

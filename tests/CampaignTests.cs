@@ -89,15 +89,13 @@ public class CampaignTests {
 
 		PlayerController player = PlayerManager.current;
 		player.stats.maxHealth = player.health = 100000;
-		foreach (UnitStats.Attack a in player.stats.attacks) a.minDamage = a.maxDamage = 5000;
+		foreach (UnitStats.Attack a in player.stats.attacks) a.minDamage = a.maxDamage = 400;
 		long coins = PlayerManager.coins, xp = PlayerGuild.current.levelXp, lowest = player.health;
-		for (int i = 0; i < 60 && Time.timeScale > 0; i++) {
-			// a click on the closest enemy, or on the portal the boss left
-			if (player.GetTarget() == null || player.GetTarget().health <= 0) {
-				UnitController enemy = EnemyManager.ClosestEnemy(player.transform.position, false);
-				Component target = enemy != null ? enemy : (Component)EnemyManager.ClosestPortal(player.transform.position);
-				if (target != null) Play.Do("click " + PathOf(target));
-			}
+		for (int i = 0; i < 200 && Time.timeScale > 0; i++) {
+			// a click on the closest enemy (the groups met on the way to the boss), or on the portal the boss left
+			UnitController enemy = EnemyManager.ClosestEnemy(player.transform.position, false);
+			Component target = enemy != null ? enemy : (Component)EnemyManager.ClosestPortal(player.transform.position);
+			if (target != null && target != player.GetTarget()) Play.Do("click " + PathOf(target));
 			Play.Do("wait 0.5");
 			lowest = System.Math.Min(lowest, player.health);
 		}
@@ -120,6 +118,41 @@ public class CampaignTests {
 		Assert.Equal(1f, Time.timeScale);
 	}
 
+	// A new game plays the tutorial wave as the tutorial says: the boss waits at the far end of
+	// the map, the beasts are met one group after another, and after the first kill a tap on the
+	// 'Jab' icon spends energy on the next swing.
+	[Fact]
+	public void NewPlayerMeetsTheTutorialWaveGroupByGroupAndJabs() {
+		Play.NewGameInTown();
+		Play.Do("click Canvas/controlButtons/buttonPrefab(Clone)#0");	// the 'Campaign' label
+		Play.Do("wait 1");
+		Play.Do("click Canvas/battlePoints/battlePrefab(Clone)#0");
+		Play.Do("click Canvas/selectDifficulty/battleDifficulty[0]");
+		Play.Do("wait 2");
+		PlayerController player = PlayerManager.current;
+		UnitController boss = EnemyManager.ClosestEnemy(player.transform.position, true);
+		Assert.True((boss.transform.position - player.transform.position).magnitude > 200f);
+		for (int i = 0; i < 60 && EnemyManager.totalKills == 0; i++) {
+			UnitController enemy = EnemyManager.ClosestEnemy(player.transform.position, false);
+			if (enemy != player.GetTarget()) Play.Do("click " + PathOf(enemy));
+			Play.Do("wait 0.5");
+			Assert.True(StageTests.All<EnemyController>().Count(e => e.health > 0 && (e.transform.position - player.transform.position).magnitude < 10f) <= 1);
+		}
+		Assert.Equal(85L, player.stats.maxHealth);
+		Assert.True(player.health > 0);
+		Assert.Contains("'Jab' ability icon", Host.Show());
+
+		for (int i = 0; i < 60 && !(player.GetTarget() is UnitController t && t.health > 0 && (t.transform.position - player.transform.position).magnitude < 3f); i++) {
+			UnitController enemy = EnemyManager.ClosestEnemy(player.transform.position, false);
+			if (enemy != player.GetTarget()) Play.Do("click " + PathOf(enemy));
+			Play.Do("wait 0.5");
+		}
+		long energy = player.energy;
+		Play.Do("click Canvas/actionBar/actionPrefab(Clone)#0");	// the next swing jabs
+		Play.Do("wait 1");
+		Assert.True(player.energy < energy);
+	}
+
 	// A lost wave earns no stars, rewards at half, opens nothing and offers to try it again.
 	[Fact]
 	public void LostWaveEarnsNoStarsAndOffersRetry() {
@@ -127,7 +160,8 @@ public class CampaignTests {
 		StartWave(3);
 		PlayerController player = PlayerManager.current;
 		player.stats.maxHealth = player.health = 1;
-		Play.Do("wait 10");
+		Play.Do("click " + PathOf(EnemyManager.ClosestEnemy(player.transform.position, false)));	// on to the beasts
+		Play.Do("wait 15");
 		Assert.Equal(0L, player.health);
 		Assert.False(EnemyManager.waveCompleted);
 		Assert.Contains("boostVal/Text: 50% | Reward", Host.Show());

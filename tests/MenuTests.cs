@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 public class InventoryMenuTests {
@@ -15,16 +14,6 @@ public class InventoryMenuTests {
 		PlayerManager.bags.AddItem(1, new Item(ItemType.Id.XpTome, 1, 0));
 		PlayerManager.bags.AddItem(1, new Item(ItemType.Id.Dagger, 1, 1));
 		Play.Do("send Canvas/SideBar ShowMenu 1");
-	}
-
-	// A drag as the event system plays it: begin on the icon, drop on the target, end.
-	static void Drag(string from, string to) {
-		var data = new PointerEventData(EventSystem.current);
-		ItemImage img = Host.Find(from + "/itemPrefab(Clone)").GetComponent<ItemImage>();
-		img.OnBeginDrag(data);
-		foreach (IDropHandler h in Host.Own<IDropHandler>(Host.Find(to))) h.OnDrop(data);
-		img.OnEndDrag(data);
-		Host.Frames(5);
 	}
 
 	[Fact]
@@ -42,7 +31,7 @@ public class InventoryMenuTests {
 		Assert.Same(weapon, bags.BagItem(1, 2));
 
 		// drag it back onto the main hand slot
-		Drag(BagSlot(2), MainHand);
+		Play.Do("drag " + BagSlot(2) + "/itemPrefab(Clone) " + MainHand);
 		Assert.Same(weapon, bags.EquippedItem(EquipLocn.MAIN_HAND));
 		Assert.Null(bags.BagItem(1, 2));
 
@@ -68,6 +57,13 @@ public class InventoryMenuTests {
 		Assert.Equal(2, PlayerManager.numBags);
 		Assert.Equal(50L, (long)PlayerManager.coins);
 		Assert.Contains("/supplies/suppliesText[0]: 50 gold coins", Host.Show());
+
+		// drag the weapon onto another slot, then onto bag 2's tab
+		Play.Do("click " + Inv + "/invTabParent/invTabPrefab(Clone)#0");
+		Play.Do("drag " + MainHand + "/itemPrefab(Clone) " + BagSlot(5));
+		Assert.Same(weapon, bags.BagItem(1, 5));
+		Play.Do("drag " + BagSlot(5) + "/itemPrefab(Clone) " + Inv + "/invTabParent/invTabPrefab(Clone)#1");
+		Assert.Same(weapon, bags.BagItem(2, 0));
 
 		// player stats
 		Play.Do("send " + Inv + " ShowPlayerStats");
@@ -101,17 +97,11 @@ public class AbilityMenuTests {
 		Assert.Equal(3, Slot(1));
 
 		// drag Sprint onto the last slot
-		var data = new PointerEventData(EventSystem.current);
-		AbilitySelect sel = Host.Find(Select(2)).GetComponent<AbilitySelect>();
-		sel.OnBeginDrag(data);
-		Host.Find(Action(3)).GetComponent<ActionImage>().OnDrop(data);
-		sel.OnEndDrag(data);
-		Host.Frames(5);
+		Play.Do("drag " + Select(2) + " " + Action(3));
 		Assert.Equal(5, Slot(3));
 
-		// click Jab on the bar, then Remove
-		Host.Find(Action(0)).GetComponent<ActionImage>().OnPointerDown(data);
-		Host.Frames(5);
+		// tap Jab on the bar, then Remove
+		Play.Do("click " + Action(0));
 		Assert.Contains("Remove", Host.Show());
 		Play.Do("send " + Menu + "/infoBoxPrefab(Clone) ActionClicked");
 		Assert.Equal(0, Slot(0));
@@ -127,8 +117,7 @@ public class AbilityMenuTests {
 		Play.Do("click " + Select(1));
 		Play.Do("send " + Menu + "/infoBoxPrefab(Clone) ActionClicked");
 		Assert.True(Host.Find(Menu + "/fullBar").activeSelf);
-		Host.Find(Menu + "/fullList/actionPrefab(Clone)#2").GetComponent<ActionImage>().OnPointerDown(new PointerEventData(EventSystem.current));
-		Host.Frames(5);
+		Play.Do("click " + Menu + "/fullList/actionPrefab(Clone)#2");
 		Assert.Equal(3, Slot(2));
 		Assert.False(Host.Find(Menu + "/fullBar").activeSelf);
 	}

@@ -57,6 +57,37 @@ public class StageTests {
 		Assert.Equal(14, GameManager.towerFloor);
 	}
 
+	// A grow puzzle, solved as a player does: pick up a seedling, plant it in a dark vortex, and
+	// try the next colour where it withers. The player's animator plays each motion.
+	[Fact]
+	public void TowerGrowPuzzleIsSolvedByPlantingSeedlings() {
+		Veteran();
+		Play.Do("send Canvas TownButtonPressed 9");
+		Play.Do("wait 1");
+		Play.Do("click Canvas/stageButtons/stagePrefab(Clone)");
+		Play.Do("click Canvas/floorList/floorPrefab(Clone)");
+		Play.Do("wait 1");
+		for (int i = 0; i < 30 && !(Puzzle.curr is CrystalPuzzle && All<SwitchController>().Any(s => s.stats?.type == UnitType.CrystalHole)); i++) {
+			GameManager.LoadScene("TowerFloor", false);
+			Play.Do("wait 1");
+		}
+		PlayerController player = PlayerManager.current;
+		for (int tries = 0; tries < 40 && !Puzzle.curr.IsDone(); tries++) {
+			SwitchController seed = All<SwitchController>().FirstOrDefault(s => s.stats?.type == UnitType.CrystalPickUp && !s.disabled);
+			if (seed == null) { Play.Do("wait 1"); continue; }
+			Play.Do("click " + Host.PathOf(seed.gameObject));
+			Play.Do("wait 6");
+			Assert.Same(seed, player.carryUnit);
+			Play.Do("click " + Host.PathOf(All<SwitchController>().First(s => s.stats?.type == UnitType.CrystalHole).gameObject));
+			Play.Do("wait 6");
+			Assert.True(player.carryUnit == null);
+		}
+		Assert.True(Puzzle.curr.IsDone());
+		Play.Do("wait 1");
+		Assert.Equal(2, GameManager.mapNum);	// the next platform's portal is open
+		Assert.True(Host.Find("Maps/Map1/ExitPortal") != null);
+	}
+
 	[Fact]
 	public void TowerFloorWithAFullRuneBagPaysDust() {
 		Veteran();

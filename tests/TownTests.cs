@@ -255,6 +255,24 @@ public class TownTests {
 		Assert.Null(PlayerManager.bags.BagItem(6, 0));
 	}
 
+	// The player leaves the app right after a sale: the host pauses it at the end of the input, and
+	// the pending save keeps the coins for the next run.
+	[Fact]
+	public void LeavingRightAfterASaleKeepsTheCoins() {
+		TownAfter(3);
+		PlayerManager.bags.AddItem(1, new Item(ItemType.Id.Sword, 3, 2));
+		Enter(TownController.CtrlID.TownShop);
+		Host.Run(new System.IO.StringReader("click Room/counters[0]/Counter\nsend Canvas ShowSellMenu\n" +
+			"click Canvas/sellMenu/invTabParent/invTabPrefab(Clone)#0\nclick Canvas/sellMenu/invSlotParent/itemSlotPrefab(Clone)#0/itemPrefab(Clone)\n" +
+			"send Canvas ActionInfo\nsend " + Box + " ButtonPressed 1\n"));
+		long coins = PlayerManager.coins;
+		Assert.True(coins > 0);
+		Host.Boot();	// the next run, on the same saves
+		Play.Do("send LoadGameCanvas/loadBtns[0]/LoadGameBtn LoadGame");
+		Play.Do("wait 1");
+		Assert.Equal(coins, (long)PlayerManager.coins);
+	}
+
 	// ===== J8 blacksmith =====
 
 	const string SmithSlot = "click Canvas/smithMenu/invSlotParent/itemSlotPrefab(Clone)#0/itemPrefab(Clone)";
