@@ -31,14 +31,7 @@ public class CampaignTests {
 	}
 
 	// The path of an object below the roots, numbering objects of the same name (name#k).
-	static string PathOf(Component c) {
-		string path = "";
-		for (Transform t = c.transform; t != null; t = t.parent) {
-			var same = (t.parent != null ? t.parent.Cast<Transform>().Select(x => x.gameObject) : Host.Roots()).Where(g => g.name == t.name).ToList();
-			path = (same.Count > 1 ? t.name + "#" + same.IndexOf(t.gameObject) : t.name) + (path == "" ? "" : "/" + path);
-		}
-		return path;
-	}
+	static string PathOf(Component c) => Host.PathOf(c.gameObject);
 
 	// ===== J18 campaign select =====
 
