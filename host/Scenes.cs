@@ -211,7 +211,7 @@ public static class Scenes {
 	};
 
 	// Children a placeholder needs because the code looks them up by name (type.field or a
-	// Resources path or folder -> "name: Comp, name"; no name: the placeholder itself).
+	// Resources path or folder -> "name: Comp field=value, name"; no name: the placeholder itself).
 	static readonly Dictionary<string, string> Shapes = new Dictionary<string, string> {
 		["StartupController.dragonPrefab"] = "Dragon: Renderer",
 		["SideBarController.equipPrefab"] = ": Canvas", ["SideBarController.abilityPrefab"] = ": Canvas",	// menus open as their own canvases
@@ -226,6 +226,7 @@ public static class Scenes {
 		["GameManager.reportPrefabs[0]"] = ": CampReportController", ["GameManager.reportPrefabs[1]"] = ": ChestReportController",
 		["GameManager.reportPrefabs[2]"] = ": TowerReportController", ["GameManager.reportPrefabs[3]"] = ": CampReportController",
 		["ChestReportController.entry"] = "Icon: ItemImage, Text: Text",
+		["Followers/Miner"] = ": FollowerController isMiner=True, Mesh",	// a miner keeps to its rock; its mesh is its first child
 		["UnitObj"] = ": SwitchController, 0, 1", ["UnitObj/GraveSwitch"] = "Skelly, Hole", ["UnitObj/SlidePiece"] = "Picture: MeshFilter",
 	};
 
@@ -332,14 +333,8 @@ public static class Scenes {
 				if (parts.Length > 1)
 					foreach (string t in parts[1].Split(' ', StringSplitOptions.RemoveEmptyEntries))
 						if (t[0] == '@') go.transform.localPosition = Vec(t.Substring(1));
-						else if (t.Contains('=')) {
-							string[] kv = t.Split('=');
-							FieldInfo f = last.GetType().GetField(kv[0]);
-							PropertyInfo p = last.GetType().GetProperty(kv[0]);
-							Type vt = f?.FieldType ?? p.PropertyType;
-							object v = vt.IsEnum ? Enum.Parse(vt, kv[1]) : System.Convert.ChangeType(kv[1], vt, System.Globalization.CultureInfo.InvariantCulture);
-							if (f != null) f.SetValue(last, v); else p.SetValue(last, v);
-						} else if (TypeOf(t, false) is Type type) last = Add(go, type);
+						else if (t.Contains('=')) Set(last, t);
+						else if (TypeOf(t, false) is Type type) last = Add(go, type);
 						else Debug.LogWarning("Host: no component " + t + " for " + line);
 			}
 		}
@@ -347,6 +342,16 @@ public static class Scenes {
 			foreach (Component c in root.GetComponentsInChildren<Component>(true)) Fill(c, null, 0);
 		built.AddRange(roots);
 		return roots.ToArray();
+	}
+
+	// "field=value" on a component.
+	static void Set(Component c, string assignment) {
+		string[] kv = assignment.Split('=');
+		FieldInfo f = c.GetType().GetField(kv[0]);
+		PropertyInfo p = c.GetType().GetProperty(kv[0]);
+		Type vt = f?.FieldType ?? p.PropertyType;
+		object v = vt.IsEnum ? Enum.Parse(vt, kv[1]) : System.Convert.ChangeType(kv[1], vt, System.Globalization.CultureInfo.InvariantCulture);
+		if (f != null) f.SetValue(c, v); else p.SetValue(c, v);
 	}
 
 	static Vector3 Vec(string s) {
@@ -505,7 +510,9 @@ public static class Scenes {
 			if (Shapes.TryGetValue(sk, out string shape)) foreach (string part in shape.Split(',')) {
 				string[] p = part.Split(':');
 				GameObject c = p[0].Trim() == "" ? go : Child(go, p[0].Trim());
-				if (p.Length > 1) foreach (string tn in p[1].Split(' ', StringSplitOptions.RemoveEmptyEntries)) Add(c, TypeOf(tn));
+				Component last = null;
+				if (p.Length > 1) foreach (string tn in p[1].Split(' ', StringSplitOptions.RemoveEmptyEntries))
+					if (tn.Contains('=')) Set(last, tn); else last = Add(c, TypeOf(tn));
 			}
 		UnityEngine.Object r = t == typeof(GameObject) ? go : Add(go, t);
 		if (r is UnityEngine.UI.Text text && (Texts.TryGetValue(ek, out string s) || Texts.TryGetValue(key, out s))) text.text = s;

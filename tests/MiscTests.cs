@@ -35,9 +35,16 @@ public class MineTests {
 		Assert.Equal(6, MineZoneController.GetNumMiners());
 		Assert.Equal(6, Host.Find("_Followers").transform.childCount);
 
+		// The miners mine at their rocks, not at the player's target: one tap fells a level 1 tree for 3 wood.
 		Play.Do("click Map/Trees/Tree1_0");
-		Play.Do("wait 3");
-		Assert.True(IdleMineController.wood >= 1);
+		Play.Do("wait 8");
+		Assert.Equal(3, (int)IdleMineController.wood);
+		Assert.True(Host.Find("Map/Trees/Tree1_0").GetComponent<SwitchController>().health <= 0);
+		Play.Do("wait 40");	// the miners walk from the mine's entrance to their rocks
+		foreach (FollowerController miner in StageTests.All<FollowerController>()) {
+			Assert.StartsWith("Rock", miner.GetTarget().name);
+			Assert.InRange((miner.GetTarget().transform.position - miner.transform.position).magnitude, 0f, 2f);
+		}
 		Assert.Contains("MenuCanvas/woodText/Text: " + (int)IdleMineController.wood, Host.Show());
 
 		IdleMineController.lastCheckTime = UnixTime.CurrentTimeSecs() - 86400;	// a day away
