@@ -447,7 +447,7 @@ public class UnitController : MonoBehaviour {
 		case UnitStats.AoE.Single:
 		case UnitStats.AoE.Direct:
 		case UnitStats.AoE.Heal:
-			if (currTarget == null || currTarget.health <= 0) {
+			if (currTarget == null || currTarget.health <= 0 || atk.aoe == UnitStats.AoE.Single && !InMeleeRange(TargetDist())) {
 				return;
 			}
 			bool normal = player && attackNum <= 2;

@@ -144,6 +144,12 @@ public class CampaignTests {
 		Play.Do("click Canvas/actionBar/actionPrefab(Clone)#0");	// the next swing jabs
 		Play.Do("wait 1");
 		Assert.True(player.energy < energy);
+
+		// A tap on the far boss during a swing: the swing under way can't reach it.
+		Play.Do("click " + PathOf(boss));
+		Play.Do("wait 1");
+		Assert.Same(boss, player.GetTarget());
+		Assert.Equal(boss.stats.maxHealth, boss.health);
 	}
 
 	// A lost wave earns no stars, rewards at half, opens nothing and offers to try it again.
