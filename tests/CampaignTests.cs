@@ -160,7 +160,12 @@ public class CampaignTests {
 		PlayerController player = PlayerManager.current;
 		player.stats.maxHealth = player.health = 1;
 		Play.Do("click " + PathOf(EnemyManager.ClosestEnemy(player.transform.position, false)));	// on to the beasts
-		Play.Do("wait 15");
+		for (int i = 0; i < 60 && player.health > 0; i++) {
+			UnitController near = EnemyManager.ClosestEnemy(player.transform.position, false);
+			if (near != player.GetTarget() && (near.transform.position - player.transform.position).magnitude < 8f) Play.Do("click " + PathOf(near));	// the first beasts met are fought
+			Play.Do("wait 0.5");
+		}
+		Play.Do("wait 5");
 		Assert.Equal(0L, player.health);
 		Assert.False(EnemyManager.waveCompleted);
 		Assert.Contains("boostVal/Text: 50% | Reward", Host.Show());
