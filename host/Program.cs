@@ -57,7 +57,7 @@ public static class Host {
 				GameObject go = Find(path);
 				if (go == null) return "no object " + path;
 				string[] a = rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-				if (cmd == "click") result = Click(go);
+				if (cmd == "click") result = Click(go, rest.StartsWith("@") ? Scenes.Vec(rest.Substring(1)) : (Vector3?)null);
 				else if (cmd == "drag") {
 					string to = Path(ref rest);
 					GameObject target = Find(to);
@@ -166,10 +166,12 @@ public static class Host {
 
 	// A tap, as Unity's input module plays it: pointer down on the nearest handler of it, then a
 	// click on the nearest click handler when that is the pressed object (or nothing took the
-	// press); with no UI handler, a physics hit.
-	static string Click(GameObject go) {
+	// press); with no UI handler, a physics hit. A point given lands the tap there on the object
+	// (the ground), else at the object's own position.
+	static string Click(GameObject go, Vector3? at = null) {
 		if (!go.activeInHierarchy) return "inactive " + PathOf(go);
-		var data = new PointerEventData(EventSystem.current) { position = go.transform.position };
+		Vector3 point = at ?? go.transform.position;
+		var data = new PointerEventData(EventSystem.current) { position = point };
 		GameObject press = Handler<IPointerDownHandler>(go), clicked = Handler<IPointerClickHandler>(go);
 		if (press != null || clicked != null) {
 			Execute<IPointerDownHandler>(press, go, h => h.OnPointerDown(data));
@@ -178,7 +180,7 @@ public static class Host {
 		}
 		// No handler: a press and release with the pointer on it, for the code's Physics.Raycast.
 		EngineHost.pointerObject = go;
-		EngineHost.mousePosition = go.transform.position;
+		EngineHost.mousePosition = point;
 		EngineHost.mouseButtons[0] = true;
 		Frames(1);
 		EngineHost.mouseButtons[0] = false;

@@ -19,7 +19,7 @@ public static class Scenes {
 	static readonly string[] Room = Join(SideBar, new[] { "Room/DOORS/Door: Collider" });
 	static readonly string[] Rig = { "CameraRig: CameraRig", "CameraRig/MainRig/Main Camera: Camera AudioListener",
 		"CameraRig/MiniRig/miniCamera: Camera" };
-	static readonly string[] Battle = Join(Rig, new[] { "Terrain: Terrain", "Canvas: Canvas HudController" });
+	static readonly string[] Battle = Join(Rig, new[] { "Terrain: Terrain Collider", "Canvas: Canvas HudController" });
 
 	public static readonly Dictionary<string, string[]> Table = new Dictionary<string, string[]> {
 		["LoadGame"] = Startup,
@@ -29,13 +29,13 @@ public static class Scenes {
 		["MainTown"] = Join(new[] { "Canvas: Canvas TownController", "Canvas/rightScroll: @" + Screen.width + ",0,0" }, SideBar,
 			Enumerable.Range(0, 10).Select(i => "Town/controlItems[" + i + "]: @" + (100 * i + 100) + ",0,30").ToArray(),
 			Enumerable.Range(0, 10).SelectMany(i => new[] { "Town/controlItems[" + i + "]/Open", "Town/controlItems[" + i + "]/Closed" }).ToArray()),
-		["CampSel"] = Join(new[] { "Terrain: Terrain", "Canvas: Canvas CampSelController",
+		["CampSel"] = Join(new[] { "Terrain: Terrain Collider", "Canvas: Canvas CampSelController",
 			"Canvas/selectDifficulty/battleDifficulty[*4]: BattleDifficulty" }, SideBar),
 		["MapScene_1"] = MapScene(), ["MapScene_2"] = MapScene(), ["MapScene_3"] = MapScene(), ["MapScene_4"] = MapScene(),
 		["TowerSel"] = Join(new[] { "Canvas: Canvas TowerSelController" }, SideBar),
 		// The seven platforms apart, so that the player warps to the next one's start.
 		["TowerFloor"] = Join(Battle, new[] { "TowerMap: TowerMapController", "PaperBooth" },
-			Enumerable.Range(1, 7).SelectMany(n => Markers("Maps/Map" + n + "/").Prepend("Maps/Map" + n + ": @" + 100 * n + ",0,0")).ToArray()),
+			Enumerable.Range(1, 7).SelectMany(n => Markers("Maps/Map" + n + "/", " spawnType=Limited spawnLimit=25").Prepend("Maps/Map" + n + ": @" + 100 * n + ",0,0")).ToArray()),
 		["IdleMine"] = Join(Battle, new[] { "IdleMine: IdleMineController", "MenuCanvas: Canvas MineMenuController",
 			// the report panel: five fixed children (MineMenuController.ClearReport keeps them), then the rows
 			"MenuCanvas/report/title: Text", "MenuCanvas/report/reportTemplate: Text", "MenuCanvas/report/upgradeTemplate: RectTransform",
@@ -69,7 +69,7 @@ public static class Scenes {
 		["TrophyRoom"] = Join(new[] { "Canvas: Canvas TrophyRoomController",
 			"Room/trophies[*" + Enum.GetValues(typeof(AchManager.TrophyType)).Length + "]: SwitchController" }, Room),
 		["TownLibrary"] = Join(new[] { "Canvas: Canvas LibraryController", "Room/bookStands[*4]/Stand: Collider" }, Room),
-		["Cheat"] = Join(new[] { "Terrain: Terrain", "Booth", "Booth/photoMenu: PhotoShot mode=Player", "Pigs/pigPrefab: EnemyController",
+		["Cheat"] = Join(new[] { "Terrain: Terrain Collider", "Booth", "Booth/photoMenu: PhotoShot mode=Player", "Pigs/pigPrefab: EnemyController",
 			"Cheat Canvas: Canvas CheatMenuController",
 			"Cheat Canvas/colorMenu: CheatColorController", "Cheat Canvas/damageMenu: CheatDamageController",
 			"Cheat Canvas/fightMenu: CheatFightController", "cameraRig: CameraRig",
@@ -114,8 +114,10 @@ public static class Scenes {
 		return list.ToArray();
 	}
 
-	static string[] Markers(string map) => Enum.GetNames(typeof(Names.MapItems)).Select(g => map + g).Concat(new[] {
-		map + "EndPoints/End_*2: EndSpawn", map + "Enemies/Enemy_*6: EnemySpawn", map + "Critters/Critter_*3: EnemySpawn",
+	// A campaign map's enemy markers spawn once; a tower platform's are limited spawners, whose
+	// limit EnemyPuzzle.ConfigSpawns scales.
+	static string[] Markers(string map, string enemySpawn = "") => Enum.GetNames(typeof(Names.MapItems)).Select(g => map + g).Concat(new[] {
+		map + "EndPoints/End_*2: EndSpawn", map + "Enemies/Enemy_*6: EnemySpawn" + enemySpawn, map + "Critters/Critter_*3: EnemySpawn",
 		map + "Treasures/Treasure_*2", map + "InnerSpawns/Spawn_*16" }).ToArray();
 
 	// The controller of the UMA avatars' animators (the player, NPCs and followers): the game's state
@@ -354,7 +356,7 @@ public static class Scenes {
 		if (f != null) f.SetValue(c, v); else p.SetValue(c, v);
 	}
 
-	static Vector3 Vec(string s) {
+	public static Vector3 Vec(string s) {
 		float[] v = s.Split(',').Select(x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
 		return new Vector3(v[0], v[1], v[2]);
 	}

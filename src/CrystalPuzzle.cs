@@ -94,10 +94,12 @@ public class CrystalPuzzle : Puzzle
             // player press.
             FlipColors(-1);
         }
-        // If the scramble happened to leave a uniform board, one more random press breaks it.
+        // If the scramble happened to leave a uniform board, one more random press breaks it, and
+        // the lock that UpdateDone put on it comes off.
         if (UpdateDone())
         {
             FlipColors(-1);
+            foreach (SwitchController s in switches) s.disabled = false;
         }
     }
 

@@ -125,6 +125,15 @@ public class CampaignTests {
 		PlayerController player = PlayerManager.current;
 		UnitController boss = EnemyManager.ClosestEnemy(player.transform.position, true);
 		Assert.True((boss.transform.position - player.transform.position).magnitude > 200f);
+		// A tap on the ground walks there, where the first beast comes in sight; a tap on the
+		// ground beside a beast targets it.
+		Play.Do("click Terrain @0,0,12");
+		Play.Do("wait 4");
+		Assert.InRange((new Vector3(0, player.transform.position.y, 12) - player.transform.position).magnitude, 0f, 0.5f);
+		UnitController first = EnemyManager.ClosestEnemy(player.transform.position, false);
+		Vector3 beside = first.transform.position + Vector3.right;	// on the ground it stands on
+		Play.Do(System.FormattableString.Invariant($"click Terrain @{beside.x},{beside.y},{beside.z}"));
+		Assert.Same(first, player.GetTarget());
 		for (int i = 0; i < 60 && EnemyManager.totalKills == 0; i++) {
 			UnitController enemy = EnemyManager.ClosestEnemy(player.transform.position, false);
 			if (enemy != player.GetTarget()) Play.Do("click " + PathOf(enemy));

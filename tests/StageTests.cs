@@ -27,22 +27,34 @@ public class StageTests {
 		Assert.Contains("floorPrefab(Clone)#2/text/Text: Floor 13", sel);
 		Assert.DoesNotContain("Floor 14", sel);
 
-		// Floor 13, entered again until its first platform is a fight; the foes fall to the
-		// player's blows, and the portal leads on to the second platform and its puzzle.
+		// Floor 13, entered again until its first platform is a fight with spawners; the player
+		// walks to them and taps each foe as it comes, until the count is full and the portal
+		// opens; it leads on to the second platform and its puzzle.
 		Play.Do("click Canvas/floorList/floorPrefab(Clone)#2");
 		Play.Do("wait 1");
-		for (int i = 0; i < 20 && !(Puzzle.curr is EnemyPuzzle); i++) {
+		System.Func<EnemySpawn[]> spawners = () => All<EnemySpawn>().Where(m => m.transform.parent.name == "Enemies").ToArray();
+		for (int i = 0; i < 40 && !(Puzzle.curr is EnemyPuzzle && spawners().Length == 3 && spawners().All(m => m.enemyState == EnemySpawn.EnemyState.Normal)); i++) {
 			GameManager.LoadScene("TowerFloor", false);
 			Play.Do("wait 1");
 		}
-		foreach (EnemyController e in All<EnemyController>())
-			e.TakeHit(PlayerManager.current, new UnitStats.Attack { minDamage = long.MaxValue / 4, maxDamage = long.MaxValue / 4 });
-		Play.Do("wait 1");
+		Puzzle fight = Puzzle.curr;
+		PlayerController player = PlayerManager.current;
+		player.stats.maxHealth = player.health = long.MaxValue / 4;
+		foreach (UnitStats.Attack a in player.stats.attacks) a.minDamage = a.maxDamage = long.MaxValue / 4;
+		for (int i = 0; i < 600 && Host.Find("Maps/Map1/ExitPortal") == null; i++) {
+			UnitController enemy = EnemyManager.ClosestEnemy(player.transform.position, false);
+			if (enemy != null && enemy != player.GetTarget()) Play.Do("click " + Host.PathOf(enemy.gameObject));
+			else if (enemy == null && spawners().FirstOrDefault() is EnemySpawn marker)
+				Play.Do(System.FormattableString.Invariant($"click Terrain @{marker.transform.position.x},0,{marker.transform.position.z}"));
+			Play.Do("wait 0.5");
+		}
+		Assert.True(EnemyManager.totalCount > 3);
+		Assert.Contains("Canvas/progressText/Text: Enemies " + EnemyManager.totalCount + "/" + EnemyManager.totalCount, Host.Show());
 		Play.Do("click Maps/Map1/ExitPortal");
-		Play.Do("wait 5");
+		Play.Do("wait 10");
 		Assert.False(GameObject.Find("Maps/Map1"));
 		Assert.Equal(GameObject.Find("Maps/Map2/EndPoints/End_0").transform.position, PlayerManager.current.transform.position);
-		Assert.IsNotType<EnemyPuzzle>(Puzzle.curr);
+		Assert.NotSame(fight, Puzzle.curr);
 
 		// All seven platforms done: the last portal ends the floor with a rune, then on to floor 14.
 		GameManager.mapNum = 8;
@@ -86,6 +98,29 @@ public class StageTests {
 		Play.Do("wait 1");
 		Assert.Equal(2, GameManager.mapNum);	// the next platform's portal is open
 		Assert.True(Host.Find("Maps/Map1/ExitPortal") != null);
+	}
+
+	// A colour flip board starts neither solved nor locked: where the scramble leaves all the
+	// crystals alike, one more press breaks it, and every crystal still takes taps.
+	[Fact]
+	public void ColorFlipBoardsStartUnsolvedAndOpen() {
+		Veteran();
+		Play.Do("send Canvas TownButtonPressed 9");
+		Play.Do("wait 1");
+		Play.Do("click Canvas/stageButtons/stagePrefab(Clone)");
+		Play.Do("click Canvas/floorList/floorPrefab(Clone)");
+		Play.Do("wait 1");
+		TowerMapController tower = Host.Find("TowerMap").GetComponent<TowerMapController>();
+		for (int seed = 0; seed < 50; seed++) {
+			Random.InitState(seed);
+			var board = new CrystalPuzzle();
+			board.Setup(tower, Host.Find("Maps/Map1").transform, CrystalPuzzle.Mode.Flip);
+			SwitchController[] crystals = All<SwitchController>().Where(c => c.stats?.type == UnitType.CrystalSwitch).ToArray();
+			Assert.False(board.IsDone());
+			Assert.DoesNotContain(crystals, c => c.disabled);
+			foreach (SwitchController c in crystals) Object.Destroy(c.gameObject);
+			Host.Frames(1);
+		}
 	}
 
 	[Fact]

@@ -36,13 +36,15 @@ namespace UnityEngine {
 	public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
 	public static class Physics {
-		// Hits the object that the host put under the pointer, if it has a Collider.
+		// Hits the object that the host put under the pointer, if it has a Collider, at the
+		// pointer's position (screen and world points are one).
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction query) {
 			hitInfo = default;
 			GameObject g = EngineHost.pointerObject;
 			Collider c = g ? g.GetComponent<Collider>() : null;
 			if (c == null || !g.activeInHierarchy || !c.enabled) return false;
-			hitInfo = new RaycastHit { collider = c, point = g.transform.position, distance = Vector3.Distance(ray.origin, g.transform.position) };
+			Vector3 point = EngineHost.mousePosition;
+			hitInfo = new RaycastHit { collider = c, point = point, distance = Vector3.Distance(ray.origin, point) };
 			return true;
 		}
 
