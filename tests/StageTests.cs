@@ -16,6 +16,15 @@ public class StageTests {
 
 	internal static string Scene => SceneManager.GetActiveScene().name;
 
+	// From the town into the tower's first floor.
+	static void EnterFirstFloor() {
+		Play.Do("send Canvas TownButtonPressed 9");
+		Play.Do("wait 1");
+		Play.Do("click Canvas/stageButtons/stagePrefab(Clone)");
+		Play.Do("click Canvas/floorList/floorPrefab(Clone)");
+		Play.Do("wait 1");
+	}
+
 	[Fact]
 	public void TowerFloorsByProgressPlatformsWithPuzzlesAndRuneReward() {
 		Veteran();
@@ -74,11 +83,7 @@ public class StageTests {
 	[Fact]
 	public void TowerGrowPuzzleIsSolvedByPlantingSeedlings() {
 		Veteran();
-		Play.Do("send Canvas TownButtonPressed 9");
-		Play.Do("wait 1");
-		Play.Do("click Canvas/stageButtons/stagePrefab(Clone)");
-		Play.Do("click Canvas/floorList/floorPrefab(Clone)");
-		Play.Do("wait 1");
+		EnterFirstFloor();
 		for (int i = 0; i < 30 && !(Puzzle.curr is CrystalPuzzle && All<SwitchController>().Any(s => s.stats?.type == UnitType.CrystalHole)); i++) {
 			GameManager.LoadScene("TowerFloor", false);
 			Play.Do("wait 1");
@@ -105,11 +110,7 @@ public class StageTests {
 	[Fact]
 	public void ColorFlipBoardsStartUnsolvedAndOpen() {
 		Veteran();
-		Play.Do("send Canvas TownButtonPressed 9");
-		Play.Do("wait 1");
-		Play.Do("click Canvas/stageButtons/stagePrefab(Clone)");
-		Play.Do("click Canvas/floorList/floorPrefab(Clone)");
-		Play.Do("wait 1");
+		EnterFirstFloor();
 		TowerMapController tower = Host.Find("TowerMap").GetComponent<TowerMapController>();
 		for (int seed = 0; seed < 50; seed++) {
 			Random.InitState(seed);
@@ -127,11 +128,7 @@ public class StageTests {
 	public void TowerFloorWithAFullRuneBagPaysDust() {
 		Veteran();
 		for (int i = 0; i < PlayerBags.BAG_SIZE; i++) PlayerManager.bags.items[PlayerBags.RUNE_BAG, i] = new Item(ItemType.Id.AtkRune, 1, 1, 1, 0);
-		Play.Do("send Canvas TownButtonPressed 9");
-		Play.Do("wait 1");
-		Play.Do("click Canvas/stageButtons/stagePrefab(Clone)");
-		Play.Do("click Canvas/floorList/floorPrefab(Clone)");
-		Play.Do("wait 1");
+		EnterFirstFloor();
 		long dust = PlayerManager.dust;
 		GameManager.mapNum = 8;
 		PlayerManager.current.TeleportFinish(PlayerManager.current.transform.position);
