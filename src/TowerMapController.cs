@@ -14,7 +14,6 @@ public class TowerMapController : MapController {
 
 	static Transform currMap = null;
 	Transform maps;
-	WaitForSeconds doneWait = new WaitForSeconds(0.5f);
 
 	void Start() {
 		UIUtils.AdjustThreshold();
@@ -49,6 +48,8 @@ public class TowerMapController : MapController {
 
 	IEnumerator RunPlatform() {
 		int platform = GameManager.mapNum;
+		// The last platform's count stays until this one's puzzle shows its own.
+		HudController.inst.HideProgress();
 		if (currMap != null) {
 			currMap.gameObject.SetActive(false);
 		}
@@ -72,8 +73,9 @@ public class TowerMapController : MapController {
 			EnemyManager.SpawnUnitObj(currMap, UnitStats.Build.SwitchObj, UnitType.HelpBook, pos, start.transform.localRotation);
 		}
 
+		// The puzzles pace their own checks and are asked every frame.
 		while (!puzzle.IsDone()) {
-			yield return doneWait;
+			yield return null;
 		}
 		puzzle.GiveReward();
 		GameManager.mapNum = platform + 1;

@@ -105,6 +105,30 @@ public class StageTests {
 		Assert.True(Host.Find("Maps/Map1/ExitPortal") != null);
 	}
 
+	// Each slime, chased from behind, flees straight across its hole at a full run, a little off
+	// its middle, and is caught on the way: it sinks, and once all are in, the portal opens.
+	[Fact]
+	public void TowerSlimeRunningAcrossItsHoleIsCaught() {
+		Veteran();
+		EnterFirstFloor();
+		for (int i = 0; i < 30 && !(Puzzle.curr is ChasePuzzle); i++) {
+			GameManager.LoadScene("TowerFloor", false);
+			Play.Do("wait 1");
+		}
+		EnemyController[] slimes = All<EnemyController>().Where(e => e.chased).OrderBy(e => e.stats.type).ToArray();
+		SwitchController[] holes = All<SwitchController>().Where(s => s.stats?.type >= UnitType.SlimeSwitch1 && s.stats.type <= UnitType.SlimeSwitch6).OrderBy(s => s.stats.type).ToArray();
+		Assert.True(slimes.Length >= 3);
+		for (int i = 0; i < slimes.Length; i++) {
+			Vector3 start = holes[i].transform.position + new Vector3(-3f, 0.1f, 0.78f);
+			slimes[i].GetComponent<UnityEngine.AI.NavMeshAgent>().Warp(start);
+			PlayerManager.current.GetComponent<UnityEngine.AI.NavMeshAgent>().Warp(start + 1.5f * Vector3.left);
+			Play.Do("wait 3");
+			Assert.True(slimes[i] == null || slimes[i].health == 0);
+		}
+		Assert.Contains("Canvas/progressText/Text: Slimes " + slimes.Length + "/" + slimes.Length, Host.Show());
+		Assert.True(Host.Find("Maps/Map1/ExitPortal") != null);
+	}
+
 	// A colour flip board starts neither solved nor locked: where the scramble leaves all the
 	// crystals alike, one more press breaks it, and every crystal still takes taps.
 	[Fact]
