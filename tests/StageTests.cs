@@ -25,6 +25,14 @@ public class StageTests {
 		Play.Do("wait 1");
 	}
 
+	// The floor loaded again until its first platform is the one wanted.
+	static void LoadFloorUntil(System.Func<bool> wanted) {
+		for (int i = 0; i < 40 && !wanted(); i++) {
+			GameManager.LoadScene("TowerFloor", false);
+			Play.Do("wait 1");
+		}
+	}
+
 	[Fact]
 	public void TowerFloorsByProgressPlatformsWithPuzzlesAndRuneReward() {
 		Veteran();
@@ -42,10 +50,7 @@ public class StageTests {
 		Play.Do("click Canvas/floorList/floorPrefab(Clone)#2");
 		Play.Do("wait 1");
 		System.Func<EnemySpawn[]> spawners = () => All<EnemySpawn>().Where(m => m.transform.parent.name == "Enemies").ToArray();
-		for (int i = 0; i < 40 && !(Puzzle.curr is EnemyPuzzle && spawners().Length == 3 && spawners().All(m => m.enemyState == EnemySpawn.EnemyState.Normal)); i++) {
-			GameManager.LoadScene("TowerFloor", false);
-			Play.Do("wait 1");
-		}
+		LoadFloorUntil(() => Puzzle.curr is EnemyPuzzle && spawners().Length == 3 && spawners().All(m => m.enemyState == EnemySpawn.EnemyState.Normal));
 		Puzzle fight = Puzzle.curr;
 		PlayerController player = PlayerManager.current;
 		player.stats.maxHealth = player.health = long.MaxValue / 4;
@@ -84,10 +89,7 @@ public class StageTests {
 	public void TowerGrowPuzzleIsSolvedByPlantingSeedlings() {
 		Veteran();
 		EnterFirstFloor();
-		for (int i = 0; i < 30 && !(Puzzle.curr is CrystalPuzzle && All<SwitchController>().Any(s => s.stats?.type == UnitType.CrystalHole)); i++) {
-			GameManager.LoadScene("TowerFloor", false);
-			Play.Do("wait 1");
-		}
+		LoadFloorUntil(() => Puzzle.curr is CrystalPuzzle && All<SwitchController>().Any(s => s.stats?.type == UnitType.CrystalHole));
 		PlayerController player = PlayerManager.current;
 		for (int tries = 0; tries < 40 && !Puzzle.curr.IsDone(); tries++) {
 			SwitchController seed = All<SwitchController>().FirstOrDefault(s => s.stats?.type == UnitType.CrystalPickUp && !s.disabled);
@@ -111,10 +113,7 @@ public class StageTests {
 	public void TowerSlimeRunningAcrossItsHoleIsCaught() {
 		Veteran();
 		EnterFirstFloor();
-		for (int i = 0; i < 30 && !(Puzzle.curr is ChasePuzzle); i++) {
-			GameManager.LoadScene("TowerFloor", false);
-			Play.Do("wait 1");
-		}
+		LoadFloorUntil(() => Puzzle.curr is ChasePuzzle);
 		EnemyController[] slimes = All<EnemyController>().Where(e => e.chased).OrderBy(e => e.stats.type).ToArray();
 		SwitchController[] holes = All<SwitchController>().Where(s => s.stats?.type >= UnitType.SlimeSwitch1 && s.stats.type <= UnitType.SlimeSwitch6).OrderBy(s => s.stats.type).ToArray();
 		Assert.True(slimes.Length >= 3);
