@@ -152,13 +152,6 @@ public class ServicesTests {
 		Assert.Contains("loadBtns[0]/LoadGameBtn/title/Text: Farmer | Level 7", slots);
 	}
 
-	// A new run on the same folders, in a new process whose server stand-in holds nothing in memory.
-	static void NewRun() {
-		((System.Collections.IList)Field(typeof(PlayFabClientAPI), "players")).Clear();
-		((System.Collections.IDictionary)Field(typeof(PlayFabClientAPI), "customIds")).Clear();
-		Host.Boot();
-	}
-
 	[Fact]
 	public void NewerCloudSaveIsTakenInTheNextRun() {
 		Play.NewGameInTown();
@@ -170,7 +163,7 @@ public class ServicesTests {
 		Play.Do("wait 0.2");
 		File.Copy(prefs + ".old", prefs, true);
 
-		NewRun();
+		Host.Boot();	// a new run on the same folders: the server stand-in reads its file again
 		Assert.Contains("loadBtns[0]/LoadGameBtn/title/Text: Farmer | Level 7", Host.Show());
 		Play.Do("send LoadGameCanvas/loadBtns[0]/LoadGameBtn LoadGame");
 		Play.Do("wait 1");
@@ -181,7 +174,7 @@ public class ServicesTests {
 		Play.Do("wait 2");
 		Play.Do("send LoadGameCanvas/loadBtns[0]/LoadGameBtn TrashGame");
 		Play.Do("wait 0.2");
-		NewRun();
+		Host.Boot();	// the next run
 		Assert.Contains("loadBtns[0]/LoadGameBtn/title/Text: New Game", Host.Show());
 	}
 
