@@ -176,14 +176,14 @@ public class AbilityInfo {
         while (drgNum > royalInfo.Count) {
             // Create a new info from the next template, cycling through all 16 templates
 
-            int id = (drgNum - 1) / 16; // Which cycle through the templates
+            int id = royalInfo.Count / 16; // Which cycle through the templates
             // The 16 here must equal the length of royalTmpl. Adding or removing a template
             // changes which buff every later dragon number gets.
-            int type = (drgNum-1) % 16; // What type we're targeting
-            // Examples: drgNum 1 gives type 0 and dragon 1. drgNum 7 gives type 6 and dragon 2.
-            // drgNum 17 gives type 0 and dragon 1 + 2 = 3.
+            int type = royalInfo.Count % 16; // What type we're targeting
+            // Examples: dragon number 1 gives type 0 and dragon 1. Number 7 gives type 6 and
+            // dragon 2. Number 17 gives type 0 and dragon 1 + 2 = 3.
             int dragon = (type == 6 || type >= 9 ? 2 : 1) + 2 * id; // Types 6 and 9 onwards are 2 level jumps
-            // Example: drgNum 17 falls in cycle 1, so multi is 2 and every buff amount in the set
+            // Example: dragon number 17 falls in cycle 1, so multi is 2 and every buff amount in the set
             // is doubled.
             int multi = id + 1; // Every 16 drgNum increase the multi
                                        

@@ -96,11 +96,11 @@ public class AbilityInfoBox : MonoBehaviour {
     }
 
     /// <summary>
-    /// Assumes at least three space-separated words, with the roman numeral third. Fewer words
+    /// Assumes at least three space-separated words, with the dragon's number third. Fewer words
     /// throw IndexOutOfRange.
     /// </summary>
     string HatchlingParent(string hatchling) {
-        // eg. "Jungle Royal Hatchling II" => "Jungle Royal Dragon II"
+        // eg. "Green Dragon 1 Hatchling" => "Green Royal Dragon 1"
         string[] parts = hatchling.Split(' ');
         return parts[0] + " Royal Dragon " + parts[2];
     }

@@ -148,6 +148,8 @@ public class AdManager : MonoBehaviour
 		// Any earlier wait is stopped so that only one loading loop and one spinner run at a time.
 		if (showAdMobCoroutine != null)
 			inst.StopCoroutine(showAdMobCoroutine);
+		if (loadIcon != null)
+			Destroy(loadIcon.gameObject);
 
 		showAdMobCoroutine = inst.StartCoroutine(inst.ShowAdMobRewardAd());
 	}

@@ -9,7 +9,8 @@ public class BattleDifficulty : MonoBehaviour, IPointerClickHandler
 	public Sprite	lockedSprite;
 	public GameObject		bossIcon;
 	/// <summary>
-	/// A boss battle shows only the boss icon, and only once it has at least one star.
+	/// A boss battle shows only the boss icon, and only once it has at least one star. Any other
+	/// battle shows the one icon for its stars.
 	/// </summary>
 	public GameObject[]	starIcons; // in order off, bronze, silver, gold
 	private GameManager.Difficulty difficulty;
@@ -25,7 +26,7 @@ public class BattleDifficulty : MonoBehaviour, IPointerClickHandler
 			bossIcon.SetActive(showBoss);
 		for (int i = 0; i < starIcons.Length; i++)
 		{
-			bool showStar = !boss && i < stars;
+			bool showStar = !boss && i == stars;
 			if (starIcons[i].activeSelf != showStar)
 				starIcons[i].SetActive(showStar);
 		}

@@ -23,7 +23,7 @@ public class ChasePuzzle : Puzzle
     }
 
     Mode mode;
-    EnemyController[] enemies;
+    EnemyController[] enemies = new EnemyController[0];
     SwitchController[] switches;
     bool done;
     float nextCheck;

@@ -96,12 +96,13 @@ public class EndSpawn : MonoBehaviour
 			// Spawn on whichever map is active
 
 			ExitPortal obj = Instantiate(GameManager.em.exitPortal);
-			// The portal is deactivated before it is reparented and placed.
+			// The portal is deactivated while it is reparented and placed, then shown.
 			obj.gameObject.SetActive(false); // A bit faster this way
 			obj.transform.SetParent(transform.parent, false);
 			obj.transform.localPosition = transform.localPosition + Vector3.down;
 			obj.transform.localRotation = transform.localRotation;
 			obj.name = "ExitPortal";
+			obj.gameObject.SetActive(true);
 			created = true;
 		}
 	}

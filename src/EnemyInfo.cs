@@ -410,7 +410,7 @@ public class EnemyInfo
 		new EnemyInfo(UnitType.BlackDragon, "Black Dragon", "Black Drg", 3.0f , UnitStats.Build.PhysTank,
 				MissileManager.MissileType.None, UnitStats.Effect.KnockBack,
 				MissileManager.BreathType.IceBreath),
-		new EnemyInfo(UnitType.UndeadDragonBoss, "Undead Dragon Boss", "Boss", 3.0f , UnitStats.Build.PhysTank,
+		new EnemyInfo(UnitType.UndeadDragonBoss, "Undead Dragon Boss", "Boss", 3.0f , UnitStats.Build.Boss,
 				MissileManager.MissileType.None, UnitStats.Effect.KnockBack,
 				MissileManager.BreathType.IceBreath),
 

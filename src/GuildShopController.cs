@@ -275,7 +275,7 @@ public class GuildShopController : MonoBehaviour {
 			string scrollIcon = Currency.Format (Currency.Id.small + (buyShop - 3));
 			string scrollName = TreasureManager.shardNames[buyShop-3].ToLower ();
 			
-			// Shows 5~15 common or 50~150 premium, matching the Range(scrolls/2, scrolls*3/2)
+			// Shows 5~15 common or 50~150 premium, matching the Range(scrolls/2, scrolls*3/2 + 1)
 			// grant in BuyItem.
 			bundle.Append ("\n•<indent=6%>").Append (scroll * 0.5f).Append ('~').Append (scroll * 1.5f)
 				.Append (scrollIcon).Append (scrollName).Append ("s</indent>");
@@ -392,7 +392,7 @@ public class GuildShopController : MonoBehaviour {
 				// Scale shard purchases by 10x for premium bundles
 				int scrolls = 10 * mul;
 				// Add a random (0.5~1.5) amount of the appropriate shards for the purchased material
-				PlayerManager.shards[buyShop - 3] += UnityEngine.Random.Range (scrolls / 2, scrolls * 3 / 2);
+				PlayerManager.shards[buyShop - 3] += UnityEngine.Random.Range (scrolls / 2, scrolls * 3 / 2 + 1);
 			}
 			
 			if (buyPrem) {

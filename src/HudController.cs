@@ -234,6 +234,7 @@ public class HudController : MonoBehaviour {
           "Auto hunt is only available\n" +
                       "on campaign waves you have\n" +
                       "already completed with 3 stars.");
+      mbc.SetMsgObj(gameObject);
       mbc.SetClose("OK", "ResumeScene");
       return;
     }
@@ -286,12 +287,13 @@ public class HudController : MonoBehaviour {
   }
 
   /// <summary>
-  /// Requires a current player, since its health is read without a null check.
+  /// With no current player, as ExitScene allows, only the time is paused.
   /// </summary>
   private void PauseScene() {
     Time.timeScale = 0.0f;
 
     PlayerController player = PlayerManager.current;
+    if(player == null) return;
     // Health is kept as a fraction because the open screen may change equipment and so the max;
     // ResumeScene rescales it. For example, 50 of 100 becomes 100 after the max grows to 200.
     healthPercent = (float)player.health / (float)player.stats.maxHealth;
@@ -301,6 +303,7 @@ public class HudController : MonoBehaviour {
     Time.timeScale = 1.0f;
 
     PlayerController player = PlayerManager.current;
+    if(player == null) return;
     // Stats are rebuilt before health is restored so the fraction is applied to the new max.
     PlayerManager.InitStats();
     player.health = (long)Mathf.Round(healthPercent * player.stats.maxHealth);

@@ -119,8 +119,8 @@ public class ItemManager: MonoBehaviour
 		{
 			info.shardIdx = item.stars - 2;
 			// This maps tier 1 to a multiplier of 1 and the top tier to 10, linearly. For example,
-			// tier 5 of 9 gives 9*4/8+1 = 5.5. It divides by zero when the maximum tier is 1.
-			float shardInc = (9f * (item.tier - 1) / (GetMaxTier(item.typeId) - 1)) + 1f;
+			// tier 5 of 9 gives 9*4/8+1 = 5.5. A maximum tier of 1 gives a multiplier of 1.
+			float shardInc = (9f * (item.tier - 1) / Mathf.Max(GetMaxTier(item.typeId) - 1, 1)) + 1f;
 			// Worked example: 3 stars at the top tier costs 3*10^2.5, which is about 949 shards.
 			info.numShards = Mathf.RoundToInt(basicImprove[item.stars - 1] * Mathf.Pow(shardInc, 2.5f));
 		}

@@ -629,9 +629,9 @@ public class LoadGameBtn : MonoBehaviour {
 
 			// Update the guild rank and level button text.
 			int.TryParse(items[0], out int guildNum);
-			// The guild id is clamped to 0..14 and the rank to 1..5, so corrupt labels still map
+			// The guild id is clamped to 1..14 and the rank to 1..5, so corrupt labels still map
 			// to a defined guild and rank.
-			guildNum = Mathf.Clamp(guildNum, 0, 14);
+			guildNum = Mathf.Clamp(guildNum, 1, 14);
 			GuildInfo info = GuildInfo.GetInfo((GuildInfo.Id)guildNum);
 			int.TryParse(items[1], out int rank);
 			rank = Mathf.Clamp(rank, 1, 5);

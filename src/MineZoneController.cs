@@ -458,9 +458,10 @@ public class MineZoneController : MonoBehaviour
             {
                 // Add new miners.
                 if (miners[rockNum] != null) { continue; }
-                // The wait comes before each new miner, so none spawns in the same frame.
+                // The wait comes before each new miner, so none spawns in the same frame; another
+                // run of this coroutine may have filled the rock meanwhile.
                 yield return createDelay;
-                AddMiner(rockNum, warm);
+                if (miners[rockNum] == null) { AddMiner(rockNum, warm); }
             }
         }
     }

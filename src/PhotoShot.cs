@@ -134,8 +134,7 @@ public class PhotoShot : MonoBehaviour {
             var targetView = enemy.targetView;
             if (targetView == null) {
                 Debug.LogWarning("Missing target view for " + unitId.ToString());
-                // The enemy is not destroyed on this path, so it stays in the scene for later
-                // shots.
+                Destroy(enemy.gameObject);
                 continue;
             }
 

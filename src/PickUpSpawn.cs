@@ -30,7 +30,7 @@ public class PickUpSpawn : MonoBehaviour {
 	
 	private void CheckSpawn() {
 		// A negative nextSpawn means no timer is running; a zero delay spawns at once.
-		if (nextSpawn < 0 && respawnDelay > 0) {
+		if (nextSpawn < 0 && respawnDelay >= 0) {
 			nextSpawn = Time.time + respawnDelay;
 		}
 		if (nextSpawn < 0 || Time.time < nextSpawn) {

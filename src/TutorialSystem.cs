@@ -228,6 +228,8 @@ public class TutorialSystem : MonoBehaviour
 	/// </summary>
 	public void Hide()
 	{
+		// A box still being built by ShowTextBox is not built.
+		StopAllCoroutines();
 		for (int i = 0; i < currArrows.Count; ++i)
 		{
 			RectTransform rt = currArrows[i].rt;

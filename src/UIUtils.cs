@@ -151,6 +151,7 @@ public class UIUtils {
         ApplyClearColor(tex, clearColor, clearThreshold, blackThreshold);
 
         File.WriteAllBytes(filePath, tex.EncodeToPNG());
+        UnityEngine.Object.Destroy(tex);
 
         RenderTexture.active = prevActive;
     }

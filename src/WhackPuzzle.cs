@@ -202,9 +202,9 @@ public class WhackPuzzle : Puzzle
 		case Mode.Skelly:
 			if (targetUnit is SwitchController)
 			{
-				// if skelly is visible, hit it and reduce the skelly count
+				// if skelly is visible and not yet sinking, hit it and reduce the skelly count
 				int index = (targetUnit as SwitchController).id;
-				if (skellyTime[index] > 0.0f && Time.time < skellyTime[index] + SK_SHOW_TIME)
+				if (skellyTime[index] > 0.0f && Time.time < skellyTime[index] + SK_SHOW_TIME - SK_RISE_TIME)
 				{
 					// modify time to shorten it
 					skellyTime[index] = Time.time - SK_SHOW_TIME + SK_RISE_TIME;

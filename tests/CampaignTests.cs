@@ -53,7 +53,7 @@ public class CampaignTests {
 		Assert.False(Host.Find("Canvas/selectDifficulty").activeSelf);
 		Play.Do("click Canvas/battlePoints/battlePrefab(Clone)#1");
 		BattleDifficulty[] diffs = StageTests.All<BattleDifficulty>();
-		Assert.Equal(new[] { true, true, false, false }, diffs[0].starIcons.Select(s => s.activeSelf));
+		Assert.Equal(new[] { false, false, true, false }, diffs[0].starIcons.Select(s => s.activeSelf));	// silver
 		Assert.Equal(new[] { true, true, false, false }, diffs.Select(d => d.btnBg.sprite == d.activeSprite));
 		Play.Do("click Canvas/selectDifficulty/battleDifficulty[2]");
 		Play.Do("wait 1");

@@ -65,6 +65,20 @@ public class MineTests {
 		Assert.Equal(0, MineZoneController.GetNumMiners());
 	}
 
+	// A second blockage opened while the first one's miners are still coming gives each rock one miner.
+	[Fact]
+	public void BlockagesOpenedTogetherGiveOneMinerARock() {
+		Misc.EnterMine();
+		IdleMineController.levels[(int)IdleMineController.Upgradables.Pickaxe] = 10;
+		foreach (string blockage in new[] { "Map/Blockages/Blockage0", "Map/Blockages/Blockage1" }) {
+			Play.Do("click " + blockage);
+			for (int i = 0; i < 600 && Host.Find(blockage).activeSelf; i++) Host.Frames(1);
+		}
+		Play.Do("wait 10");
+		Assert.Equal(8, MineZoneController.GetNumMiners());
+		Assert.Equal(8, Host.Find("_Followers").transform.childCount);
+	}
+
 	[Fact]
 	public void FedMinersMineTwiceAsMuchAndEatTheFood() {
 		Misc.EnterMine();

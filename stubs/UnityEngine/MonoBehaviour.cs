@@ -26,6 +26,7 @@ namespace UnityEngine {
 		public void StopCoroutine(IEnumerator routine) => EngineHost.StopCoroutines(c => c.owner == this && c.routine == routine);
 		public void StopCoroutine(Coroutine routine) => EngineHost.StopCoroutines(c => c == routine);
 		public void StopCoroutine(string methodName) => EngineHost.StopCoroutines(c => c.owner == this && c.methodName == methodName);
+		public void StopAllCoroutines() => EngineHost.StopCoroutines(c => c.owner == this);
 
 		public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, -1f);
 		public void InvokeRepeating(string methodName, float time, float repeatRate) =>
