@@ -384,7 +384,7 @@ public class BlacksmithController : MonoBehaviour {
 		}
 
 		if(invSlots == null){
-			invSlots = new ItemSlot[30];
+			invSlots = new ItemSlot[PlayerBags.BAG_SIZE];
 			for (int i = 0; i < invSlots.Length; ++i) {
 				// 6 columns by 5 rows, 70 apart; e.g. i = 7 gives x = -35, y = 70.
 				invSlots[i] = AddSlot(
@@ -419,11 +419,11 @@ public class BlacksmithController : MonoBehaviour {
 			// 1-3 down for 5 of the tier below.
 			int shard = i < 3 ? i :       i - 2;
 			int from  = i < 3 ? EXCH_UP_RATE : 1;
-			int to    = i < 3 ? shard + 1 :    shard - 1;
-			int to1   = i < 3 ? 1 :         EXCH_DOWN_RATE;
+			int toShard = i < 3 ? shard + 1 :    shard - 1;
+			int toCount = i < 3 ? 1 :         EXCH_DOWN_RATE;
 			btnText.text =
-				$"<sup><color={shardColors[shard]}>{from}</color></sup>{Currency.Format((Currency.Id)(4+shard))}{Currency.Format( Currency.Id.arrow )} " +
-				$"<sup><color={shardColors[to   ]}>{to1}</color></sup>{Currency.Format((Currency.Id)(4+to   ))}";
+				$"<sup><color={shardColors[shard]}>{from}</color></sup>{Currency.Format(Currency.Id.small+shard)}{Currency.Format( Currency.Id.arrow )} " +
+				$"<sup><color={shardColors[toShard]}>{toCount}</color></sup>{Currency.Format(Currency.Id.small+toShard)}";
 		} //for
 		UpdateCoins();
 
@@ -445,7 +445,7 @@ public class BlacksmithController : MonoBehaviour {
 
 		if (exchMax < 1) {
 			string msg = "You do not have enough\n" +
-				Currency.Format((Currency.Id) (4 + exchFromShard)) +
+				Currency.Format(Currency.Id.small + exchFromShard) +
 				TreasureManager.shardNames[exchFromShard].ToLower() + "s to exchange.";
 			GameManager.ShowMessage("Not Enough Shards",  msg);
 		} else {
@@ -461,9 +461,9 @@ public class BlacksmithController : MonoBehaviour {
 		int from = (exchFromShard < exchToShard ? EXCH_UP_RATE : 1) * exchMultiplier;
 		int to   = (exchFromShard < exchToShard ? 1 : EXCH_DOWN_RATE) * exchMultiplier;
 		exchFrom.text =
-			Currency.Format((Currency.Id)(4 + exchFromShard), from, shardColors[exchFromShard]);
+			Currency.Format(Currency.Id.small + exchFromShard, from, shardColors[exchFromShard]);
 		exchTo.text  =
-			Currency.Format((Currency.Id)(4 + exchToShard), to, shardColors[exchToShard]);
+			Currency.Format(Currency.Id.small + exchToShard, to, shardColors[exchToShard]);
 	} //method
 
 	public void ExchangeMinus() {
@@ -494,9 +494,9 @@ public class BlacksmithController : MonoBehaviour {
 		int to   = (exchFromShard < exchToShard ? 1 : EXCH_DOWN_RATE) * exchMultiplier;
 		string msg =
 			"Exchange " +
-			Currency.Format((Currency.Id)(4 + exchFromShard), from, shardColors[exchFromShard]) +
+			Currency.Format(Currency.Id.small + exchFromShard, from, shardColors[exchFromShard]) +
 			" for " +
-			Currency.Format((Currency.Id)(4 + exchToShard), to, shardColors[exchToShard]) +
+			Currency.Format(Currency.Id.small + exchToShard, to, shardColors[exchToShard]) +
 			" ?"
 		;
 
@@ -582,7 +582,7 @@ public class BlacksmithController : MonoBehaviour {
 		} //for
 
 		// Slot ids encode bag and index as bag*30 + index, decoded in ItemClicked.
-		int idxBase = PlayerManager.viewBag *30;
+		int idxBase = PlayerManager.viewBag *PlayerBags.BAG_SIZE;
 		for (int i = 0; i < invSlots.Length; ++i) {
 			invSlots[i].slotId = idxBase + i;
 			invSlots[i].SetItem(bags.BagItem(PlayerManager.viewBag, i), EquipLocn.NONE, false);
@@ -591,7 +591,7 @@ public class BlacksmithController : MonoBehaviour {
 
 	private void UpdateCoins(){
 		coinText.text = FormatNum.Format(PlayerManager.coins);
-		for(int i=0; i<4; i++) {
+		for(int i=0; i<PlayerManager.shards.Length; i++) {
 			shardText[i].text = FormatNum.Format((int)PlayerManager.shards[i]);
 		}
 		dustText.text = FormatNum.Format(PlayerManager.dust);
@@ -611,18 +611,18 @@ public class BlacksmithController : MonoBehaviour {
 	} //method
 
 	public void ItemClicked(int slotId){
-		int bagId = slotId / 30;
-		int idx   = slotId % 30;
+		int bagId = slotId / PlayerBags.BAG_SIZE;
+		int idx   = slotId % PlayerBags.BAG_SIZE;
 		// When smithing a rune, check if we need to treat two-hander empty as off-hand full.
 		PlayerBags bags = PlayerManager.bags;
 		// Bag 0 holds equipment; index 7 is the off-hand slot, redirected to main-hand 6 for a
 		// two-hander.
-		if ( bagId == 0 && idx == 7 ) {
+		if ( bagId == 0 && idx == (int)EquipLocn.OFF_HAND ) {
 			Item item = bags.BagItem( bagId, idx );
 			if ( item == null ) {			
-				item = bags.BagItem( bagId, 6 );	// Main-hand
+				item = bags.BagItem( bagId, (int)EquipLocn.MAIN_HAND );	// Main-hand
 				if ( item.twoHanded ) {
-					idx = 6;
+					idx = (int)EquipLocn.MAIN_HAND;
 				} //if
 			} //if
 		} //if
@@ -654,7 +654,7 @@ public class BlacksmithController : MonoBehaviour {
 			string msg = "Tomes cannot be improved";
 			GameManager.ShowMessage( "Tome", msg );
 		} else {
-			ShowInfo ( 1 );
+			ShowInfo ( MODE_STARS );
 		} //if else
 	} //method
 
@@ -767,7 +767,7 @@ public class BlacksmithController : MonoBehaviour {
 			ItemManager.ImproveShards improveShards = GameManager.im.GetImproveShards( item );
 			string shardText = string.Empty;
 			if ( improveShards.numShards > 0 ) {
-				shardText = " and " + Currency.Format( (Currency.Id)(4 + improveShards.shardIdx), improveShards.numShards, shardColors[improveShards.shardIdx] );
+				shardText = " and " + Currency.Format( Currency.Id.small + improveShards.shardIdx, improveShards.numShards, shardColors[improveShards.shardIdx] );
 			} //if
 			string msgText  = "Improve " +
 			                  item.GetFullName() +

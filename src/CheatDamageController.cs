@@ -102,8 +102,8 @@ public class CheatDamageController : MonoBehaviour
 		int guildSelect = guildDropdown.value;
 		// The slider counts how many guilds besides the selected one also get level and rank. They
 		// are taken in array order, so with value 2 the first two other guilds are set.
-		int othersLevel = (int)othersSlider.value;
-		othersText.text = othersLevel.ToString();
+		int othersCount = (int)othersSlider.value;
+		othersText.text = othersCount.ToString();
 
 		// Show option to select off hand weapon for single-armed main hand option
 		bool enableOffHand = (mainHandDropdown.value >= 1 && mainHandDropdown.value <= 5);
@@ -121,13 +121,13 @@ public class CheatDamageController : MonoBehaviour
 		{
 			PlayerGuild guild = guilds[n];
 			// Dropdown index n must line up with allGuilds[n].
-			if (n == guildSelect || othersLevel > 0)
+			if (n == guildSelect || othersCount > 0)
 			{
 				guild.level = level;
 				guild.rank = rank;
 				if (n != guildSelect)
 				{
-					othersLevel--;
+					othersCount--;
 				}
 			}
 			else
@@ -142,9 +142,9 @@ public class CheatDamageController : MonoBehaviour
 		// Clear previous items
 		PlayerBags bags = PlayerManager.bags;
 		// Empties all 7 bags of 30 slots, so gear from the previous call doesn't pile up.
-		for (int bag = 0; bag < 7; bag++)
+		for (int bag = 0; bag < PlayerBags.MAX_BAGS; bag++)
 		{
-			for (int n = 0; n < 30; n++)
+			for (int n = 0; n < PlayerBags.BAG_SIZE; n++)
 			{
 				bags.RemoveItem(bag, n);
 			}

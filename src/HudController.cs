@@ -110,9 +110,9 @@ public class HudController : MonoBehaviour {
   }
 
   public void SetupMenuBtns() {
-    RectTransform canvo = transform as RectTransform;
+    RectTransform canvasRect = transform as RectTransform;
     // Margin is the width left on each side of a 640-wide centre area.
-    float margin = (canvo.rect.width-640.0f) / 2;
+    float margin = (canvasRect.rect.width-640.0f) / 2;
     if(margin >= 150.0f) {
       // Extra space on the sides
       float spacing = Mathf.Clamp((margin-120.0f) / 3.0f, 10.0f, 20.0f);
@@ -139,7 +139,7 @@ public class HudController : MonoBehaviour {
       yield return flashWait;
 
       if(PlayerManager.bags.BagsFull(1, PlayerManager.numBags) ||
-         PlayerManager.bags.BagsFull(PlayerBags.RUNE_BAG, 6)) {
+         PlayerManager.bags.BagsFull(PlayerBags.RUNE_BAG, PlayerBags.RUNE_BAG)) {
         equipImage.color = new Color(1,0.4f,0.4f);
         // The tutorial hint is shown only once, then marked done.
         if(!TutorialSystem.IsDone(TutorialSystem.ID.InvFull)) {
@@ -157,8 +157,8 @@ public class HudController : MonoBehaviour {
 
   public void SetupActionBar() {
     // Create an empty and selected ActionImage for each slot
-    ActionImage[] empty = new ActionImage[5];
-    ActionImage[] sel = new ActionImage[5];
+    ActionImage[] empty = new ActionImage[AbilityManager.MAX_MANAGED];
+    ActionImage[] sel = new ActionImage[AbilityManager.MAX_MANAGED];
     for(int i=0; i<empty.Length; ++i) {
       // Normal action above player
       empty[i] = Instantiate(actionPrefab);

@@ -79,7 +79,7 @@ public class InvMenuController : MonoBehaviour
         equipSlots[8] = AddSlot(equipSlotParent2, 0, -80, "Defense\nRune");
         equipSlots[9] = AddSlot(equipSlotParent1, 0, -80, "Utility\nRune");
 
-        invSlots = new ItemSlot[30];
+        invSlots = new ItemSlot[PlayerBags.BAG_SIZE];
         for (int i = 0; i < invSlots.Length; i++)
         {
             // Six columns by five rows, 70 units apart; e.g. slot 0 sits at (-175, 140) and slot
@@ -174,8 +174,8 @@ public class InvMenuController : MonoBehaviour
     /// </summary>
     public void ItemClicked(int slotId)
     {
-        int bag = slotId / 30;
-        int idx = slotId % 30;
+        int bag = slotId / PlayerBags.BAG_SIZE;
+        int idx = slotId % PlayerBags.BAG_SIZE;
         PlayerBags bags = PlayerManager.bags;
 
         // empty offhand shows the two-handed main hand item
@@ -393,10 +393,10 @@ public class InvMenuController : MonoBehaviour
     {
         // Both slot ids arrive packed into one Vector2, with the source in x and the target in y,
         // each encoded as bag * 30 + index.
-        int fromIdx = (int)slotIds.x % 30;
-        int fromBag = (int)slotIds.x / 30;
-        int toIdx = (int)slotIds.y % 30;
-        int toBag = (int)slotIds.y / 30;
+        int fromIdx = (int)slotIds.x % PlayerBags.BAG_SIZE;
+        int fromBag = (int)slotIds.x / PlayerBags.BAG_SIZE;
+        int toIdx = (int)slotIds.y % PlayerBags.BAG_SIZE;
+        int toBag = (int)slotIds.y / PlayerBags.BAG_SIZE;
 
         // a two-handed item dropped onto offhand implies mainhand target
         PlayerBags bags = PlayerManager.bags;
@@ -526,8 +526,8 @@ public class InvMenuController : MonoBehaviour
 
     public void ItemDraggedToTab(Vector2 slotAndTabIds)
     {
-        int fromIdx = (int)slotAndTabIds.x % 30;
-        int fromBag = (int)slotAndTabIds.x / 30;
+        int fromIdx = (int)slotAndTabIds.x % PlayerBags.BAG_SIZE;
+        int fromBag = (int)slotAndTabIds.x / PlayerBags.BAG_SIZE;
         // Here y holds a plain tab id, not a packed slot id, so no division by 30 is needed.
         int toBag = (int)slotAndTabIds.y;
         int toIdx = -1;
@@ -555,7 +555,7 @@ public class InvMenuController : MonoBehaviour
             tab.SetTab(i, !viewSupplies && i == PlayerManager.viewBag ? InvTab.State.Active : InvTab.State.Passive);
         }
         // Offers the add option on the tab after the last owned bag, up to the cap of five bags.
-        if(PlayerManager.numBags < 5)
+        if(PlayerManager.numBags < PlayerBags.MAX_ITEM_BAG)
         {
             InvTab tab = invTabs[PlayerManager.numBags];
             tab.gameObject.SetActive(true);
@@ -598,7 +598,7 @@ public class InvMenuController : MonoBehaviour
         for (int i = 0; i < invSlots.Length; i ++)
         {
             // Bag slots use the same bag * 30 + index ids that ItemClicked and ItemDragged decode.
-            invSlots[i].slotId = bagId * 30 + i;
+            invSlots[i].slotId = bagId * PlayerBags.BAG_SIZE + i;
             invSlots[i].SetItem(bags.BagItem(bagId, i));
         }
     }
@@ -609,7 +609,7 @@ public class InvMenuController : MonoBehaviour
         suppliesText[1].text = SupplyText(PlayerManager.gems, "premium gem");
         suppliesText[2].text = SupplyText(PlayerGuild.guildPoints, "guild point");
         // Entries 3 to 6 hold the four shard counts, in the order of TreasureManager.shardNames.
-        for (int i = 0; i < 4; i ++)
+        for (int i = 0; i < PlayerManager.shards.Length; i ++)
         {
             suppliesText[i + 3].text = SupplyText(PlayerManager.shards[i], TreasureManager.shardNames[i].ToLower());
         }

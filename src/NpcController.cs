@@ -27,7 +27,7 @@ public class NpcController : MonoBehaviour {
 	public Item EquippedItem(EquipLocn locn) {
 		// Only slots 1 to 10 are valid; equipTypes is indexed from slot 1, so it needs at least
 		// ten entries.
-		if (locn == 0 || (int)locn > 10) {
+		if (locn == EquipLocn.NONE || locn > EquipLocn.UTL_RUNE) {
 			return null;
 		}
 		int tier = armorTier;

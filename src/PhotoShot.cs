@@ -71,7 +71,7 @@ public class PhotoShot : MonoBehaviour {
         // Clears slots 0 to 9 of bag 0 so leftover items cannot alter what the spawned player
         // shows.
         for (int i = 0; i < 10; i++) {
-            bags.RemoveItem(0, i);
+            bags.RemoveItem(PlayerBags.EQUIP_BAG, i);
         }
 
         var player = GameManager.pm.SpawnPlayer(Vector3.zero, Quaternion.identity);
@@ -117,8 +117,8 @@ public class PhotoShot : MonoBehaviour {
 
         foreach (UnitType unitId in System.Enum.GetValues(typeof(UnitType))) {
             // Make sure we're only doing the regular enemies.
-            if ((int) unitId < (int) UnitType.Regular ||
-                (int) unitId > (int) UnitType.RegularLast) continue;
+            if (unitId < UnitType.Regular ||
+                unitId > UnitType.RegularLast) continue;
             // Enemies in other groups are skipped, so only the EnemyGrp family is photographed.
             if (EnemyInfo.GetGrp(unitId) != EnemyGrp) continue;
 
@@ -252,7 +252,7 @@ public class PhotoShot : MonoBehaviour {
         // Remove all items in 1st bag.
         var bags = PlayerManager.bags;
         for (int i = 0; i < 10; i++) {
-            bags.RemoveItem(0, i);
+            bags.RemoveItem(PlayerBags.EQUIP_BAG, i);
         }
 
         var player = GameManager.pm.SpawnPlayer(Vector3.zero, Quaternion.identity);

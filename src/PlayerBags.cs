@@ -34,7 +34,7 @@ public class PlayerBags {
 	
 	// BE CAREFUL if the EquipLocn enum order ever changes bad bugs may occur
 	public Item EquippedItem(EquipLocn locn) {
-		return items[0, (int) locn];
+		return items[EQUIP_BAG, (int) locn];
 	}
 	
 	public Item BagItem(int bag, int idx) {
@@ -159,7 +159,7 @@ public class PlayerBags {
 		}
 		// Putting back a null target clears the source slot.
 		ReplaceItem(fromBag, fromIdx, target);
-		if (fromBag == EQUIP_BAG && fromIdx == 7) {
+		if (fromBag == EQUIP_BAG && fromIdx == (int)EquipLocn.OFF_HAND) {
 			item.UpdateProficiency();
 		}
 		// ReplaceItem already refreshes totals for the equip bag. This repeats it after both
@@ -207,8 +207,8 @@ public class PlayerBags {
 		totalEquip = new Item(ItemType.Id.None, 0, 0, 0, 0);
 		// Only slots 1..10 count, so index 0 of the equip bag never adds to totals. Each bonus is
 		// scaled by efficiency, and whole-number bonuses are rounded on each item.
-		for (int idx = 1; idx <= 10; idx++) {
-			Item item = items[0, idx];
+		for (int idx = (int)EquipLocn.HEAD; idx <= (int)EquipLocn.UTL_RUNE; idx++) {
+			Item item = items[EQUIP_BAG, idx];
 			if (item == null) {
 				continue;
 			}
@@ -244,7 +244,7 @@ public class PlayerBags {
 	public bool FullyProficient() {
 		// Covers the same slots as UpdateTotals up to 10. The loop assumes HEAD's place in the
 		// enum order starts that range.
-		for (EquipLocn locn = EquipLocn.HEAD; (int) locn <= 10; locn++) {
+		for (EquipLocn locn = EquipLocn.HEAD; locn <= EquipLocn.UTL_RUNE; locn++) {
 			Item item = EquippedItem(locn);
 			if (item != null && item.efficiency < 1f) {
 				return false;

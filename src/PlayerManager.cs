@@ -78,9 +78,9 @@ public class PlayerManager : MonoBehaviour
         purSpecLevel = 0;
         purSpecExpire = 0;
         PlayerBags bb = bags;
-        for (int ii = 0; ii < 7; ii++)
+        for (int ii = 0; ii < PlayerBags.MAX_BAGS; ii++)
         {
-            for (int jj = 0; jj < 30; jj++)
+            for (int jj = 0; jj < PlayerBags.BAG_SIZE; jj++)
                 bb.RemoveItem(ii, jj);
         }
         bb.AddItem(0, new Item(ItemType.Id.Polearm, 1, 1, 0, 0));
@@ -102,7 +102,7 @@ public class PlayerManager : MonoBehaviour
         if (words.Length > 1 && long.TryParse(words[1], out val)) gems = val;
         // Bag count is clamped to 1..5 so a damaged or edited save can never unlock more bags than
         // exist or drop below the first one.
-        if (words.Length > 2 && long.TryParse(words[2], out val)) numBags = Mathf.Clamp((int)val, 1, 5);
+        if (words.Length > 2 && long.TryParse(words[2], out val)) numBags = Mathf.Clamp((int)val, 1, PlayerBags.MAX_ITEM_BAG);
         if (words.Length > 3 && long.TryParse(words[3], out val)) dust = val;
         if (words.Length > 4)
         {
@@ -110,7 +110,7 @@ public class PlayerManager : MonoBehaviour
             int bit;
             // At most four shard counts are read; extra values are ignored and missing ones leave
             // the current counts unchanged.
-            for (int ii = 0; ii < 4 && ii < bits.Length; ii++)
+            for (int ii = 0; ii < shards.Length && ii < bits.Length; ii++)
             {
                 if (int.TryParse(bits[ii], out bit)) shards[ii] = bit;
             }
@@ -129,7 +129,7 @@ public class PlayerManager : MonoBehaviour
         Item[,] items = bb.items;
         // Part 0 holds the plain values, so bag ii is read from part ii+1; a save with fewer parts
         // leaves the later bags as they were.
-        for (int ii = 0; ii < 7 && (ii + 1) < parts.Length; ii++)
+        for (int ii = 0; ii < PlayerBags.MAX_BAGS && (ii + 1) < parts.Length; ii++)
         {
             words = parts[ii + 1].Split(',');
             // A bag part with more than 30 entries would index past the bag array, so saves must
@@ -147,11 +147,11 @@ public class PlayerManager : MonoBehaviour
         // Migrate main bags runes to rune cabinet (in case a potential bug caused this).
         for (int bag = 1; bag <= numBags; bag++)
         {
-            for (int jj = 0; jj < 30; jj++)
+            for (int jj = 0; jj < PlayerBags.BAG_SIZE; jj++)
             {
                 Item item = items[bag, jj];
                 if (item != null && item.IsRune())
-                    bb.MoveItem(bag, jj, 6, -1);
+                    bb.MoveItem(bag, jj, PlayerBags.RUNE_BAG, -1);
             }
         }
         bb.UpdateAllStats();
@@ -177,12 +177,12 @@ public class PlayerManager : MonoBehaviour
         // empty word is never read.
         builder.Append(',').Append(shopAdTime).Append(',').Append(purSpecLevel).Append(',').Append(purSpecExpire).Append(',');
         Item[,] items = bags.items;
-        for (int ii = 0; ii < 7; ii++)
+        for (int ii = 0; ii < PlayerBags.MAX_BAGS; ii++)
         {
             // Each of the 7 bags starts with ';' and always writes 30 comma-separated slots, empty
             // slots leaving nothing between commas.
             builder.Append(';');
-            for (int jj = 0; jj < 30; jj++)
+            for (int jj = 0; jj < PlayerBags.BAG_SIZE; jj++)
             {
                 Item item = items[ii, jj];
                 if (jj > 0) builder.Append(',');
@@ -204,7 +204,7 @@ public class PlayerManager : MonoBehaviour
         attackInfo[1] = MissileManager.WeaponMissile(offHand);
         // Entries 2..5 start as copies of the main-hand attack and are overridden below only for
         // abilities that attack.
-        for (int ii = 2; ii < 6; ii++)
+        for (int ii = 2; ii < attackInfo.Length; ii++)
             attackInfo[ii] = attackInfo[0];
         stats = new UnitStats(UnitStats.Build.Player, UnitType.Player, (int)PlayerGuild.current.level, attackInfo);
         // Add info for custom attack entries (if any).
@@ -269,7 +269,7 @@ public class PlayerManager : MonoBehaviour
         // Only one player active at a time.
         if (current == null)
         {
-            current = Instantiate(playerPrefab, pos, rot) as PlayerController;
+            current = Instantiate(playerPrefab, pos, rot);
             InitStats();
         }
         return current;
@@ -277,7 +277,7 @@ public class PlayerManager : MonoBehaviour
 
     public PlayerController SpawnAnotherPlayer(Vector3 pos, Quaternion rot)
     {
-        another = Instantiate(playerPrefab, pos, rot) as PlayerController;
+        another = Instantiate(playerPrefab, pos, rot);
         InitStats();
         return another;
     }
@@ -419,7 +419,7 @@ public class PlayerManager : MonoBehaviour
         FollowerController prefab = Resources.Load("Followers/" + type.ToString(), typeof(FollowerController)) as FollowerController;
         if (prefab == null)
             return null;
-        FollowerController follower = Instantiate(prefab, pos, Quaternion.identity) as FollowerController;
+        FollowerController follower = Instantiate(prefab, pos, Quaternion.identity);
         follower.transform.SetParent(followerFolder.transform);
         if (current != null)
             follower.LookTowards(current.transform.position);
@@ -531,9 +531,9 @@ public class PlayerManager : MonoBehaviour
             if (toIdx <= 0 || !item.type.ValidLocn((EquipLocn)toIdx))
                 return false;
             // Moving to "hand" slot, check for two-handing (need to swap both ways).
-            if (toIdx == 6 || toIdx == 7)
+            if (toIdx == (int)EquipLocn.MAIN_HAND || toIdx == (int)EquipLocn.OFF_HAND)
             {
-                int alt = (toIdx == 6) ? 7 : 6;
+                int alt = (toIdx == (int)EquipLocn.MAIN_HAND) ? (int)EquipLocn.OFF_HAND : (int)EquipLocn.MAIN_HAND;
                 Item oldItem = bags.BagItem(toBag, alt);
                 if (item != null && oldItem != null)
                 {

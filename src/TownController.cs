@@ -187,7 +187,7 @@ public class TownController : MonoBehaviour
         }
 
         // The rune bag is checked whatever the shop's lock state, unlike the equipment bags above.
-        if (PlayerManager.bags.BagsFull(6, 6))
+        if (PlayerManager.bags.BagsFull(PlayerBags.RUNE_BAG, PlayerBags.RUNE_BAG))
         {
             string msg = "Your rune bag is full. Do you want to\ngo to the town shop to sell some runes?";
             MessageBoxController box = GameManager.ShowMessage("Rune Bag Full", msg);
@@ -343,7 +343,7 @@ public class TownController : MonoBehaviour
     public void ShowPurchaseMenu(bool showPoints)
     {
         SideBarController sideBar = GameManager.sideBar;
-        sideBar.ShowMenu(3);
+        sideBar.ShowMenu((int)SideBarController.Menu.Purchase);
         if (showPoints)
         {   sideBar.activeMenu.gameObject.SendMessage("ShowItems", PurchaseManager.Grp.Points);
         }

@@ -49,7 +49,7 @@ public class TownShopController : MonoBehaviour
     /// Gem cost of an early refresh per counter, indexed like refreshMins.
     /// </summary>
     private static int[] refreshGems = new int[] { 10, 25, 40, 50, 60 };
-    private static WaitForSeconds discardMonitorWait = new WaitForSeconds(1f);
+    private static WaitForSeconds refreshMonitorWait = new WaitForSeconds(1f);
     /// <summary>
     /// Static so the camera heading survives leaving and re-entering the scene; kept within
     /// -180..180 by TurnCameraY.
@@ -247,14 +247,14 @@ public class TownShopController : MonoBehaviour
         }
         if (this.shopNum >= 0)
         {
-            int reqSageId = unlockStage[this.shopNum];
-            bool closed = reqSageId > AchManager.DoneStages();
+            int reqStages = unlockStage[this.shopNum];
+            bool closed = reqStages > AchManager.DoneStages();
             if (closed)
             {
                 StringBuilder sb = new StringBuilder();
                 // Stage names are zero-based, so the required stage count minus one picks the
                 // stage to finish; counter 0 never reaches here because its requirement is 0.
-                sb.Append("This counter is open after completing the ").Append(GameManager.STAGE_NAMES[reqSageId - 1]).Append(" in the Campaign.");
+                sb.Append("This counter is open after completing the ").Append(GameManager.STAGE_NAMES[reqStages - 1]).Append(" in the Campaign.");
                 this.activeMenu = GameManager.ShowMessage("Counter Closed", sb.ToString()).gameObject;
             }
             else
@@ -270,7 +270,7 @@ public class TownShopController : MonoBehaviour
     {
         while (true)
         {
-            yield return discardMonitorWait;
+            yield return refreshMonitorWait;
             // Only the title page shows the countdown, so it is updated once a second only while
             // that page is visible.
             if (this.buyMenu.activeSelf && this.buyGroup == 0)
@@ -482,7 +482,7 @@ public class TownShopController : MonoBehaviour
     private bool BuyWithGems(int idx)
     {
         // Only the sixth entry of each page is priced in gems.
-        return idx == 6;
+        return idx == MAX_BUY_SLOTS;
     }
 
     // Sell Menu ===================================================================================
@@ -493,7 +493,7 @@ public class TownShopController : MonoBehaviour
 
         if (this.invSlots == null)
         {
-            this.invSlots = new ItemSlot[30];
+            this.invSlots = new ItemSlot[PlayerBags.BAG_SIZE];
             for (int iSlot = 0; iSlot < this.invSlots.Length; iSlot++)
             {
                 this.invSlots[iSlot] = this.AddSlot(this.invSlotParent,
@@ -563,7 +563,7 @@ public class TownShopController : MonoBehaviour
         {
             // The slot id carries bag and index as bag*30 + index, which ItemClicked splits back
             // apart.
-            this.invSlots[i].slotId = viewBag * 30 + i;
+            this.invSlots[i].slotId = viewBag * PlayerBags.BAG_SIZE + i;
             this.invSlots[i].SetItem(bags.BagItem(viewBag, i), EquipLocn.NONE);
         }
     }
@@ -588,14 +588,13 @@ public class TownShopController : MonoBehaviour
         // Buy Item
         if (this.buyMenu.activeSelf)
         {
-            int num = slotId; // slotId 1..6
             // Clicking the entry that is already showing toggles its info box closed.
-            if (this.infoBox != null && this.infoBox.IsShowing() && num == this.buyIdx)
+            if (this.infoBox != null && this.infoBox.IsShowing() && slotId == this.buyIdx)
             {
                 this.CloseInfo();
                 return;
             }
-            this.buyIdx = num;
+            this.buyIdx = slotId; // slotId 1..6
             this.CloseInfo();
 
             if (this.infoBox == null)
@@ -606,7 +605,7 @@ public class TownShopController : MonoBehaviour
             RectTransform tf = (RectTransform)this.infoBox.transform;
             // Entries 1-3 are the left column and 4-6 the right; the box opens on the opposite
             // side so it does not cover the entry.
-            int rightCol = (num - 1) / 3;
+            int rightCol = (slotId - 1) / 3;
             tf.pivot = new Vector2(rightCol == 0 ? 0f : 1f, 0.5f);
             tf.anchoredPosition = new Vector2(rightCol == 0 ? 20f : -20f, 0f);
 
@@ -626,8 +625,8 @@ public class TownShopController : MonoBehaviour
         // Sell Item
         if (this.sellMenu.activeSelf)
         {
-            int bag = slotId / 30;
-            int idx = slotId % 30;
+            int bag = slotId / PlayerBags.BAG_SIZE;
+            int idx = slotId % PlayerBags.BAG_SIZE;
             if (this.infoBox != null && this.infoBox.IsShowing() && bag == this.sellBag && idx == this.sellIdx)
             {
                 this.CloseInfo();
@@ -642,8 +641,7 @@ public class TownShopController : MonoBehaviour
             // Assumes the clicked sell slot holds an item.
             if (item.type.grpId == ItemGrp.Id.Tome) // tomes cannot be sold
             {
-                string str = "Tomes cannot be sold";
-                GameManager.ShowMessage("Tome", str);
+                GameManager.ShowMessage("Tome", "Tomes cannot be sold");
                 return;
             }
 
