@@ -175,7 +175,7 @@ public class IdleMineController : MonoBehaviour
     if (TutorialSystem.IsReady(TutorialSystem.ID.GoldMine))
     {
       int[] actRocks = zoneCtrl.GetActiveRocks();
-      if (actRocks[0] == 0)
+      if (actRocks[(int)MineZoneController.RockType.Gold] == 0)
       {
         GameManager.ts.Show(TutorialTextBox.Position.Low, "Destroy the rocks that are\nblocking access to the mine.", true);
         return;
@@ -236,7 +236,7 @@ public class IdleMineController : MonoBehaviour
     int level = levels[(int)Upgradables.MineCart];
     // The count of lit carts among the active ones grows with the gold fill. At level 3, 12000 of
     // 30000 gives ceil(3 * 0.4) = 2 lit carts.
-    int modVal = Mathf.CeilToInt(level * (float)collected[(int)MineZoneController.RockType.Gold] / maxGold[level - 1]);
+    int litCarts = Mathf.CeilToInt(level * (float)collected[(int)MineZoneController.RockType.Gold] / maxGold[level - 1]);
     // Ten carts are assumed under MineCarts. Carts beyond the MineCart level are hidden.
     for (int i = 0; i < 10; i++)
     {
@@ -251,7 +251,7 @@ public class IdleMineController : MonoBehaviour
       {
         if (!cart.gameObject.activeSelf)
           cart.gameObject.SetActive(true);
-        cart.Value = i < modVal ? 1 : 0;
+        cart.Value = i < litCarts ? 1 : 0;
       }
     }
   }
@@ -349,7 +349,7 @@ public class IdleMineController : MonoBehaviour
     int[] actRocks = zoneCtrl.GetActiveRocks();
     // Nothing accrues and lastCheckTime is left unchanged until a gold rock is active. This means
     // the first check after the mine opens starts the clock instead of paying out back time.
-    if (actRocks[0] == 0) // no active gold rocks
+    if (actRocks[(int)MineZoneController.RockType.Gold] == 0) // no active gold rocks
       return;
     // Zero means the clock has never started. The start time is saved at once so that a restart
     // does not lose it.
@@ -367,7 +367,7 @@ public class IdleMineController : MonoBehaviour
     if (numTicks <= 0)
       return;
     lastCheckTime += numTicks * TICK_SECS;
-    bool comingSoon = false;
+    bool storesChanged = false;
     int numMiners = MineZoneController.GetNumMiners();
     int miningTicks = numTicks * numMiners;
     // A LessFoodCost buff of 0.2 raises the ticks one food lasts from 720 to 900, so food goes
@@ -382,7 +382,7 @@ public class IdleMineController : MonoBehaviour
     // 1500 with needed 720 uses 2 food and leaves 60.
     food -= hunger / needed;
     if (hunger >= needed)
-      comingSoon = true;
+      storesChanged = true;
     hunger %= needed;
     if (numFed > 0)
       numTicks += numFed / numMiners;
@@ -406,8 +406,8 @@ public class IdleMineController : MonoBehaviour
       // The /2 halves the base rate, which the fed bonus ticks can win back. The fraction carries
       // between calls in microCol, so small rates still add up over time.
       float exactVal = microCol[rockNum] * 1e-6f + numRock * dayMod * numTicks / 2;
-      if (rockNum == 0 && exactVal >= 1f && collected[rockNum] == 0) // first gold
-        comingSoon = true;
+      if (rockNum == (int)MineZoneController.RockType.Gold && exactVal >= 1f && collected[rockNum] == 0) // first gold
+        storesChanged = true;
       collected[rockNum] += Mathf.FloorToInt(exactVal);
       // The leftover fraction is stored in millionths. The value 0.278 is stored as 278000.
       microCol[rockNum] = Mathf.RoundToInt((exactVal - Mathf.FloorToInt(exactVal)) * 1000000);
@@ -417,7 +417,7 @@ public class IdleMineController : MonoBehaviour
         microCol[rockNum] = 0;
       }
     }
-    if (comingSoon) // gold
+    if (storesChanged) // gold
       UpdateStores(); // cart model update
   }
 
@@ -433,9 +433,9 @@ public class IdleMineController : MonoBehaviour
       case UnitType.MineGold: carryIdx = 0; break;
       case UnitType.MineTree:
         // Only real trees check the hatchet. All other gather types check the harvest tool level.
-        int hatchetLevel = levels[unitType == UnitType.MineTree ? (int)Upgradables.Hatchet : (int)Upgradables.Harvest];
+        int toolLevel = levels[unitType == UnitType.MineTree ? (int)Upgradables.Hatchet : (int)Upgradables.Harvest];
         int reqLevel = target.stats.level;
-        if (reqLevel > hatchetLevel)
+        if (reqLevel > toolLevel)
         {
           if (unitType == UnitType.MineTree)
             GameManager.ShowMessage("Woodcutting Hatchet", "You need a level " + reqLevel + " hatchet\nto cut wood from that tree.");

@@ -45,24 +45,24 @@ public class MineMenuController : MonoBehaviour {
 
   private void AddReport(Sprite sprite, string text) {
     var parent = reportTemplate.transform.parent;
-    var obj = Instantiate(reportTemplate);
-    obj.text = text;
-    obj.transform.SetParent(parent);
-    obj.transform.localScale = Vector3.one;
+    var row = Instantiate(reportTemplate);
+    row.text = text;
+    row.transform.SetParent(parent);
+    row.transform.localScale = Vector3.one;
 
-    var img = obj.GetComponentInChildren<Image>();
+    var img = row.GetComponentInChildren<Image>();
     if (sprite != null) {
       img.sprite = sprite;
     } else {
       img.gameObject.SetActive(false);
     }
 
-    obj.gameObject.SetActive(true);
+    row.gameObject.SetActive(true);
   }
 
   private void AddUpgrade(int id, Sprite sprite, string label, int level) {
 
-    MineUpgradeButton obj = null;
+    MineUpgradeButton button = null;
     if (upgradeGrp == null) {
       // Create upgrade row on demand
       var parent = upgradeTemplate.parent;
@@ -70,16 +70,16 @@ public class MineMenuController : MonoBehaviour {
       upgradeGrp.SetParent(parent);
       upgradeGrp.localScale = Vector3.one;
       upgradeGrp.gameObject.SetActive(true);
-      obj = upgradeGrp.GetChild(0).GetComponent<MineUpgradeButton>();
+      button = upgradeGrp.GetChild(0).GetComponent<MineUpgradeButton>();
     } else {
       // Clone Upgrade object to fill row
-      obj = upgradeGrp.GetChild(0).GetComponent<MineUpgradeButton>();
-      obj = Instantiate(obj);
-      obj.transform.SetParent(upgradeGrp);
-      obj.transform.localScale = Vector3.one;
+      button = upgradeGrp.GetChild(0).GetComponent<MineUpgradeButton>();
+      button = Instantiate(button);
+      button.transform.SetParent(upgradeGrp);
+      button.transform.localScale = Vector3.one;
     }
 
-    obj.SetUpgrade(id, sprite, label, level);
+    button.SetUpgrade(id, sprite, label, level);
     // Dropping the reference makes the next call start a new row.
     if (upgradeGrp.childCount >= 3) {
       upgradeGrp = null;   // Force another one on demand
@@ -204,8 +204,8 @@ public class MineMenuController : MonoBehaviour {
     ClearReport();
 
     // Build upgrades
-    for (int i = 0; i < 6; i++) {
-      AddUpgrade(i, upgradeSprites[i], upgradeNames[i], (int)IdleMineController.levels[i]);
+    for (int i = 0; i < (int)IdleMineController.Upgradables.LAST; i++) {
+      AddUpgrade(i, upgradeSprites[i], upgradeNames[i], IdleMineController.levels[i]);
     }
   }
 
@@ -220,10 +220,10 @@ public class MineMenuController : MonoBehaviour {
 
     // Build upgrades
     int[] rocks = IdleMineController.GetActiveRocks();
-    for (int i = 0; i < 9; i++) {
+    for (int i = 0; i < (int)MineZoneController.RockType.LAST; i++) {
       // Ores not present in this mine show level 0, which the button shows as undiscovered.
       int lvl = (rocks[i] > 0) ? IdleMineController.research[i] : 0;
-      AddUpgrade(100 + i, resourceSprites[i], "mining " + MineZoneController.rockYields[i], lvl);
+      AddUpgrade(MineUpgradeButton.RESEARCH_OFFSET + i, resourceSprites[i], "mining " + MineZoneController.rockYields[i], lvl);
     }
   }
 
@@ -237,9 +237,9 @@ public class MineMenuController : MonoBehaviour {
 
     // Ids of 100 and above are research for ore id - 100, the same offset as
     // MineUpgradeButton.RESEARCH_OFFSET.
-    if (id >= 100) {
+    if (id >= MineUpgradeButton.RESEARCH_OFFSET) {
       // Research
-      int ore = id - 100;
+      int ore = id - MineUpgradeButton.RESEARCH_OFFSET;
       title.text = "Research Mining";
       AddReport(null, "<color=#000066>Research mining " + MineZoneController.rockYields[ore] + " will cost:</color>");
       int lvl = IdleMineController.research[ore];     // Current, not next (what we do not accept)
@@ -252,7 +252,7 @@ public class MineMenuController : MonoBehaviour {
       bool storage = upgd >= IdleMineController.Upgradables.MineCart;
       title.text = storage ? "Update Storage" : "Upgrade Tools";
       AddReport(null, "<color=#000066>Upgrading " + upgradeNames[id] + " will cost:</color>");
-      int lvl = (int)IdleMineController.levels[id];                 // Current, not next (what we do not accept)
+      int lvl = IdleMineController.levels[id];                 // Current, not next (what we do not accept)
       // The wood discount is a fraction, e.g. 0.2 turns 1500 wood into 1200.
       int wood = Mathf.RoundToInt(upgradeWood[lvl - 1] * (1.0f - AbilityInfo.CalcBuff(AbilityInfo.Buff.LessWoodCost)));
       bool canUpgrade = ShowCost(wood, upgradeCoins[lvl - 1], upgradeShards[lvl - 1], upgradeShType[lvl - 1]);
@@ -276,17 +276,17 @@ public class MineMenuController : MonoBehaviour {
     }
     if (coins < 0) {
       // Convert negative coins to Gems at sprite 1
-      can &= ShowCostLine(resourceSprites[1], -coins, (long)PlayerManager.gems, "premium gems");
+      can &= ShowCostLine(resourceSprites[(int)MineZoneController.RockType.Premium], -coins, (long)PlayerManager.gems, "premium gems");
     }
     if (coins > 0) {
-      can &= ShowCostLine(resourceSprites[0], coins, (long)PlayerManager.coins, "gold coins");
+      can &= ShowCostLine(resourceSprites[(int)MineZoneController.RockType.Gold], coins, (long)PlayerManager.coins, "gold coins");
     }
     if (shards > 0) {
-      int shInt = (int)shardType - (int)UnitType.MineShard1;
+      int shardIdx = (int)shardType - (int)UnitType.MineShard1;
       // Shard rock types from Shard1 are in the same order as MineShard1..4, so one offset
       // serves both.
-      MineZoneController.RockType rt = (MineZoneController.RockType)((int)MineZoneController.RockType.Shard1 + shInt);
-      can &= ShowCostLine(resourceSprites[(int)rt], shards, (int)PlayerManager.shards[shInt], MineZoneController.rockYields[(int)rt]);
+      MineZoneController.RockType rt = (MineZoneController.RockType)((int)MineZoneController.RockType.Shard1 + shardIdx);
+      can &= ShowCostLine(resourceSprites[(int)rt], shards, (int)PlayerManager.shards[shardIdx], MineZoneController.rockYields[(int)rt]);
     }
     return can;
   }
@@ -317,8 +317,8 @@ public class MineMenuController : MonoBehaviour {
       PlayerManager.coins = System.Math.Max((long)PlayerManager.coins - coins, 0L);
     }
     if (shards > 0) {
-      int shInt = (int)shardType - (int)UnitType.MineShard1;
-      PlayerManager.shards[shInt] = Mathf.Max((int)PlayerManager.shards[shInt] - shards, 0);
+      int shardIdx = (int)shardType - (int)UnitType.MineShard1;
+      PlayerManager.shards[shardIdx] = Mathf.Max((int)PlayerManager.shards[shardIdx] - shards, 0);
     }
   }
 
@@ -326,7 +326,7 @@ public class MineMenuController : MonoBehaviour {
   public void CloseReport() {
     // After closing details or finishing a purchase, the list the player came from is rebuilt;
     // otherwise the panel hides.
-    if (upgradeId >= 100) {
+    if (upgradeId >= MineUpgradeButton.RESEARCH_OFFSET) {
       ShowResearch();
     } else if (upgradeId >= 0) {
       ShowUpgrades();
@@ -345,13 +345,13 @@ public class MineMenuController : MonoBehaviour {
         var collect = IdleMineController.collected;
         // The collected buffer's slots are, in order: coins, gems, guild points, tickets, keys,
         // then four shard types from index 5.
-        PlayerManager.coins += collect[0];
-        PlayerManager.gems += collect[1];
-        PlayerGuild.guildPoints += collect[2];
-        PlayerManager.tickets += collect[3];
-        PlayerManager.keys += collect[4];
-        for (int i = 0; i < 4; i++) {
-          int shCount = collect[5 + i];
+        PlayerManager.coins += collect[(int)MineZoneController.RockType.Gold];
+        PlayerManager.gems += collect[(int)MineZoneController.RockType.Premium];
+        PlayerGuild.guildPoints += collect[(int)MineZoneController.RockType.GuildPoint];
+        PlayerManager.tickets += collect[(int)MineZoneController.RockType.EventTicket];
+        PlayerManager.keys += collect[(int)MineZoneController.RockType.ChestKey];
+        for (int i = 0; i < PlayerManager.shards.Length; i++) {
+          int shCount = collect[(int)MineZoneController.RockType.Shard1 + i];
           PlayerManager.shards[i] += shCount;     // Instant add shards
           QuestManager.UpdateQuests(QuestManager.Type.CollectShards, shCount);
         }
@@ -376,7 +376,7 @@ public class MineMenuController : MonoBehaviour {
         break;
       case "Upgrade":
         // Perform upgrade purchase
-        int lvl = (int)IdleMineController.levels[upgradeId];                 // Current, not next (what we do not accept)
+        int lvl = IdleMineController.levels[upgradeId];                 // Current, not next (what we do not accept)
         int wood = Mathf.RoundToInt(upgradeWood[lvl - 1] * (1.0f - AbilityInfo.CalcBuff(AbilityInfo.Buff.LessWoodCost)));
         PayCost(wood, upgradeCoins[lvl - 1], upgradeShards[lvl - 1], upgradeShType[lvl - 1]);
         IdleMineController.levels[upgradeId] += 1;
@@ -397,7 +397,7 @@ public class MineMenuController : MonoBehaviour {
         break;
       case "Research":
         // Perform research upgrade purchase
-        int ore = upgradeId - 100;
+        int ore = upgradeId - MineUpgradeButton.RESEARCH_OFFSET;
         lvl = IdleMineController.research[ore];                 // Current, not next (what we do not accept)
         PayCost(0, researchCoins[lvl - 1], researchShards[lvl - 1], researchShType[lvl - 1]);
         IdleMineController.research[ore] += 1;

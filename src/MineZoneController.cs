@@ -243,8 +243,7 @@ public class MineZoneController : MonoBehaviour
     public static void ResetState()
     {
         // The counts keep their values until CalcZones runs again.
-        var count = progress.Length;
-        for (int i = 0; i < count; i++) { progress[i] = 0; }
+        for (int i = 0; i < progress.Length; i++) { progress[i] = 0; }
         System.Array.Clear(unlockedZones, 0, unlockedZones.Length);
     }
 
@@ -286,10 +285,9 @@ public class MineZoneController : MonoBehaviour
 
         var parent = transform.parent;
         var blockagesParent = parent.Find("Blockages");
-        var count = blockageInfo.Length;
         // Stops at the smaller of the table and the scene children, so extra children are left
         // untouched.
-        for (int j = 0; j < count && j < blockagesParent.childCount; j++)
+        for (int j = 0; j < blockageInfo.Length && j < blockagesParent.childCount; j++)
         {
             var level = blockageInfo[j].level;
             UnitStats stats = new UnitStats(UnitStats.Build.SwitchObj, UnitType.MineBlockage, level, MissileManager.MissileType.None);
@@ -303,8 +301,7 @@ public class MineZoneController : MonoBehaviour
         }
 
         var rocksParent = parent.Find("Rocks");
-        var rockCount = rocksParent.childCount;
-        for (int i = 0; i < rockCount; i++)
+        for (int i = 0; i < rocksParent.childCount; i++)
         {
             // Relies on the rock unit types following GoldRock in the same order as RockType.
             var unitType = UnitType.GoldRock + (int)rockTypes[i];
@@ -393,21 +390,20 @@ public class MineZoneController : MonoBehaviour
             // The zones that connect to this blockage are unlocked.
             int zone = blockageInfo[i].zone1;
             // A zone of -1 stands for the outside, as on the first blockage, and unlocks nothing.
-            if (zone >= 0) { unlockedZones[zone] = true; };
+            if (zone >= 0) { unlockedZones[zone] = true; }
             zone = blockageInfo[i].zone2;
-            if (zone >= 0) { unlockedZones[zone] = true; };
+            if (zone >= 0) { unlockedZones[zone] = true; }
         }
         // Counts are rebuilt from scratch each call, while unlockedZones only grows.
         numMiners = 0;
-        int numFlags = 0;
-        var rockTypeSize = (int)RockType.LAST;
-        for (int i = 0; i < rockTypeSize; i++) { activeRocks[i] = 0; }
+        int numUnlockedZones = 0;
+        for (int i = 0; i < (int)RockType.LAST; i++) { activeRocks[i] = 0; }
         // Check which zones are unlocked.
         for (int i = 0; i < unlockedZones.Length; i++)
         {
             if (!unlockedZones[i]) { continue; }
             // Each unlocked zone counts once toward the DeepMine trophy.
-            numFlags++;
+            numUnlockedZones++;
             foreach (int rockNum in zoneInfo[i])
             {
                 // Zone is unlocked, this rock has a miner.
@@ -417,7 +413,7 @@ public class MineZoneController : MonoBehaviour
                 numMiners++;
             }
         }
-        AchManager.SetTrophyValue(AchManager.TrophyType.DeepMine, numFlags);
+        AchManager.SetTrophyValue(AchManager.TrophyType.DeepMine, numUnlockedZones);
     }
 
     public static int GetNumMiners()
@@ -429,9 +425,8 @@ public class MineZoneController : MonoBehaviour
     private void UpdateZones(bool warm)
     {
         // Remove opened blockages.
-        var count = progress.Length;
         // Only hides objects; miners are added by the coroutine below.
-        for (int i = 0; i < count; i++)
+        for (int i = 0; i < progress.Length; i++)
         {
             // Only opened blockages that are still shown.
             if (progress[i] < 0 && blockages[i].gameObject.activeSelf)
@@ -449,8 +444,7 @@ public class MineZoneController : MonoBehaviour
         // On load, miners appear quickly; after opening a blockage they appear slower, one every
         // 0.4 seconds.
         var createDelay = new WaitForSeconds(warm ? 0.1f : 0.4f);
-        var count = unlockedZones.Length;
-        for (int i = 0; i < count; i++)
+        for (int i = 0; i < unlockedZones.Length; i++)
         {
             if (!unlockedZones[i]) { continue; }
 

@@ -210,7 +210,7 @@ public class PlayerController : UnitController {
 			if (dist < 1f) {
 				// The rock yield index assumes mine rock type ids start at 4001, so type 4001 maps
 				// to entry 0.
-				string rockInfo = MineZoneController.rockYields[(int)currTarget.stats.type - 4001];
+				string rockInfo = MineZoneController.rockYields[(int)currTarget.stats.type - (int)UnitType.GoldRock];
 				StopMove();
 				SetTarget( null );
 				GameManager.ShowMessage("Mining Rocks", "The workers will mine the rocks.\nThis rock will give " + rockInfo + ".");
@@ -869,7 +869,7 @@ public class PlayerController : UnitController {
     		umaRoot.gameObject.SetActive( visible );
     	}
     	if (disguise == null) {
-		    disguise = Instantiate(GameManager.mm.missiles[15].transform, transform.position, transform.rotation);
+		    disguise = Instantiate(GameManager.mm.missiles[(int)MissileManager.MissileType.Disguise].transform, transform.position, transform.rotation);
 		    disguise.SetParent(transform);
 		    disguise.localPosition = new Vector3 (0f, 1f, 0f);
 		    disguise.gameObject.layer = LayerMask.NameToLayer("Default");
