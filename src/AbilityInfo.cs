@@ -176,16 +176,15 @@ public class AbilityInfo {
         while (drgNum > royalInfo.Count) {
             // Create a new info from the next template, cycling through all 16 templates
 
-            int id = royalInfo.Count / 16; // Which cycle through the templates
-            // The 16 here must equal the length of royalTmpl. Adding or removing a template
-            // changes which buff every later dragon number gets.
-            int type = royalInfo.Count % 16; // What type we're targeting
+            int cycle = royalInfo.Count / royalTmpl.Length; // Which cycle through the templates
+            // Adding or removing a template changes which buff every later dragon number gets.
+            int type = royalInfo.Count % royalTmpl.Length; // What type we're targeting
             // Examples: dragon number 1 gives type 0 and dragon 1. Number 7 gives type 6 and
             // dragon 2. Number 17 gives type 0 and dragon 1 + 2 = 3.
-            int dragon = (type == 6 || type >= 9 ? 2 : 1) + 2 * id; // Types 6 and 9 onwards are 2 level jumps
+            int dragon = (type == 6 || type >= 9 ? 2 : 1) + 2 * cycle; // Types 6 and 9 onwards are 2 level jumps
             // Example: dragon number 17 falls in cycle 1, so multi is 2 and every buff amount in the set
             // is doubled.
-            int multi = id + 1; // Every 16 drgNum increase the multi
+            int multi = cycle + 1; // Every 16 drgNum increase the multi
                                        
             // MemberwiseClone is shallow, so the clone still points at the template's BuffSet
             // until it is replaced below.
@@ -452,7 +451,7 @@ public class AbilityInfo {
             }
 
             case Action.Flag: {
-                Flag flag = (Flag)actionVal;;
+                Flag flag = (Flag)actionVal;
                 // Flags are indexed by enum value, so the flags array must hold at least Flag.LAST
                 // entries.
                 AbilityManager.flags[(int)flag] = true;
@@ -495,7 +494,7 @@ public class AbilityInfo {
 
                 // Only targeted abilities use the picked position. All others act from where the
                 // player stands.
-                Vector3 targetPos2 = type == Type.Targeted ? targetPos : player.transform.position;
+                Vector3 attackPos = type == Type.Targeted ? targetPos : player.transform.position;
 
                 if (type == Type.Immediate || type == Type.Targeted) {
                     // Do the attack
@@ -514,7 +513,7 @@ public class AbilityInfo {
                             }
                         } 
                                                 
-                        MissileController spell = MissileManager.SpawnMissile(targetPos2, player, atk, target != null ? target : player, 0);
+                        MissileController spell = MissileManager.SpawnMissile(attackPos, player, atk, target != null ? target : player, 0);
                         
                         // Direct targeting, add to target
                         if (atk.aoe == UnitStats.AoE.Direct) {
@@ -527,17 +526,17 @@ public class AbilityInfo {
                     } else if (((AttackInfo)actionVal).animId == 0) {
                         
                         // No animation, execute immediately
-                        player.DoHit(atk, targetPos2);
+                        player.DoHit(atk, attackPos);
                     } else {
                         
                         // Start play a custom attack action on the player, actual execution will be from an animation event
-                        player.StartAttackNum(attackNum, targetPos2);
+                        player.StartAttackNum(attackNum, attackPos);
                     }
 
                 } else {
 
                     // Start play a custom attack action on the player, actual execution will be from an animation event
-                    player.StartAttackNum(attackNum, targetPos2);
+                    player.StartAttackNum(attackNum, attackPos);
                 }
 
                 return true;

@@ -144,7 +144,7 @@ public class AbilityInfoBox : MonoBehaviour {
 
         // Cost type 0 is the no-cost kind, so its requirements are worded as needed to gain it
         // rather than to use it.
-        sb.Append("\n\n<i><color=#cc9933>Requirements to ").Append((int)info.costType == 0 ? "gain" : "use").Append(":</color></i>");
+        sb.Append("\n\n<i><color=#cc9933>Requirements to ").Append(info.costType == AbilityInfo.CostType.None ? "gain" : "use").Append(":</color></i>");
         if (royal) {
             // For royal abilities abilityLevel is the dragon number. It counts as met once the
             // hatched count reaches it.
@@ -152,7 +152,7 @@ public class AbilityInfoBox : MonoBehaviour {
             sb.Append("Defeat the ").Append(HatchlingParent(info.label)).Append(",\nthen collect and hatch its egg.</color>");
         } else {
             // Guild id 0 means the ability is not tied to a guild.
-            if ((int)guildId == 0) {
+            if (guildId == GuildInfo.Id.None) {
                 sb.Append("\n• <color=#00cc00>Any guild</color>");
             } else {
                 int levelReq = AbilityManager.levelReq[abilityLevel];

@@ -733,7 +733,7 @@ public class AbilityManager : MonoBehaviour
         int cost = 0;
 
         // Only the four ability slots are considered here; the potion is handled separately below.
-        for (int m = 0; m < 4; m++)
+        for (int m = 0; m < POTION_IDX; m++)
         {
             Managed managed = AbilityManager.managed[m];
             AbilityInfo ability = managed.info;
@@ -784,8 +784,8 @@ public class AbilityManager : MonoBehaviour
         // cooldown.
         if (queued && player.health < player.stats.maxHealth / 2)
         {
-            Managed potManager = AbilityManager.managed[POTION_IDX];
-            if (potManager.coolRemaining == 0f)
+            Managed potion = AbilityManager.managed[POTION_IDX];
+            if (potion.coolRemaining == 0f)
                 StartAction(POTION_IDX, player.transform.position);
         }
     }

@@ -64,7 +64,7 @@ public class AbilityMenuController : MonoBehaviour {
             // soon after.
             TutorialSystem.SetDone(TutorialSystem.ID.ChangeAbility);
             GameManager.SaveNow();
-        };
+        }
     }
 
     public void UpdateList() {
@@ -74,7 +74,7 @@ public class AbilityMenuController : MonoBehaviour {
 
         PlayerGuild pg = PlayerGuild.current;
         // Cost type 0 is shown as "Passive" instead of its enum name.
-        string costTypeStr = (int)costType == 0 ? "Passive" : costType.ToString();
+        string costTypeStr = costType == AbilityInfo.CostType.None ? "Passive" : costType.ToString();
         listTitle.text = costTypeStr + " Abilities";
         listDesc.text = costTypeStr + " abilities usable by the " + pg.info.name + " guild.";
         bool isHeroMana = pg.info.id == GuildInfo.Id.Hero && costType == AbilityInfo.CostType.Mana;
@@ -87,7 +87,7 @@ public class AbilityMenuController : MonoBehaviour {
         AbilityManager am = GameManager.am;
         // Walks guild ids from Nomad through 14 and levels 1 to 12. Ids outside that range are
         // never listed.
-        for (GuildInfo.Id guildId = GuildInfo.Id.Nomad; (int)guildId <= 14; guildId++) {
+        for (GuildInfo.Id guildId = GuildInfo.Id.Nomad; guildId <= GuildInfo.Id.Hero; guildId++) {
             for (int level=1; level<=12; level++) {
                 AbilityInfo info = AbilityInfo.GetInfo(guildId, level);
                 if (info == null || info.costType != costType) {
@@ -269,7 +269,7 @@ public class AbilityMenuController : MonoBehaviour {
             // Moves it to the end of the sibling order so it draws above the list and info box.
             fullBar.SetAsLastSibling();
             if (fullImages == null) {
-                int numActionImages = 4;
+                int numActionImages = actionImages.Length;
                 fullImages = new ActionImage[numActionImages];
                 for (int i = 0; i < numActionImages; i++) {
                     fullImages[i] = Instantiate(actionPrefab);

@@ -331,7 +331,7 @@ public class AchManager
 	static void UpdateTrophyBuffs()
 	{
 		if (trophyBuffs == null)
-			trophyBuffs = new float[35];
+			trophyBuffs = new float[(int)AbilityInfo.Buff.LAST];
 		for (int a = 0; a < trophyBuffs.Length; a++)
 			trophyBuffs[a] = 0;
 

@@ -561,7 +561,7 @@ public class GuildHallController : MonoBehaviour
         activeMenu = summaryMenu;
         // The summary shows guilds 1 to 14. Existing rows are reused and only missing ones are
         // instantiated, so reopening the menu creates no duplicates.
-        for (int i = 0; i < 14; i++)
+        for (int i = 0; i < PlayerGuild.allGuilds.Length; i++)
         {
             GuildHallSummary summary = null;
             if (i < summaryList.childCount)
@@ -637,7 +637,7 @@ public class GuildHallController : MonoBehaviour
             xpVal.text = FormatNum.Format(guild.levelXp) + " / " + FormatNum.Format(guild.nextXp);
             // Ranks below 5 need level rank*30, for example rank 2 needs level 60. A value of 0
             // means there is no further rank.
-            int nextRankLevel = guild.rank < 5 ? (guild.rank * 30) : 0;
+            int nextRankLevel = guild.rank < GuildInfo.MAX_RANK ? (guild.rank * 30) : 0;
             // Costs are cut by the guild-point buff fraction and then rounded. For example, a cost
             // of 1000 with a 0.1 buff becomes 900. The stored cost is what PerformAction deducts,
             // so this method must run before the action button is used.
@@ -823,7 +823,7 @@ public class GuildHallController : MonoBehaviour
         {
             activeMenu.SetActive(false);
         }
-        GameManager.sideBar.ShowMenu(2);    //abilities
+        GameManager.sideBar.ShowMenu((int)SideBarController.Menu.Abilities);
     }
 
     private void ShowGenInfo()

@@ -191,7 +191,7 @@ public class GuildShopController : MonoBehaviour {
 				// With six slots, slot*2/6 puts slots 0-2 in list 0 and slots 3-5 in list 1.
 				buySlots[slot].transform.SetParent (buyLists[slot * 2 / MAX_BUY_SLOTS], false);
 				// Rows are 130 units apart
-				buySlots[slot].GetComponent<RectTransform>().anchoredPosition = new Vector2 (0, 130 * (1 - (slot % 3)));
+				buySlots[slot].GetComponent<RectTransform>().anchoredPosition = new Vector2 (0, 130 * (1 - (slot % HALF_BUY_SLOTS)));
 			}
 		}
 		
@@ -375,7 +375,7 @@ public class GuildShopController : MonoBehaviour {
 			}
 			// Premium bundles give more tomes
 			int tomes = buyPrem ? UnityEngine.Random.Range (2, 6) : UnityEngine.Random.Range (1, 4);
-			ItemType.Id tome = (ItemType.Id)(buyPrem ? ItemType.Id.XpTome2 : ItemType.Id.XpTome);
+			ItemType.Id tome = buyPrem ? ItemType.Id.XpTome2 : ItemType.Id.XpTome;
 			for (int iter = 0; iter < tomes; iter++) {
 				Item tomeItem = new Item (tome, buyShop, 0, 0, 0);
 				tomeItem.stars = 0;
@@ -516,7 +516,7 @@ public class GuildShopController : MonoBehaviour {
 		int tier = Mathf.Clamp (Mathf.RoundToInt (prefPct * maxTier), 1, maxTier);
 		
 		// Decide the item stars
-		int such = GenerateStars ();
+		int stars = GenerateStars ();
 		int pluses = 0;
 		
 		// Armor slots actually use total pluses
@@ -530,7 +530,7 @@ public class GuildShopController : MonoBehaviour {
 		}
 		
 		// Generate a random item of the selected tier, attempting to fill attribute preferences
-		Item item = new Item (type.id, tier, such, pluses, 0);
+		Item item = new Item (type.id, tier, stars, pluses, 0);
 		// The item is lowered one plus at a time, then one tier at a time, until its required
 		// attributes fit the preferences or tier 1 with 0 pluses is reached.
 		while (item.tier > 1 || item.pluses > 0) {
@@ -564,13 +564,13 @@ public class GuildShopController : MonoBehaviour {
 	private Item GenerateSpecArmor (int locnIdx) {
 		// Get the legendary item id matching the armor location
 		ItemType.Id id = specArmor[locnIdx];
-		// 50-50% 1 or 2 stars
-		int such = UnityEngine.Random.Range (1, 3);
+		// 50-50% tier 1 or 2
+		int tier = UnityEngine.Random.Range (1, 3);
 		// Pluses grow by two with each shop level
-		int piece = Mathf.Clamp ((buyShop * 2 - 3) + UnityEngine.Random.Range (0, 2), 0, 10);
+		int pluses = Mathf.Clamp ((buyShop * 2 - 3) + UnityEngine.Random.Range (0, 2), 0, 10);
 
 		// Create the item with no stars
-		Item item = new Item (id, such, 0, piece, 0);
+		Item item = new Item (id, tier, 0, pluses, 0);
 		item.stars = 0;
 		return item;
 	}
@@ -578,18 +578,18 @@ public class GuildShopController : MonoBehaviour {
 	// Generate a random rune of an appropriate class type for the shop index, and a random amount of pluses
 	private Item GenerateRune () {
 		// Guild shop only sells preferred tier runes at random number of pluses based on the shop index
-		int prefIdx = RuneManager.PrefTier ();
+		int prefTier = RuneManager.PrefTier ();
 		// Every six preferred tiers move on to the next rune id: tiers 1-6 use AtkRune, tiers 7-12
 		// the next.
-		ItemType.Id id = ItemType.Id.AtkRune + (prefIdx - 1) / 6;
+		ItemType.Id id = ItemType.Id.AtkRune + (prefTier - 1) / 6;
 		
 		// Determine random stars (same method as regular items)
-		int which = GenerateStars ();
+		int stars = GenerateStars ();
 
 		// Determine the plus range based on the level of the shop, starting from the previous level's pluses
 		int plus = (buyShop > 1 ? UnityEngine.Random.Range (runePluses[buyShop-2], runePluses[buyShop-1]) : 0);
 		plus = Mathf.Clamp (plus, 0, 50);
-		Item item = new Item (id, prefIdx, which, plus, 0);
+		Item item = new Item (id, prefTier, stars, plus, 0);
 		return item;
 	}
 	

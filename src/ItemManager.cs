@@ -184,7 +184,7 @@ public class ItemManager: MonoBehaviour
 				info.sprite = runes[item.tier - 1];
 
 			// A rune id outside the 1101 to 1103 range throws an index error here.
-			info.color = runeColors[(int)item.typeId - 1101];
+			info.color = runeColors[(int)item.typeId - (int)ItemType.Id.AtkRune];
 
 			return info;
 		}
@@ -240,12 +240,12 @@ public class ItemManager: MonoBehaviour
 		return clone;
 	}
 
-	void SetOrbColors(Transform prefab, Color color, Color color2)
+	void SetOrbColors(Transform orb, Color color, Color color2)
 	{
-		int childCount = prefab.childCount;
+		int childCount = orb.childCount;
 		for (int i = 0; i < childCount; i++)
 		{
-			var child = prefab.GetChild(i);
+			var child = orb.GetChild(i);
 			var parts = child.GetComponent<ParticleSystem>();
 			if (parts == null)
 				continue;

@@ -65,8 +65,8 @@ public class PlayerGuild {
         // classes, so call ResetState first for a clean load.
         for (int i = 1; i < split.Length; i++) {
             pair = split[i].Split(',');
-            int n;
-            if (!int.TryParse(pair[0], out n))
+            int guildId;
+            if (!int.TryParse(pair[0], out guildId))
                 continue;
             int level;
             if (!int.TryParse(pair[1], out level))
@@ -77,7 +77,7 @@ public class PlayerGuild {
             int rank;
             if (!int.TryParse(pair[3], out rank))
                 continue;
-            PlayerGuild guild = GetGuild((GuildInfo.Id)n);
+            PlayerGuild guild = GetGuild((GuildInfo.Id)guildId);
             if (guild == null)
                 continue;
             guild.level = level;
@@ -165,7 +165,7 @@ public class PlayerGuild {
     public static void UpdateStats() {
         // Abilities are refreshed first because CalcBuff below reads the buff they provide.
         AbilityManager.UpdateAbilities();
-        AbilityManager.SetManagedInfo(4, GuildInfo.Id.None);
+        AbilityManager.SetManagedInfo(AbilityManager.POTION_IDX, GuildInfo.Id.None);
         // The 5% base share is always applied; ability buffs only add on top of it.
         float attribBuff = 0.05f + AbilityInfo.CalcBuff(AbilityInfo.Buff.Attribs);
         PlayerAttribs totalAttribs = new PlayerAttribs();

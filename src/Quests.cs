@@ -465,9 +465,8 @@ public class QuestManager
 	
 	public static StringBuilder SaveState(StringBuilder builder)
 	{
-		// Despite the name, this flag is true once something has been written, so ';' goes only
-		// between entries.
-		bool first = false;
+		// ';' goes only between entries.
+		bool wroteAny = false;
 		
 		for (int i = 0; i < quests.Length; i++) {
 			Quest quest = quests[i];
@@ -475,11 +474,11 @@ public class QuestManager
 				continue;
 			}
 			
-			if (first) {
+			if (wroteAny) {
 				builder.Append(';');
 			}
 			
-			first = true;
+			wroteAny = true;
 			
 			int num = i + 1;
 			builder.Append(num).Append(',').Append((int) quest.type).Append(',').Append(
@@ -588,7 +587,7 @@ public class QuestManager
 			}
 		}
 		
-		return allInfo[1].type;
+		return allInfo[(int) Type.EnemyKills].type;
 	}
 	
 	static bool ValidType(Info info)

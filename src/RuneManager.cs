@@ -80,7 +80,7 @@ public class RuneManager {
         attrs >>= attrShift;
         Info info = infoList[attr-1];
         if (info.field == null) continue;
-        float val = item.CalcRuneStat(info.baseVal, primaryMulti, plusFactor);
+        float val = item.CalcRuneStat(info.baseVal, starFactor, plusFactor);
         // The first unpacked attribute (the tier) gets the larger multiplier, the rest the smaller
         // one.
         val *= i == 0 ? primaryMulti : secondaryMulti;
@@ -97,7 +97,7 @@ public class RuneManager {
     // first make a list of valid attrs, excluding the same tier id
     List<int> list = new List<int>();
     // Each rune type from 1101 owns a block of six attribute ids; typeId 1102 gives ids 7..12.
-    int min = ((int)item.typeId - 1101)*attrShift + 1;
+    int min = ((int)item.typeId - (int)ItemType.Id.AtkRune)*attrShift + 1;
     for (int i = 0; i < attrShift; i++) list.Add(min + i);
     // The item's own tier is left out here because it is added last as the primary attribute.
     list.Remove(item.tier);

@@ -218,7 +218,7 @@ public class TutorialSystem : MonoBehaviour
 		for (int i = 0; i < states.Length; ++i)
 		{
 			// When resetting, index 0 (Campaign) starts Ready so the chain has an entry point.
-			states[i] = done ? State.Done : (i == 0 ? State.Ready : State.New);
+			states[i] = done ? State.Done : (i == (int) ID.Campaign ? State.Ready : State.New);
 		}
 	}
 

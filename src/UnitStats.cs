@@ -9,31 +9,31 @@ public class UnitStats
 		float atkSpeed=1,atkSpeedOffHand=1;
 		if(build==UnitStats.Build.Player){
 			PlayerBags bags=PlayerManager.bags;
-			Item souceMainHand=bags.EquippedItem(EquipLocn.MAIN_HAND),sourceOffHand=bags.EquippedItem(EquipLocn.OFF_HAND);
-			dualWielding=(sourceOffHand!=null&&sourceOffHand.typeId!=ItemType.Id.Shield&&sourceOffHand.typeId!=ItemType.Id.Orb)||(souceMainHand==null&&sourceOffHand==null);
+			Item sourceMainHand=bags.EquippedItem(EquipLocn.MAIN_HAND),sourceOffHand=bags.EquippedItem(EquipLocn.OFF_HAND);
+			dualWielding=(sourceOffHand!=null&&sourceOffHand.typeId!=ItemType.Id.Shield&&sourceOffHand.typeId!=ItemType.Id.Orb)||(sourceMainHand==null&&sourceOffHand==null);
 			bags.UpdateTotals();
-			Item info=bags.totalEquip;
-			float tempHealth=Mathf.Pow((float)PlayerGuild.current.attribs.stamina,2f)/2f+(float)info.plusHealth;
-			maxHealth=(long)Mathf.Ceil(tempHealth*(1+AbilityInfo.CalcBuff(AbilityInfo.Buff.Health)));
+			Item equipTotals=bags.totalEquip;
+			float baseHealth=Mathf.Pow((float)PlayerGuild.current.attribs.stamina,2f)/2f+(float)equipTotals.plusHealth;
+			maxHealth=(long)Mathf.Ceil(baseHealth*(1+AbilityInfo.CalcBuff(AbilityInfo.Buff.Health)));
 			GuildInfo.ResType resType=PlayerGuild.current.info.resType;
 			maxEnergy=resType==GuildInfo.ResType.Energy||resType==GuildInfo.ResType.Both?100:0;
 			maxMana=resType==GuildInfo.ResType.Mana||resType==GuildInfo.ResType.Both?500:0;
-			healthRegen=info.healthRegen;manaRegen=info.manaRegen;energyRegen=info.energyRegen;energyLessCost=info.energyLessCost;
-			healingBoost=info.healingBoost;spellPower=info.spellPower;physicalRes=info.physicalRes;magicRes=info.magicRes;
-			critChance=info.critChance;critDamage=info.critDamage;dodgeChance=info.dodgeChance;blockChance=info.blockChance;
-			blockValue=info.blockValue;
+			healthRegen=equipTotals.healthRegen;manaRegen=equipTotals.manaRegen;energyRegen=equipTotals.energyRegen;energyLessCost=equipTotals.energyLessCost;
+			healingBoost=equipTotals.healingBoost;spellPower=equipTotals.spellPower;physicalRes=equipTotals.physicalRes;magicRes=equipTotals.magicRes;
+			critChance=equipTotals.critChance;critDamage=equipTotals.critDamage;dodgeChance=equipTotals.dodgeChance;blockChance=equipTotals.blockChance;
+			blockValue=equipTotals.blockValue;
 			moveSpeedFactor=1+AbilityInfo.CalcBuff(AbilityInfo.Buff.MoveSpeed);
 			attackSpeedFactor=1+AbilityInfo.CalcBuff(AbilityInfo.Buff.AttackSpeed);
 			bonusAllAtks=(long)AbilityInfo.CalcBuff(AbilityInfo.Buff.PlusWeaponDamage);
-			float factor=souceMainHand!=null?souceMainHand.efficiency*PlayerGuild.current.attribs.Combined(souceMainHand.attribFactors):1;
-			atkSpeed=1f;
-			if(souceMainHand!=null){
-				minPlayer=(long)Mathf.Round(souceMainHand.minDamage*factor);
-				maxPlayer=(long)Mathf.Round(souceMainHand.maxDamage*factor);
-				atkSpeed=souceMainHand.attacksPerSec;
+			float factor=sourceMainHand!=null?sourceMainHand.efficiency*PlayerGuild.current.attribs.Combined(sourceMainHand.attribFactors):1;
+			atkSpeed=BARE_HANDS_SPEED;
+			if(sourceMainHand!=null){
+				minPlayer=(long)Mathf.Round(sourceMainHand.minDamage*factor);
+				maxPlayer=(long)Mathf.Round(sourceMainHand.maxDamage*factor);
+				atkSpeed=sourceMainHand.attacksPerSec;
 			}
 			factor=sourceOffHand!=null?sourceOffHand.efficiency*PlayerGuild.current.attribs.Combined(sourceOffHand.attribFactors):1;
-			atkSpeedOffHand=1f;
+			atkSpeedOffHand=BARE_HANDS_SPEED;
 			if(sourceOffHand!=null){
 				minPlayerOffHand=(long)Mathf.Round(sourceOffHand.minDamage*factor);
 				maxPlayerOffHand=(long)Mathf.Round(sourceOffHand.maxDamage*factor);
