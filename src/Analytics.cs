@@ -75,8 +75,8 @@ public class Analytics
 		{
 			// Reported as the next dragon number, one more than the count already hatched, and
 			// only if something was killed.
-			string namedFloor = "dragon_" + (RoyalDragonController.hatched + 1).ToString();
-			FirebaseAnalytics.LogEvent("dragon", "level", namedFloor);
+			string namedDragon = "dragon_" + (RoyalDragonController.hatched + 1).ToString();
+			FirebaseAnalytics.LogEvent("dragon", "level", namedDragon);
 		}
 	}
 

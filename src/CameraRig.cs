@@ -19,7 +19,7 @@ public class CameraRig : MonoBehaviour
 		get { return miniCamSize; }
 		// The 10 to 35 range keeps the margins non-negative. At 35, camMargin is 50, so a 50-wide
 		// map gets zero width and the minimap pins to its camp position.
-		set { miniCamSize = Mathf.Clamp (value, 10, 35);; }
+		set { miniCamSize = Mathf.Clamp (value, 10, 35); }
 	}
 	private const float marginFactor = 20f / 14f;		// ex : you really want to set the boundary at 10, then create (10 * 20/14) distance wider (making the camera inside the boundary better)
 	private Rect miniCamRange;							// Describes the range of located in the screen(position = left bottom corner)
@@ -86,8 +86,8 @@ public class CameraRig : MonoBehaviour
 	void FixedUpdate ()
 	{	
 		// Camera handling ( must be after moving)
-		PlayerController firstPlayer = PlayerManager.current;
-		if (firstPlayer != null) RigUpdate (firstPlayer.transform, Vector3.zero);
+		PlayerController player = PlayerManager.current;
+		if (player != null) RigUpdate (player.transform, Vector3.zero);
 	}
 
 
@@ -167,13 +167,13 @@ public class CameraRig : MonoBehaviour
 		{
 		case GameManager.StageType.Plain:
 		case GameManager.StageType.Cavern:
-			int stage = GameManager.mapNum;
+			int mapNum = GameManager.mapNum;
 			// mapNum must be 0 to 21, or this index throws.
-			Vector2 campPos = campMapPos[stage];
+			Vector2 campPos = campMapPos[mapNum];
 			// miniRig's position : left bottom vertex of Boundary Rectangle( = player position on) , Cam size : The size of Boundary Rectangle
-			float Xsize = (stage >= 9)? (50) : (50 + 40);  // Map size : width
+			float Xsize = (mapNum >= 9)? (50) : (50 + 40);  // Map size : width
 			// Map 21 alone is 85 tall.
-			float Ysize = (stage == 21)? (50 + 35) : (stage >= 9)? (50) : (50 + 40);  // Map size : height
+			float Ysize = (mapNum == 21)? (50 + 35) : (mapNum >= 9)? (50) : (50 + 40);  // Map size : height
 
 
 			// camMargin : Camera can located this margin's distance outside the boundary

@@ -241,7 +241,7 @@ public class CampReportController : MonoBehaviour {
 		var mb = GameManager.ShowMessage("Double Rewards", str);
 		mb.SetMsgObj(gameObject);
 		mb.AddButton("Yes", "DoubleAdvert");
-		mb.SetClose("No");;
+		mb.SetClose("No");
 	}
 
 	public void DoubleAdvert() {

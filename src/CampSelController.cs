@@ -159,7 +159,7 @@ public class CampSelController : MonoBehaviour {
 		sideBarAdj = -80 * mainCanvas.scaleFactor / pixelsPerMeter / 2;
 		minCameraX = BG_CENTER_START + sideBarAdj;
 		// 11 steps span scenes 0..MAX_SCENE_NUM.
-		maxCameraX = BG_CENTER_START + sideBarAdj + 11*BG_CENTER_STEP;
+		maxCameraX = BG_CENTER_START + sideBarAdj + MAX_SCENE_NUM*BG_CENTER_STEP;
 		if (startCameraX > 0) {
 			// Snaps the restored position to a scene centre, never past the stages already done.
 			int checkStage = Mathf.Clamp(Mathf.RoundToInt((startCameraX - BG_CENTER_START - sideBarAdj) / BG_CENTER_STEP), 0, AchManager.DoneStages());
@@ -296,11 +296,11 @@ public class CampSelController : MonoBehaviour {
 			// Same mapping as the wave points, with fixed map coordinates placed near the left of
 			// the first scene.
 			Vector3 anchoredPos = new Vector3((mapX*2.5f*screenRatio + BG_CENTER_START)*pointAdj, mapY*2.3f*pointAdj);
-			BattlePoint bp = Instantiate(battlePrefab) as BattlePoint;
+			BattlePoint bp = Instantiate(battlePrefab);
 			bp.transform.SetParent(battlePoints, false);
 			bp.Init(battleList.Count, 1, 0, false, anchoredPos, unlocked);
 			battleList.Add(bp);
-			RectTransform label = Instantiate(labelPrefab) as RectTransform;
+			RectTransform label = Instantiate(labelPrefab);
 			label.transform.SetParent(bp.transform, false);
 			label.anchoredPosition = new Vector2(0, 35);
 			label.localScale = Vector2.one;
@@ -316,7 +316,7 @@ public class CampSelController : MonoBehaviour {
 			float mainX = BG_CENTER_START + i*BG_CENTER_STEP;
 			
 			// Add stage label
-			RectTransform newLabel = Instantiate(labelPrefab) as RectTransform;
+			RectTransform newLabel = Instantiate(labelPrefab);
 			newLabel.transform.SetParent(overlays, false);
 			newLabel.anchoredPosition = new Vector2(mainX * pointAdj - 80 * mainCanvas.scaleFactor / 2, 0);
 			newLabel.localScale = Vector2.one;
@@ -341,12 +341,12 @@ public class CampSelController : MonoBehaviour {
 					// j != 0 means no line joins the last point of one stage to the first point of
 					// the next.
 					if (lastPos != Vector3.zero && j != 0) {
-						BattleLine newLine = Instantiate(linePrefab) as BattleLine;
+						BattleLine newLine = Instantiate(linePrefab);
 						newLine.transform.SetParent(battleLines, false);
 						// The line takes the playable state of the point it leads to.
 						newLine.Init(lastPos, anchoredPos, visited);
 					}
-					BattlePoint bp = Instantiate(battlePrefab) as BattlePoint;
+					BattlePoint bp = Instantiate(battlePrefab);
 					bp.transform.SetParent(battlePoints, false);
 					bp.Init(battleList.Count, i+1, j+1, boss, anchoredPos, visited);
 					battleList.Add(bp);
@@ -361,7 +361,7 @@ public class CampSelController : MonoBehaviour {
 					lastPos = anchoredPos;
 				}
 			} else {
-				RectTransform cloud = Instantiate(cloudPrefab) as RectTransform;
+				RectTransform cloud = Instantiate(cloudPrefab);
 				cloud.transform.SetParent(overlays, false);
 				cloud.anchoredPosition = new Vector2(mainX*pointAdj, 0);
 				cloud.localScale = new Vector3(screenRatio * 0.75f, 1f, 1f);
@@ -404,7 +404,7 @@ public class CampSelController : MonoBehaviour {
 		// splat prototypes.
 		for (int j = currSceneNum-1; j <= currSceneNum+1; ++j) {
 			if (j < 0 || j > MAX_SCENE_NUM) continue;
-			StageItems stage = Instantiate(GameManager.GetStageItems(j+1)) as StageItems;
+			StageItems stage = Instantiate(GameManager.GetStageItems(j+1));
 			nsplat[j%4].texture = stage.baseTexture;
 			Destroy(stage.gameObject);
 		}
@@ -470,10 +470,10 @@ public class CampSelController : MonoBehaviour {
 		BattlePoint bp = battleList[battleIdx];
 		Vector2 anchoredPos = bp.transform.GetComponent<RectTransform>().anchoredPosition;
 		float bpStartX = -battlePath.anchoredPosition.x;
-		float screenRatio = 600f * Screen.width / Screen.height;
+		float screenWidth = 600f * Screen.width / Screen.height;
 		// Keeps the popup inside the visible screen, treating the screen as 600 canvas units tall.
 		// The left bound leaves an extra 80 for the side bar.
-		anchoredPos.x = Mathf.Clamp(anchoredPos.x, bpStartX - screenRatio/2 + 80 + 150, bpStartX + screenRatio/2 - 150);
+		anchoredPos.x = Mathf.Clamp(anchoredPos.x, bpStartX - screenWidth/2 + 80 + 150, bpStartX + screenWidth/2 - 150);
 		anchoredPos.y = Mathf.Clamp(anchoredPos.y, -170, 130);
 
 		leftScroll.SetActive(false);

@@ -165,8 +165,8 @@ public class CheatColorController : MonoBehaviour
 				Item item = new Item(part, tier, 1, 0, 0);
 				PlayerManager.current.umaMaker.EquipItem(equipLocn, item);
 
-				int num = ((int)equipLocn - 1) * 2;
-				for (int n = num; n < num + 2; n++)
+				int firstSlot = ((int)equipLocn - 1) * 2;
+				for (int n = firstSlot; n < firstSlot + 2; n++)
 				{
 					armorItems[n].typeId = part;
 					armorItems[n].tier = tier;

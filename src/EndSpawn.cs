@@ -76,7 +76,7 @@ public class EndSpawn : MonoBehaviour
 			UnitStats.Build build = wave == EnemyInfo.stageBosses[stage - 1].Length ?
 				UnitStats.Build.Boss : UnitStats.Build.MiniBoss;
 
-			EnemyController obj = EnemyManager.SpawnEnemy(
+			EnemyController bossEnemy = EnemyManager.SpawnEnemy(
 				boss,
 				transform.position + Vector3.down,
 				transform.rotation,
@@ -84,25 +84,25 @@ public class EndSpawn : MonoBehaviour
 
 			// Set up for battle
 
-			obj.LookTowards(player.transform.position);
+			bossEnemy.LookTowards(player.transform.position);
 			// The boss drops an exit portal when it dies.
-			obj.spawnExit = true;
+			bossEnemy.spawnExit = true;
 			EnemyManager.AddedEnemies(build, boss, 1);
-			obj.StartPlaying(); // Fight immediately for bosses
+			bossEnemy.StartPlaying(); // Fight immediately for bosses
 			created = true;
 		}
 		else if (spawnType == SpawnType.Teleport)
 		{
 			// Spawn on whichever map is active
 
-			ExitPortal obj = Instantiate(GameManager.em.exitPortal);
+			ExitPortal portal = Instantiate(GameManager.em.exitPortal);
 			// The portal is deactivated while it is reparented and placed, then shown.
-			obj.gameObject.SetActive(false); // A bit faster this way
-			obj.transform.SetParent(transform.parent, false);
-			obj.transform.localPosition = transform.localPosition + Vector3.down;
-			obj.transform.localRotation = transform.localRotation;
-			obj.name = "ExitPortal";
-			obj.gameObject.SetActive(true);
+			portal.gameObject.SetActive(false); // A bit faster this way
+			portal.transform.SetParent(transform.parent, false);
+			portal.transform.localPosition = transform.localPosition + Vector3.down;
+			portal.transform.localRotation = transform.localRotation;
+			portal.name = "ExitPortal";
+			portal.gameObject.SetActive(true);
 			created = true;
 		}
 	}

@@ -90,8 +90,8 @@ public class EnemyController : UnitController
 			{
 				// Needs a current player during landing, otherwise this throws.
 				Quaternion dest = Quaternion.LookRotation(PlayerManager.current.transform.position - transform.position);
-				Quaternion slerp = Quaternion.Lerp(transform.rotation, dest, 2f * Time.deltaTime);
-				transform.rotation = Quaternion.Euler(0f, slerp.eulerAngles.y, 0f); // Flatten to only turn in Y axis
+				Quaternion turned = Quaternion.Lerp(transform.rotation, dest, 2f * Time.deltaTime);
+				transform.rotation = Quaternion.Euler(0f, turned.eulerAngles.y, 0f); // Flatten to only turn in Y axis
 			}
 
 			// End of landing
@@ -245,10 +245,10 @@ public class EnemyController : UnitController
 
 		if (spawnExit)
 		{
-			ExitPortal obj = Instantiate(GameManager.em.exitPortal);
-			obj.transform.SetParent(transform.parent, false);
-			obj.transform.localPosition = transform.localPosition;
-			obj.transform.localRotation = transform.localRotation;
+			ExitPortal portal = Instantiate(GameManager.em.exitPortal);
+			portal.transform.SetParent(transform.parent, false);
+			portal.transform.localPosition = transform.localPosition;
+			portal.transform.localRotation = transform.localRotation;
 		}
 
 		// Force layer so no wild targeting

@@ -491,8 +491,8 @@ public class EnemyInfo
 			// The loop runs over stageEnemies.Length but indexes stageLevels and stageBosses with
 			// the same s, so all three tables must have a row for every stage, in stage order (row
 			// s is stage s + 1).
-			int minLevel = stageLevels[s, 0];
-			int maxLevel = stageLevels[s, 1];
+			int minLevel = stageLevels[s, (int)StageData.MinLevel];
+			int maxLevel = stageLevels[s, (int)StageData.MaxLevel];
 
 			// Interpolate the levels for basic enemies
 			int numEnemies = stageEnemies[s].Length;
@@ -566,7 +566,6 @@ public class EnemyInfo
 	public static Sprite GetSprite(UnitType type)
 	{
 		Sprite sprite = Resources.Load("EnemyIcons/" + type.ToString(), typeof(Sprite)) as Sprite;
-		if (sprite == null) return null;
 		return sprite;
 	}
 
@@ -583,8 +582,8 @@ public class EnemyInfo
 		// arithmetic.
 		if (IsDragon(type)) return UnitType.NatureDragon;
 		if ((int)type >= 2001 && (int)type < 4001) return type;
-		int level = ((int)type - 101) / 10;
-		return (UnitType)(101 + level * 10);
+		int grpIdx = ((int)type - 101) / 10;
+		return (UnitType)(101 + grpIdx * 10);
 	}
 
 	public static bool IsDragon(UnitType type)

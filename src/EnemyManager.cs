@@ -81,7 +81,7 @@ public class EnemyManager : MonoBehaviour {
     EnemyController enemyPrefab = Resources.Load("Enemies/" + type.ToString(), typeof(EnemyController)) as EnemyController;
     if (enemyPrefab == null) return null;
 
-    EnemyController enemy = Object.Instantiate(enemyPrefab, pos, rot) as EnemyController;
+    EnemyController enemy = Object.Instantiate(enemyPrefab, pos, rot);
     // The true argument keeps the spawn position and rotation in world space under the folder.
     enemy.transform.SetParent(enemyFolder.transform, true);
     enemy.stats = stats;
@@ -96,7 +96,7 @@ public class EnemyManager : MonoBehaviour {
     UnitController prefab = Resources.Load("UnitObj/" + type.ToString(), typeof(UnitController)) as UnitController;
     if (prefab == null) return null;
 
-    UnitController obj = Object.Instantiate(prefab) as UnitController;
+    UnitController obj = Object.Instantiate(prefab);
     // The false argument keeps local coordinates, so offset and rot are relative to newParent.
     obj.transform.SetParent(newParent, false);
     obj.transform.localPosition = offset;
@@ -186,8 +186,8 @@ public class EnemyManager : MonoBehaviour {
         // Projects the offset onto the facing direction, giving the distance along the charge
         // line. The check below then keeps only units within chargeWidth of that infinite line
         // through centerPos.
-        float lateralDist = Vector3.Dot(child.position - centerPos, chargeForward);
-        Vector3 onLine = centerPos + chargeForward * lateralDist;
+        float forwardDist = Vector3.Dot(child.position - centerPos, chargeForward);
+        Vector3 onLine = centerPos + chargeForward * forwardDist;
         if ((child.position - onLine).magnitude > chargeWidth) continue;
       }
       UnitController unit = child.GetComponent<UnitController>();
@@ -237,11 +237,11 @@ public class EnemyManager : MonoBehaviour {
     if (EnemyCount(UnitStats.Build.Boss) > 0) return EnemyKills(UnitStats.Build.Boss) > 0 ? 1f : 0f;
     // Critters count as a tenth of a regular enemy, both in the total and in the kills.
     float totalEnemies = EnemyCount(UnitStats.Build.None) + EnemyCount(UnitStats.Build.Critter) * 0.1f;
-    float totalKills = EnemyKills(UnitStats.Build.None) + EnemyKills(UnitStats.Build.Critter) * 0.1f;
+    float weightedKills = EnemyKills(UnitStats.Build.None) + EnemyKills(UnitStats.Build.Critter) * 0.1f;
     // Killing 80% of weighted enemies already reaches the cap of 2, since 2.5 * 0.8 = 2. A level
     // with no regular enemies or critters gets the full 2. A mini boss kill adds one more, for a
     // maximum of 3.
-    float result = Mathf.Clamp(totalEnemies > 0 ? (2.5f * totalKills / totalEnemies) : 2f, 0f, 2f);
+    float result = Mathf.Clamp(totalEnemies > 0 ? (2.5f * weightedKills / totalEnemies) : 2f, 0f, 2f);
     if (EnemyKills(UnitStats.Build.MiniBoss) > 0) ++result;
     return result;
   }

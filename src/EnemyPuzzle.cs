@@ -47,7 +47,7 @@ public class EnemyPuzzle : Puzzle
         switch (mode)
         {
             // Range(0, 2) gives MiniBoss or Enemy for spawns 0 to 2.
-            case Mode.Enemies: SetupEnemies(map, (SpawnType)(1 + UnityEngine.Random.Range(0, 2)), 0); break;
+            case Mode.Enemies: SetupEnemies(map, (SpawnType)((int)SpawnType.MiniBoss + UnityEngine.Random.Range(0, 2)), 0); break;
             case Mode.Boss: SetupEnemies(map, SpawnType.Boss, 0); break;
         }
 
@@ -56,7 +56,7 @@ public class EnemyPuzzle : Puzzle
         {
             // Range(0, 3) gives MiniBoss, Enemy or Critter for spawns 3 to 5. Indices 0..5 are
             // used, so six EnemySpawn children are needed.
-            case Mode.Enemies: SetupEnemies(map, (SpawnType)(1 + UnityEngine.Random.Range(0, 3)), 3); break;
+            case Mode.Enemies: SetupEnemies(map, (SpawnType)((int)SpawnType.MiniBoss + UnityEngine.Random.Range(0, 3)), 3); break;
             case Mode.Boss: SetupEnemies(map, SpawnType.Enemy, 3); break;
         }
 

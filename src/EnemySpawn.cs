@@ -189,12 +189,12 @@ public class EnemySpawn : MonoBehaviour
 
 			// Critters are sometimes spawned around main enemy (max 8), otherwise spawned alone (all positions)
 
-			int spawnerCount = chosenEnemy != UnitType.None ? 8 : critterOffsets.Length;
+			int numOffsets = chosenEnemy != UnitType.None ? 8 : critterOffsets.Length;
 
 			// Random order for spawning
 
-			int[] order = new int[spawnerCount];
-			for (int i = 0; i < spawnerCount; ++i)
+			int[] order = new int[numOffsets];
+			for (int i = 0; i < numOffsets; ++i)
 			{
 				// Inside-out Fisher-Yates shuffle that gives a random permutation of offset
 				// indices, so no two critters share a spot.
@@ -208,18 +208,18 @@ public class EnemySpawn : MonoBehaviour
 			Vector3 p = spawnCenter != null ? spawnCenter.position : transform.position;
 			// Critters are capped by the available offsets, so numCritters above the offset count
 			// is silently reduced.
-			for (int i = 0; i < numCritters && i < spawnerCount; ++i)
+			for (int i = 0; i < numCritters && i < numOffsets; ++i)
 			{
 				// Ignore enemy rate when forcing list
 
 				UnitType type = critterChoices[UnityEngine.Random.Range(0, critterChoices.Length)];
 
-				Vector3 offset = p + critterOffsets[order[i]] +
+				Vector3 pos = p + critterOffsets[order[i]] +
 					new Vector3(UnityEngine.Random.Range(-.25f, .25f), 0f, UnityEngine.Random.Range(-.25f, .25f));
 
 				// Get smaller size
 
-				EnemyController enemy = EnemyManager.SpawnEnemy(type, offset, transform.rotation, UnitStats.Build.Critter, critterLevel);
+				EnemyController enemy = EnemyManager.SpawnEnemy(type, pos, transform.rotation, UnitStats.Build.Critter, critterLevel);
 				enemy.LookTowards(player.transform.position);
 
 				if (spawnType != SpawnType.Once)
@@ -238,7 +238,7 @@ public class EnemySpawn : MonoBehaviour
 			{
 				// Register only as many critters as will be spawned
 
-				EnemyManager.AddedEnemies(UnitStats.Build.Critter, UnitType.None, Mathf.Min(numCritters, spawnerCount));
+				EnemyManager.AddedEnemies(UnitStats.Build.Critter, UnitType.None, Mathf.Min(numCritters, numOffsets));
 			}
 		}
 

@@ -14,30 +14,30 @@ public class FormatNum
 		return long.TryParse(str,out num)?num:0;
 	}
 	public static string Format(float num,bool withSign=false){
-		int num2 = 0;
-		for(int bigger=99999;num2<NUMBER_SUFFIXES.Length&&Mathf.Abs(num)>bigger;++num2){ 
+		int thousands = 0;
+		for(int bigger=99999;thousands<NUMBER_SUFFIXES.Length&&Mathf.Abs(num)>bigger;++thousands){ 
 			num/=1000f;
 			bigger=9999;
 		}
 		num=Mathf.Floor(num*10)/10;
-		string suffix=num2>0?NUMBER_SUFFIXES[num2-1]:string.Empty;
+		string suffix=thousands>0?NUMBER_SUFFIXES[thousands-1]:string.Empty;
 		return withSign?num.ToString("+0.#;-0.#")+suffix:num.ToString("0.#")+suffix;
 	}
 	public static long FloorDispSD(float num){
-		int num2=0;
+		int thousands=0;
 		int bigger=99999;
 		while(Mathf.Abs(num)>(float)bigger){
-			++num2;
+			++thousands;
 			num/=1000f;
-			if(num2>0){ bigger=9999; }
+			if(thousands>0){ bigger=9999; }
 		}
 		num=Mathf.Floor(num*10)/10;
-		return (long)(num*Mathf.Pow(1000f,num2));
+		return (long)(num*Mathf.Pow(1000f,thousands));
 	}
 	public static long Floor2SD(long num){
-		int num2=0;
-		for(int bigger=99;Mathf.Abs(num)>bigger;num/=10){ ++num2; }
-		return (long)(num*Mathf.Pow(10f,num2));
+		int tens=0;
+		for(int bigger=99;Mathf.Abs(num)>bigger;num/=10){ ++tens; }
+		return (long)(num*Mathf.Pow(10f,tens));
 	}
 	public static string FormatSecs(long secs,long max){
 		if(secs<0){ secs=0; }

@@ -188,28 +188,28 @@ public class GameManager : MonoBehaviour {
 	}
 
 	private void LoadManagers() {
-		pm = (PlayerManager)Instantiate(playerManager);
+		pm = Instantiate(playerManager);
 		pm.transform.SetParent(transform, false);
 
-		am = (AbilityManager)Instantiate(abilityManager);
+		am = Instantiate(abilityManager);
 		am.transform.SetParent(transform, false);
 
-		em = (EnemyManager)Instantiate(enemyManager);
+		em = Instantiate(enemyManager);
 		em.transform.SetParent(transform, false);
 
-		im = (ItemManager)Instantiate(itemManager);
+		im = Instantiate(itemManager);
 		im.transform.SetParent(transform, false);
 
-		mm = (MissileManager)Instantiate(missileManager);
+		mm = Instantiate(missileManager);
 		mm.transform.SetParent(transform, false);
 
-		tm = (TreasureManager)Instantiate(treasureManager);
+		tm = Instantiate(treasureManager);
 		tm.transform.SetParent(transform, false);
 
-		ts = (TutorialSystem)Instantiate(tutorialSystem);
+		ts = Instantiate(tutorialSystem);
 		ts.transform.SetParent(transform, false);
 
-		sm = (SoundManager)Instantiate(soundManager);
+		sm = Instantiate(soundManager);
 		sm.transform.SetParent(transform, false);
 
 		umaKit = Instantiate(umaKitPrefab);
@@ -521,7 +521,7 @@ public class GameManager : MonoBehaviour {
 
 	public static void SelectStageMusic(int stageNum) {
 		// Stage music tracks run in order from Meadow, one for each of the 12 stages.
-		stageNum = Mathf.Clamp(stageNum, 1, 12);
+		stageNum = Mathf.Clamp(stageNum, 1, STAGE_NAMES.Length);
 		sm.SelectMusic((SoundManager.Music)((int)SoundManager.Music.Meadow + stageNum - 1));
 	}
 
@@ -645,7 +645,7 @@ public class GameManager : MonoBehaviour {
 
 			Canvas canvas = UIUtils.FindCanvas();
 			if (canvas != null) {
-				QuestBanner qb = Instantiate(questBanner) as QuestBanner;
+				QuestBanner qb = Instantiate(questBanner);
 				qb.transform.SetParent(canvas.transform, false);
 				qb.SetTitle(bannerStr);
 			}
@@ -659,7 +659,7 @@ public class GameManager : MonoBehaviour {
 		if (canvas == null) {
 			return;
 		}
-		QuestBanner ab = Instantiate(inst.achBanner) as QuestBanner;
+		QuestBanner ab = Instantiate(inst.achBanner);
 		ab.transform.SetParent(canvas.transform, false);
 		ab.SetTitle(name);
 	}
@@ -715,7 +715,7 @@ public class GameManager : MonoBehaviour {
 		// The game stays frozen until the next scene load or AfterSceneLoad sets the time scale
 		// back to 1.
 		Time.timeScale = 0;
-		RectTransform rprt = Instantiate(inst.reportPrefabs[rprtType]) as RectTransform;
+		RectTransform rprt = Instantiate(inst.reportPrefabs[rprtType]);
 		rprt.SetParent(canvas.transform, false);
 	}
 
@@ -725,7 +725,7 @@ public class GameManager : MonoBehaviour {
 			return;
 		}
 
-		RectTransform rprt = Instantiate(inst.reportPrefabs[1]) as RectTransform;
+		RectTransform rprt = Instantiate(inst.reportPrefabs[1]);
 		rprt.SetParent(canvas.transform, false);
 	}
 
@@ -811,9 +811,8 @@ public class GameManager : MonoBehaviour {
 				LoadCampaign(stage, wave);
 				break;
 			case StageType.Tower:
-				stageType = StageType.Tower;
 				// Tower floors stop at 100.
-				if (EnemyManager.waveCompleted && towerFloor < 100) {
+				if (EnemyManager.waveCompleted && towerFloor < TowerSelController.MAX_FLOOR_NUM) {
 					towerFloor++;
 				}
 				TowerSelController.SetFloor(towerFloor);
@@ -833,7 +832,7 @@ public class GameManager : MonoBehaviour {
 		if (canvas == null) {
 			return null;
 		}
-		MessageBoxController mbc = Instantiate(inst.msgBoxPrefab) as MessageBoxController;
+		MessageBoxController mbc = Instantiate(inst.msgBoxPrefab);
 		mbc.transform.SetParent(canvas.transform, false);
 		mbc.SetMessage(title, msg);
 		return mbc;
@@ -845,7 +844,7 @@ public class GameManager : MonoBehaviour {
 		if (canvas == null) {
 			return;
 		}
-		XpGainBoxController xpBox = Instantiate(inst.xpGainPrefab) as XpGainBoxController;
+		XpGainBoxController xpBox = Instantiate(inst.xpGainPrefab);
 		xpBox.transform.SetParent(canvas.transform, false);
 		xpBox.SetMessage(title, msg);
 		xpBox.ShowGain(origLevel, origXp, gainXp);
@@ -912,7 +911,7 @@ public class GameManager : MonoBehaviour {
 		if (canvas == null) {
 			return;
 		}
-		RateMeController rm = Instantiate(inst.rateMePrefab) as RateMeController;
+		RateMeController rm = Instantiate(inst.rateMePrefab);
 		rm.transform.SetParent(canvas.transform, false);
 	}
 }

@@ -37,8 +37,8 @@ public class HealthBar : MonoBehaviour {
 	}
 	
 	public void ShowHit(long damage, DamageText.Type dmgType) {
-		// Hit numbers show only when the fifth confirmation setting is on.
-		if (!GameManager.confirmations[4]) {
+		// Hit numbers show only when the DmgNums confirmation setting is on.
+		if (!GameManager.confirmations[(int)GameManager.ConfirmOption.DmgNums]) {
 			return;
 		}
 		if (!gameObject.activeSelf) {

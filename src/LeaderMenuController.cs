@@ -124,9 +124,8 @@ public class LeaderMenuController : MonoBehaviour {
     }
 
     // The window shows up to 9 entries starting 4 before the player, so the player sits in the
-    // middle. For example, if playerAt is 10, indexes 10 through 18... starting at 6 instead, so
-    // indexes 6 through 14. Entries with zero score inside the window are skipped, so fewer may
-    // appear.
+    // middle. For example, if playerAt is 10, the window shows indexes 6 through 14. Entries with
+    // zero score inside the window are skipped, so fewer may appear.
     int startAt = 0;
     if (playerAt > 4) {
       startAt = playerAt - 4;

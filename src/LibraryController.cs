@@ -300,9 +300,9 @@ public class LibraryController : MonoBehaviour {
 	} // ClickSection
 
 	string GuildContent(string content) {
-		string[] lines = content.Split(' ');
-		if (lines.Length < 2) return content;
-		string cls = lines[1].Trim();
+		string[] words = content.Split(' ');
+		if (words.Length < 2) return content;
+		string cls = words[1].Trim();
 		if (!System.Enum.IsDefined(typeof(GuildInfo.Id), cls)) return content;
 		GuildInfo.Id id = (GuildInfo.Id)System.Enum.Parse(typeof(GuildInfo.Id), cls);
 		GuildInfo info = GuildInfo.GetInfo(id);
@@ -385,7 +385,7 @@ public class LibraryController : MonoBehaviour {
 							// Mana regen is 1% of max mana, scaled by the regen buff.
 							float manaRegen = stats.maxMana * 0.01f * (1 + AbilityInfo.CalcBuff(AbilityInfo.Buff.ManaRegen));
 							if (manaRegen > 0) {
-								sb.Append(string.Concat(text.Replace("%X%", FormatNum.Format(manaRegen, false))));
+								sb.Append(text.Replace("%X%", FormatNum.Format(manaRegen, false)));
 							} else --sb.Length;
 							break;
 						}
@@ -415,26 +415,26 @@ public class LibraryController : MonoBehaviour {
 	} // StatsContent
 
 	string BeastsContent(string content) {
-		string[] lines = content.Split(' ');
-		if (lines.Length < 3) return content;
-		string style = lines[1].Trim();
+		string[] words = content.Split(' ');
+		if (words.Length < 3) return content;
+		string stageTypeName = words[1].Trim();
 
 		sceneType = GameManager.StageType.None;
-		if (System.Enum.IsDefined(typeof(GameManager.StageType), style)) {
-			sceneType = (GameManager.StageType)System.Enum.Parse(typeof(GameManager.StageType), style);
+		if (System.Enum.IsDefined(typeof(GameManager.StageType), stageTypeName)) {
+			sceneType = (GameManager.StageType)System.Enum.Parse(typeof(GameManager.StageType), stageTypeName);
 		}
 
-		int.TryParse(lines[2], out sceneNum);
+		int.TryParse(words[2], out sceneNum);
 		// The stage number must be 1..12. Outside that range the raw marker text is shown and no
 		// beast buttons appear.
-		if (sceneNum < 1 || sceneNum > 12) return content;
+		if (sceneNum < 1 || sceneNum > GameManager.STAGE_NAMES.Length) return content;
 
 		bool locked = false;
 		if (this.beasts == null) this.beasts = new List<UnitType>();
 		this.beasts.Clear();
 		switch (sceneType) {
 			case GameManager.StageType.Tower:
-				TowerSelController.SetFloor(Mathf.Min((int)AchManager.bestTowerFloor + 1, 100));
+				TowerSelController.SetFloor(Mathf.Min((int)AchManager.bestTowerFloor + 1, TowerSelController.MAX_FLOOR_NUM));
 				if (GameManager.SceneLocked("TowerSel") || sceneNum > GameManager.stage) locked = true;
 				content = GameManager.STAGE_NAMES[sceneNum - 1] + " Floors contain a variety of beasts. Click on the beast buttons to see some details about the normal floor beasts.\n\nFloors may also contain larger and stronger mini-bosses and bosses, as well as smaller and weaker critters.";
 				this.beasts.AddRange(EnemyInfo.stageEnemies[sceneNum - 1]);
@@ -487,8 +487,8 @@ public class LibraryController : MonoBehaviour {
 		enemy = EnemyManager.SpawnEnemy(type, enemyBooth.transform.position, enemyBooth.transform.rotation);
 		// Moving the model one unit down sets it into the booth.
 		enemy.transform.localPosition += Vector3.down;
-		UnitType type2 = EnemyInfo.GetGrp(type);
-		switch (type2) {
+		UnitType grpType = EnemyInfo.GetGrp(type);
+		switch (grpType) {
 			case UnitType.GiantBat: { enemy.transform.localScale = 0.8f * Vector3.one; break; }
 			case UnitType.Lich: { enemy.transform.localScale = 0.8f * Vector3.one; break; }
 			case UnitType.Trent: { enemy.transform.localScale = 0.8f * Vector3.one; break; }
@@ -516,8 +516,8 @@ public class LibraryController : MonoBehaviour {
 				desc = "The " + label + " is stronger than the normal campaign " + info.label + ". The beasts actual level depends on which floor it is on.";
 				// Stages 1-7 cover ten tower floors each, starting at floor 1. Later stages cover
 				// six floors each, starting at 71, so stage 8 is floors 71-76.
-				int numFloors = (sceneNum <= 7) ? 10 : 6;
-				int startFloor = (sceneNum <= 7) ? ((sceneNum - 1) * 10 + 1) : ((sceneNum - 8) * 6 + 70 + 1);
+				int numFloors = (sceneNum <= 7) ? TowerSelController.LOWER_STAGE_WAVES : TowerSelController.HIGHER_STAGE_WAVES;
+				int startFloor = (sceneNum <= 7) ? ((sceneNum - 1) * TowerSelController.LOWER_STAGE_WAVES + 1) : ((sceneNum - 8) * TowerSelController.HIGHER_STAGE_WAVES + 7 * TowerSelController.LOWER_STAGE_WAVES + 1);
 				// Beasts are spread evenly across the stage's floors by button position.
 				int floor = startFloor + Mathf.RoundToInt((numFloors - 1) * (num - 1) / (beasts.Count - 1.0f));
 				// The level range covers two floors below and above, clamped to the stage, at 5
@@ -617,8 +617,8 @@ public class LoadGameBtn : MonoBehaviour {
 		string saveKey = GameManager.MakeKey("S", storeNum);
 		savedGame = PlayerPrefs.HasKey(saveKey);
 		if (savedGame) {
-			string savedLabel = GameManager.MakeKey("L", storeNum);
-			string labelData = PlayerPrefs.GetString(savedLabel, "???");
+			string labelKey = GameManager.MakeKey("L", storeNum);
+			string labelData = PlayerPrefs.GetString(labelKey, "???");
 			SetLabel(labelData);
 		}
 	}
@@ -634,7 +634,7 @@ public class LoadGameBtn : MonoBehaviour {
 			guildNum = Mathf.Clamp(guildNum, 1, 14);
 			GuildInfo info = GuildInfo.GetInfo((GuildInfo.Id)guildNum);
 			int.TryParse(items[1], out int rank);
-			rank = Mathf.Clamp(rank, 1, 5);
+			rank = Mathf.Clamp(rank, 1, GuildInfo.MAX_RANK);
 			string rankName = info.RankName(rank);
 			title.text = rankName + "\nLevel " + items[2];
 
@@ -699,15 +699,15 @@ public class LoadGameBtn : MonoBehaviour {
 
 	public void TrashGame() {
 		string saveKey = GameManager.MakeKey("S", storeNum);
-		string savedLabel = GameManager.MakeKey("L", storeNum);
+		string labelKey = GameManager.MakeKey("L", storeNum);
 
 		// The local keys are removed and flushed first, then the same two keys are removed from
 		// the cloud copy.
 		PlayerPrefs.DeleteKey(saveKey);
-		PlayerPrefs.DeleteKey(savedLabel);
+		PlayerPrefs.DeleteKey(labelKey);
 		PlayerPrefs.Save();
 
-		List<string> keyList = new List<string> { saveKey, savedLabel };
+		List<string> keyList = new List<string> { saveKey, labelKey };
 		CloudManager.CloudDelete(keyList);
 
 		title.text = "New Game";

@@ -34,9 +34,9 @@ public class LimitedAspectFitter: MonoBehaviour,ILayoutSelfController {
 	private void UpdateSize(){
 		tracker.Clear();
 		tracker.Add(this,transform as RectTransform,DrivenTransformProperties.SizeDelta|DrivenTransformProperties.AnchorMin|DrivenTransformProperties.AnchorMax|DrivenTransformProperties.AnchoredPosition);
-		RectTransform trans=transform.parent as RectTransform;
-		if(trans==null || trans.rect==parentSize || maxAspect<1){ return; }
-		parentSize=trans.rect;
+		RectTransform parentRect=transform.parent as RectTransform;
+		if(parentRect==null || parentRect.rect==parentSize || maxAspect<1){ return; }
+		parentSize=parentRect.rect;
 		Vector2 deltaSize=Vector2.zero;
 		if(parentSize.width>maxAspect*parentSize.height){
 			deltaSize.x=maxAspect*parentSize.height-parentSize.width;

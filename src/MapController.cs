@@ -194,7 +194,7 @@ public abstract class MapController : MonoBehaviour {
         if (uc != null) {
           // worldStage is used as a 1-based row of stageLevels, so stage 0 would index out of
           // range.
-          int worldMod = (EnemyInfo.stageLevels[worldStage - 1, (int)EnemyInfo.StageData.MinLevel] + EnemyInfo.stageLevels[worldStage - 1, (int)EnemyInfo.StageData.MaxLevel]) / 2 + EnemyManager.DifficultyBoost();
+          int objLevel = (EnemyInfo.stageLevels[worldStage - 1, (int)EnemyInfo.StageData.MinLevel] + EnemyInfo.stageLevels[worldStage - 1, (int)EnemyInfo.StageData.MaxLevel]) / 2 + EnemyManager.DifficultyBoost();
 
           UnitType unitType = UnitType.EnemyObject;
           try {
@@ -214,7 +214,7 @@ public abstract class MapController : MonoBehaviour {
           if (unitType == UnitType.FireSpawn) { theMissile = MissileManager.MissileType.FlameArea; }
           if (unitType == UnitType.IceSpawn) { theMissile = MissileManager.MissileType.FrostNova; }
           if (unitType == UnitType.DarkSpawn) { theMissile = MissileManager.MissileType.DarkPrison; }
-          uc.stats = new UnitStats(UnitStats.Build.EnemyObject, unitType, worldMod, theMissile);
+          uc.stats = new UnitStats(UnitStats.Build.EnemyObject, unitType, objLevel, theMissile);
           // Elemental spawners hit an area around themselves at half attack speed and cannot be
           // killed.
           if (unitType == UnitType.FireSpawn || unitType == UnitType.IceSpawn || unitType == UnitType.DarkSpawn) {

@@ -7,12 +7,12 @@ public class MeshUtils: MonoBehaviour
 	private const int MAX_DUMP=50;
 
 	public static void Dump(Mesh mesh){
-		DumpElement<Vector3>(MeshUtils.ElemType.Vertices,mesh.vertices);
-		DumpElement<int>(MeshUtils.ElemType.Triangles,mesh.triangles);
-		DumpElement<Vector3>(MeshUtils.ElemType.Normals,mesh.normals);
-		DumpElement<Vector2>(MeshUtils.ElemType.UVs,mesh.uv);
+		DumpElement(ElemType.Vertices,mesh.vertices);
+		DumpElement(ElemType.Triangles,mesh.triangles);
+		DumpElement(ElemType.Normals,mesh.normals);
+		DumpElement(ElemType.UVs,mesh.uv);
 	}
-	private static void DumpElement<T>(MeshUtils.ElemType type,T[]elem){
+	private static void DumpElement<T>(ElemType type,T[]elem){
 		StringBuilder sb=new StringBuilder();
 		sb.Append(type.ToString()).Append("[").Append(elem.Length).Append("] =");
 		for(int n=0;n<elem.Length&&n<MAX_DUMP;n++){ sb.Append(' ').Append(elem[n]); }

@@ -96,7 +96,7 @@ public class PipePuzzle : Puzzle
         // array's own row order.
         int currPos = (rows - 2) * cols;
         // Moves alternate between vertical and horizontal; this picks which comes first.
-        bool straight = UnityEngine.Random.Range(0, 4) == 0;
+        bool vertical = UnityEngine.Random.Range(0, 4) == 0;
         while (true)
         {
             linked[currPos] = lastPos;
@@ -108,19 +108,18 @@ public class PipePuzzle : Puzzle
             // Candidates alternate between going forwards & up/down.
             int currRow = lastPos / cols;
             int currCol = lastPos % cols;
-            straight = !straight;
-            if (straight)
+            vertical = !vertical;
+            if (vertical)
             {
-                bool up = (currRow == 0 ||
+                bool toNextRow = (currRow == 0 ||
                     (currRow != rows - 1 && UnityEngine.Random.Range(0, 2) == 1));
-                // When up is true the step goes to the next row index.
-                currPos = lastPos + (up ? cols : -cols);
+                currPos = lastPos + (toNextRow ? cols : -cols);
             }
             else
             {
-                bool e = (currCol == 0 ||
+                bool east = (currCol == 0 ||
                     (currCol != cols - 1 && UnityEngine.Random.Range(0, 2) == 1));
-                currPos = lastPos + (e ? 1 : -1);
+                currPos = lastPos + (east ? 1 : -1);
             }
 
             // Accept the candidate spot if it is not yet assigned.
@@ -137,7 +136,7 @@ public class PipePuzzle : Puzzle
                 {
                     currPos = i;
                     lastPos = pos;
-                    straight = true;
+                    vertical = true;
                     found = true;
                     break;
                 }
@@ -153,21 +152,21 @@ public class PipePuzzle : Puzzle
                 {
                     currPos = i;
                     lastPos = pos;
-                    straight = false;
+                    vertical = false;
                     break;
                 }
             }
         }
 
         // Assign the links in linked to the pieces.
-        straight = false;
+        vertical = false;
         // Walk back from the end through linked. A cell is a bend when the direction of its entry
         // differs from its exit, and a straight when they are the same.
         while (lastPos >= 0)
         {
             currPos = linked[lastPos];
-            bool unstraight = currPos != -2 && Mathf.Abs(currPos - lastPos) != 1;
-            if (unstraight != straight)
+            bool entryVertical = currPos != -2 && Mathf.Abs(currPos - lastPos) != 1;
+            if (entryVertical != vertical)
             {
                 // Only the kind of piece (bend or straight) is fixed; a random rotation leaves the
                 // player something to solve.
@@ -178,13 +177,13 @@ public class PipePuzzle : Puzzle
                 pieces[lastPos] = UnityEngine.Random.Range(4, 6);
             }
             lastPos = currPos;
-            straight = unstraight;
+            vertical = entryVertical;
         }
 
         // Fill the other spots with random pieces.
         for (int i = 0; i < pieces.Length; i++)
         {
-            if (pieces[i] == -1) pieces[i] = UnityEngine.Random.Range(0, 6);
+            if (pieces[i] == -1) pieces[i] = UnityEngine.Random.Range(0, pipeDirs.Length);
         }
     }
 

@@ -182,18 +182,16 @@ public class ProtectPuzzle : Puzzle
 			if (enemies != null && chased != null)
 			{
 				// check if all enemies are dead
-				int eDead = 0;
-				// Despite its name, eDead counts the enemies that are still alive. Zero means
-				// every enemy is dead.
+				int enemiesAlive = 0;
 				for (int i = 0; i < enemies.Length; i++)
 				{
 					if (enemies[i] != null && enemies[i].health > 0)
 					{
-						eDead++;
+						enemiesAlive++;
 					}
 				}
 				// if all enemies are dead
-				if (eDead == 0)
+				if (enemiesAlive == 0)
 				{
 					// check if any civilians live
 					bool cAlive = false;
@@ -224,7 +222,7 @@ public class ProtectPuzzle : Puzzle
 					// if switch is active, then zero enemies need to be killed
 					// if called them, reset to full number of enemies
 					int nDead = (startSwitch.gameObject.activeSelf) ? 0 :
-						enemies.Length - eDead;
+						enemies.Length - enemiesAlive;
 					HudController.inst.ShowProgress("Enemies", nDead,
 						enemies.Length);
 				}

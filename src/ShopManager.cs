@@ -68,9 +68,9 @@ public class ShopManager
 
 	static ShopManager()
 	{
-		for (int num = 1; num <= NUM_SHOPS; num++) {
+		for (int shopNum = 1; shopNum <= NUM_SHOPS; shopNum++) {
 			for (int bagNum = 1; bagNum <= NUM_BAGS; bagNum++) {
-				bags[num - 1,bagNum - 1] = new Item[BAG_SIZE];
+				bags[shopNum - 1,bagNum - 1] = new Item[BAG_SIZE];
 			}
 		}
 	}
@@ -90,11 +90,11 @@ public class ShopManager
 		
 		// The first part holds the stock times. Each later part is shop,bag,item... using 0-based
 		// indices. Strings shorter than 5 characters load as an empty slot.
-		string[] before = parts[0].Split(new char[] { ',' });
+		string[] stockTimes = parts[0].Split(new char[] { ',' });
 		
 		for (int num = 0; num < NUM_SHOPS; num++) {
 			long time;
-			if (num < before.Length && long.TryParse(before[num], out time)) {
+			if (num < stockTimes.Length && long.TryParse(stockTimes[num], out time)) {
 				stockTime[num] = time;
 			}
 		}
@@ -102,8 +102,8 @@ public class ShopManager
 		for (int i = 1; i < parts.Length; i++) {
 			string[] subparts = parts[i].Split(new char[] { ',' });
 			
-			int warehouseNum;
-			if (!int.TryParse(subparts[0], out warehouseNum)) {
+			int shopIdx;
+			if (!int.TryParse(subparts[0], out shopIdx)) {
 				continue;
 			}
 			
@@ -119,8 +119,8 @@ public class ShopManager
 					item = new Item(subparts[j]);
 				}
 				
-				if (j - 2 < bags[warehouseNum, bagNum].Length) {
-					bags[warehouseNum, bagNum][j - 2] = item;
+				if (j - 2 < bags[shopIdx, bagNum].Length) {
+					bags[shopIdx, bagNum][j - 2] = item;
 				}
 			}
 		}
@@ -132,11 +132,11 @@ public class ShopManager
 			builder.Append(stockTime[num]).Append(',');
 		}
 		
-		for (int warehouseNum = 0; warehouseNum < NUM_SHOPS; warehouseNum++) {
+		for (int shopIdx = 0; shopIdx < NUM_SHOPS; shopIdx++) {
 			for (int bagNum = 0; bagNum < NUM_BAGS; bagNum++) {
-				builder.Append(';').Append(warehouseNum).Append(',').Append(bagNum);
+				builder.Append(';').Append(shopIdx).Append(',').Append(bagNum);
 				
-				Item[] bag = bags[warehouseNum,bagNum];
+				Item[] bag = bags[shopIdx,bagNum];
 				
 				for (int num = 0; num < BAG_SIZE; num++) {
 					builder.Append(',');
@@ -154,10 +154,10 @@ public class ShopManager
 	{
 		bool refreshed = false;
 		
-		for (int num = 1; num <= NUM_SHOPS; num++) {
-			if (stockTime[num - 1] == 0) {
+		for (int shopNum = 1; shopNum <= NUM_SHOPS; shopNum++) {
+			if (stockTime[shopNum - 1] == 0) {
 				refreshed = true;
-				RefreshShop(num);
+				RefreshShop(shopNum);
 			}
 		}
 		
@@ -190,10 +190,10 @@ public class ShopManager
 		for (int index = 0; index < BAG_SIZE; index++) {
 			// The first indices cycle through every type once, and the rest are random. altIds
 			// must be as long as typeIds, because the same index is used for both.
-			int num = index < typeIds.Length ? index : Random.Range(0, typeIds.Length);
+			int typeIdx = index < typeIds.Length ? index : Random.Range(0, typeIds.Length);
 			
 			ItemType.Id typeId = (altIds != null && Random.Range(0, 2) == 1) ?
-				altIds[num] : typeIds[num];
+				altIds[typeIdx] : typeIds[typeIdx];
 			
 			// Only the last slot in each bag is premium.
 			bool premium = (index == (BAG_SIZE - 1));
@@ -269,9 +269,9 @@ public class ShopManager
 	
 	public static void UpdateAllStats()
 	{
-		for (int num = 1; num <= NUM_SHOPS; num++) {
+		for (int shopNum = 1; shopNum <= NUM_SHOPS; shopNum++) {
 			for (int bagNum = 1; bagNum <= NUM_BAGS; bagNum++) {
-				Item[] bag = GetBag(num, bagNum);
+				Item[] bag = GetBag(shopNum, bagNum);
 				
 				for (int i = 0; i < BAG_SIZE; i++) {
 					Item item = bag[i];

@@ -123,7 +123,7 @@ public class SoundManager : MonoBehaviour
 	public float PlaySound(Sound sound)
 	{
 		// Sound.None maps to no clip; any other value past the end of soundClips throws.
-		AudioClip clip = (int) sound != 0 ? soundClips[(int) sound - 1] : null;
+		AudioClip clip = sound != Sound.None ? soundClips[(int) sound - 1] : null;
 
 		if (clip != null)
 		{
@@ -151,7 +151,7 @@ public class SoundManager : MonoBehaviour
 		{
 			return 0;
 		}
-		AudioClip clip = (int) sound != 0 ? soundClips[(int) sound - 1] : null;
+		AudioClip clip = sound != Sound.None ? soundClips[(int) sound - 1] : null;
 		source.clip = clip;
 
 		try
@@ -182,7 +182,7 @@ public class SoundManager : MonoBehaviour
 		{
 			return 0;
 		}
-		AudioClip clip = (int) sound != 0 ? soundClips[(int) sound - 1] : null;
+		AudioClip clip = sound != Sound.None ? soundClips[(int) sound - 1] : null;
 		source.clip = clip;
 
 		if (clip != null)
@@ -215,7 +215,7 @@ public class SoundManager : MonoBehaviour
 			return;
 		}
 
-		AudioClip clip = (int) music != 0 ? musicClips[(int) music - 1] : null;
+		AudioClip clip = music != Music.None ? musicClips[(int) music - 1] : null;
 		musicSource.clip = clip;
 
 		try

@@ -15,7 +15,7 @@ public class StartupController : MonoBehaviour {
 
   private const int NUM_DRAGONS = 4;
   private const float DRAGON_SPEED = 6f;
-  private const float DRAGON_TURN = 0.628318548f;
+  private const float DRAGON_TURN = Mathf.PI / 5f;
 
   private enum Locn { Left, Mid, Right }
 

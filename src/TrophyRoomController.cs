@@ -150,15 +150,15 @@ public class TrophyRoomController : MonoBehaviour
 
 			// A button scroll cancels drag inertia and moves at most SCROLL_SPEED degrees per
 			// frame-second, clamped so it lands exactly on the target.
-			float moveAway = Mathf.Sign(scrollDist) * Time.deltaTime * SCROLL_SPEED;
-			if (Mathf.Abs(moveAway) > Mathf.Abs(scrollDist))
+			float scrollStep = Mathf.Sign(scrollDist) * Time.deltaTime * SCROLL_SPEED;
+			if (Mathf.Abs(scrollStep) > Mathf.Abs(scrollDist))
 			{
-				moveAway = scrollDist;
+				scrollStep = scrollDist;
 			}
 
-			scrollDist -= moveAway;
+			scrollDist -= scrollStep;
 
-			TurnCameraY(Camera.main.transform.rotation.eulerAngles.y + moveAway);
+			TurnCameraY(Camera.main.transform.rotation.eulerAngles.y + scrollStep);
 		}
 		else if (autoDragSpeed != 0f) // Slow down after dragging
 		{
@@ -183,7 +183,7 @@ public class TrophyRoomController : MonoBehaviour
 		// Targets snap to the 30 degree grid of stands; the +10 and +20 offsets bias rounding so a
 		// camera sitting just short of a stand does not stop on that same stand.
 		float dest = right ? Mathf.Floor((currAngle + 10f) / 30f) * 30f + 30f :
-			Mathf.Floor((currAngle + MAX_RAY_LENGTH) / 30f) * 30f - 30f;
+			Mathf.Floor((currAngle + 20f) / 30f) * 30f - 30f;
 		scrollDist = dest - currAngle;
 	}
 
@@ -220,9 +220,9 @@ public class TrophyRoomController : MonoBehaviour
 
 		// Compare to trophies
 
-		Transform obj = hit.collider.transform, root = obj.parent;
+		Transform hitTransform = hit.collider.transform, parent = hitTransform.parent;
 		// Assumes every hit collider on the Player layer has a parent.
-		if (root.name == "DOORS")
+		if (parent.name == "DOORS")
 		{
 			ExitTrophyRoom();
 			return;
@@ -231,7 +231,7 @@ public class TrophyRoomController : MonoBehaviour
 		trophyNum = -1;
 		for (int i = 0; i < trophies.Length && trophyNum < 0; ++i)
 		{
-			if (trophies[i].transform == obj)
+			if (trophies[i].transform == hitTransform)
 			{
 				trophyNum = i;
 			}

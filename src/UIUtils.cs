@@ -62,11 +62,11 @@ public class UIUtils {
                     continue;
                 }
 
-                Canvas curCanvas1 = gameObject.GetComponent<Canvas>();
+                Canvas curCanvas = gameObject.GetComponent<Canvas>();
 
-                if (curCanvas1 != null) {
-                    if (canvas == null || curCanvas1.sortingOrder > canvas.sortingOrder) {
-                        canvas = curCanvas1;
+                if (curCanvas != null) {
+                    if (canvas == null || curCanvas.sortingOrder > canvas.sortingOrder) {
+                        canvas = curCanvas;
                     }
                 }
             }

@@ -27,8 +27,8 @@ public class WhackPuzzle : Puzzle
 	/// Timeline: at t = 0, y = 2.4 - 1.5 * 3.333 = -2.6 (down). y reaches -1.6 (up) at t = 0.3,
 	/// holds until t = 2.7, and is back down at t = 3.0.
 	/// </summary>
-	private const float SK_Y_SPEED = 3.3333328f;
-	private const float SK_Y_APEX = 2.3999991f;
+	private const float SK_Y_SPEED = (SK_Y_UP - SK_Y_DOWN) / SK_RISE_TIME;
+	private const float SK_Y_APEX = SK_Y_DOWN + SK_SHOW_TIME / 2.0f * SK_Y_SPEED;
 
 	private bool done;
 
